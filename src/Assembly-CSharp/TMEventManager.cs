@@ -1,0 +1,9 @@
+#region Using directives
+
+using UnityEngine;
+
+#endregion
+
+public class TMEventManager : MonoBehaviour 
+{
+}

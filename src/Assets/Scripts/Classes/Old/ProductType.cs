@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ProductType : MonoBehaviour
+{
+
+    public string param = null;
+}

@@ -1,0 +1,10 @@
+using Engine.Urban.Actions;
+
+class ActionStopLoopingSound : Action
+{
+	public override void Fire()
+	{
+		base.Fire();
+		Singleton<SoundManager>.Instance.StopLoopingSound(aData.text);
+	}
+}

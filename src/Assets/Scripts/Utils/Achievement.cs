@@ -1,0 +1,9 @@
+namespace PlayerProfileNS
+{
+	public class Achievement
+	{
+		public string id;
+		public int progress;
+		public bool completed;
+	}
+}

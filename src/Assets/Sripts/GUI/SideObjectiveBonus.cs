@@ -1,0 +1,56 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+public class SideObjectiveBonus : SideObjective 
+{
+
+	private Queue<float> timeQueue = new Queue<float>();
+
+	// If time is 0, call parent action, else queue the first event
+	public override void CheckAction(System.Object sender, Hashtable args)
+	{
+		if(sideObjectiveInfo.time == 0)
+		{
+			base.CheckAction(sender, args);
+		}else
+		{
+			if(!args.ContainsKey(sideObjectiveInfo.sheetParam)) return;
+			if (sender.GetType ().FullName == sideObjectiveInfo.action 
+				&& args [sideObjectiveInfo.sheetParam].ToString () == sideObjectiveInfo.param) 
+			{
+				timeQueue.Enqueue(Time.time);
+			}
+			base.CheckAction(sender, args);
+		}
+	}
+
+	private void Update () 
+	{
+		if(sideObjectiveInfo.time == 0) return;
+		if(sideObjectiveInfo.sideObjectiveCompleted) return;
+		if(timeQueue.Count == 0) return;
+
+		if(Time.time - timeQueue.Peek() > sideObjectiveInfo.time)
+		{
+			timeQueue.Dequeue();
+			sideObjectiveInfo.counter -=1;
+			UpdateMeter();
+		}
+	}
+
+	// Suscribe to chain action event
+	protected override void Init() 
+	{ 
+		if(_isInit) return;
+		base.Init();
+		BonusManagerV2.PremiumBonusEvent += CheckAction;
+	}
+
+	// Unsuscribe to chain action event
+	public override void OnDestroy() 
+	{
+		base.OnDestroy();
+		BonusManagerV2.PremiumBonusEvent -= CheckAction;
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class BaseManager<T> : Singleton<T>
+    where T : BaseManager<T>
+{
+
+}

@@ -1,0 +1,9 @@
+using System;
+
+/// <summary>
+/// Empty action
+/// </summary>
+public class ActionEmpty : Action
+{
+
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using PlayMaker;
+
+public class ActionFeeding : Action
+{
+    public override void Init(ActionData aData)
+    {
+		if(FindObjectOfType<StateFed>())
+        {
+            Destroy(gameObject);
+        }
+        base.Init(aData);
+    }
+}

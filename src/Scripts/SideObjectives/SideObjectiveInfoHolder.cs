@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class SideObjectiveInfoHolder : MonoBehaviour {
+	
+	public int timesServed;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class SideObjectiveMake : MonoBehaviour
+{
+    public SideObjectiveMake()
+    {
+    }
+}

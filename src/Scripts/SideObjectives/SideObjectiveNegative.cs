@@ -1,0 +1,47 @@
+using UnityEngine;
+using System.Collections;
+
+public class SideObjectiveNegative : SideObjective {
+	
+	public SideObjectiveNegative()
+						:base()
+	{
+		
+	}
+	
+	public override void Start()
+	{
+		base.Start();
+		sideObjectiveInfo.sideObjectiveCompleted = true;
+	}
+	
+	public override void CheckAction(object sender, System.Collections.Hashtable args)
+	{
+		if (!sideObjectiveInfo.sideObjectiveCompleted)
+			return;
+		
+		if (!args.ContainsKey(sideObjectiveInfo.sheetParam))
+			return;
+		
+		if (sender.GetType().FullName == sideObjectiveInfo.action && args[sideObjectiveInfo.sheetParam].ToString() != sideObjectiveInfo.param)
+		{
+			Fail();
+		}
+	}
+	
+	
+	protected override void Init()
+	{
+		if(_isInit)
+			return;
+		base.Init();
+		UsableState.OnStateStartEv+=CheckAction;
+	}
+	
+	public override void OnDestroy()
+	{		
+		base.OnDestroy();
+		UsableState.OnStateStartEv -= CheckAction;
+		
+	}		
+}
