@@ -673,17 +673,17 @@ public class SoundManager : BaseSheetManager<SoundManager>
             return;
         }
 
-        var go = _currentMusicSources.First(src => src.name == musicToPlay.path);
+        var musicGo = _currentMusicSources.First(src => src.name == musicToPlay.path);
 
         _musicMaxTimer = musicToPlay.duration;
-        go.GetComponent<MusicSource>().isPlaying = true;
-        iTween.Stop(go);
-        iTween.AudioTo(go, iTween.Hash("volume", Mathf.Pow(musicVolume, VOLUME_POWER), "time", FADE_TIME,
+        musicGo.GetComponent<MusicSource>().isPlaying = true;
+        iTween.Stop(musicGo);
+        iTween.AudioTo(musicGo, iTween.Hash("volume", Mathf.Pow(musicVolume, VOLUME_POWER), "time", FADE_TIME,
             "ignoretimescale", true));
 
         foreach (var go2 in _musicSources)
         {
-            if (go2 != go)
+            if (go2 != musicGo)
             {
                 go2.GetComponent<MusicSource>().isPlaying = false;
             }

@@ -18,8 +18,8 @@ namespace Engine.Facebook
             }
         }
 
-        public event Action LoggedInStateChanged;
-        public static event Action LoggedIn;
+        public event System.Action LoggedInStateChanged;
+        public static event System.Action LoggedIn;
 
         public override void Awake()
         {

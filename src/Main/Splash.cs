@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using System.Collections;
 
 
+public delegate void SplashEvent();
 public class Splash : BaseMenu
 {
     public static event SplashEvent OnSplashEnd;

@@ -1,4 +1,3 @@
-using PlayMaker;
 using UnityEngine;
 
 public class ActionChangeClothes : ActionSimple

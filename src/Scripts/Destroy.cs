@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using PlayMaker;
 
 public class ActionDestroy : Action
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PlayMaker;
 
 public class ActionDogFeeding : Action
 {

@@ -1,5 +1,4 @@
 using System.Linq;
-using PlayMaker;
 using UnityEngine;
 
 class ActionEntertainerRequireItem : ActionRequireItem

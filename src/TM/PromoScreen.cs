@@ -1,6 +1,3 @@
-using Engine.Utils;
-using TouchScript.Clusters;
-using TouchScript.Clusters.Matchers;
 using UnityEngine;
 
 public class PromoScreen : TMBaseMenu
@@ -15,5 +12,9 @@ public class PromoScreen : TMBaseMenu
         if (Input.anyKeyDown) {
             Application.Quit();
         }
+    }
+
+    public override void OnExitButton() {
+        Application.Quit();
     }
 }

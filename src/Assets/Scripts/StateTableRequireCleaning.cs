@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
+public delegate void StateEvHandler(int id, bool isClean);
 public class StateTableRequireCleaning : UsableStateBlocker
 {
     public static StateEvHandler OnDirtStateChange;

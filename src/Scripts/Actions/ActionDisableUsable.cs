@@ -1,5 +1,4 @@
 using UnityEngine;
-using Trivial.UI;
 
 public class ActionDisableUsable : Action
 {

@@ -1,5 +1,13 @@
 using UnityEngine;
 
+public enum AnimationType { AnimationSwap, SpriteSwap, SRSwap, Indexed }
+
+public interface ITriggerable
+{
+    void Trigger(int param = 0);
+    void Restore(int param = 0);
+}
+
 public class AnimatedObject : MonoBehaviour, ITriggerable
 {
     [SerializeField]

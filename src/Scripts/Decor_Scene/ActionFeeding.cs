@@ -1,5 +1,4 @@
 using UnityEngine;
-using PlayMaker;
 
 public class ActionFeeding : Action
 {

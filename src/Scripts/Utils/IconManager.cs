@@ -9,7 +9,7 @@ public class IconManager : BaseManager<IconManager>
 	private Dictionary<string, Sprite> spritesSR = new Dictionary<string, Sprite>();
 	private Dictionary<string, Sprite> spritesIMG = new Dictionary<string, Sprite>();
 	private Dictionary<string, List<GameObject>> waitingObjectLists = new Dictionary<string, List<GameObject>>();
-	private Dictionary<string, List<Action>> waitingActions = new Dictionary<string, List<Action>>();
+	private Dictionary<string, List<System.Action>> waitingActions = new Dictionary<string, List<System.Action>>();
 	private float pixelsPerUnit = 100f;
 	public static string PATH = string.Empty;
 	
@@ -71,7 +71,7 @@ public class IconManager : BaseManager<IconManager>
 				}
 			}
 			waitingObjectLists.Remove(filename);
-			List<Action> actions;
+			List<System.Action> actions;
 			if (waitingActions.TryGetValue(filename, out actions))
 			{
 			    foreach (var action in actions)
@@ -104,7 +104,7 @@ public class IconManager : BaseManager<IconManager>
 		StartCoroutine(_LoadIcon(filename));
 	}
 
-	public void LoadSprite(Image img, string filename, params Action[] actions)
+	public void LoadSprite(Image img, string filename, params System.Action[] actions)
 	{
 		filename = filename.Replace("i18n", "i18n/" + Singleton<LangManager>.Instance.CurrentLanguage);
 		Sprite sprite;
@@ -131,10 +131,10 @@ public class IconManager : BaseManager<IconManager>
 			_DelayedLoad(img.gameObject, filename);
 		    if (actions != null && actions.Length > 0)
 		    {
-		        List<Action> actionList;
+		        List<System.Action> actionList;
 		        if (!waitingActions.TryGetValue(filename, out actionList))
 		        {
-		            actionList = new List<Action>();
+		            actionList = new List<System.Action>();
 		            waitingActions.Add(filename, actionList);
 		        }
 		        actionList.AddRange(actions);
@@ -142,7 +142,7 @@ public class IconManager : BaseManager<IconManager>
 		}
 	}
 
-	public void LoadSprite(SpriteRenderer sr, string filename, params Action[] actions)
+	public void LoadSprite(SpriteRenderer sr, string filename, params System.Action[] actions)
 	{
 		Sprite sprite;
 		if (spritesSR.TryGetValue(filename, out sprite))
@@ -168,10 +168,10 @@ public class IconManager : BaseManager<IconManager>
 			_DelayedLoad(sr.gameObject, filename);
             if (actions != null && actions.Length > 0)
             {
-                List<Action> actionList;
+                List<System.Action> actionList;
                 if (!waitingActions.TryGetValue(filename, out actionList))
                 {
-                    actionList = new List<Action>();
+                    actionList = new List<System.Action>();
                     waitingActions.Add(filename, actionList);
                 }
                 actionList.AddRange(actions);

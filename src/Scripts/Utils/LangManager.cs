@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Globalization;
 
+public delegate void LangGenericEventHandler();
 public class LangManager : BaseSheetManager<LangManager>
 {
     [Serializable]

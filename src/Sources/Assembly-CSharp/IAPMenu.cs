@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using Events;
 using UnityEngine.Purchasing;
 
 public class IAPMenu : TMBaseMenu
@@ -21,7 +20,7 @@ public class IAPMenu : TMBaseMenu
 
     [Serializable]
     public struct PresentedProducts { public string ChapterName; public GameObject ChapterContent; }
-    public static event Action OnReach;
+    public static event System.Action OnReach;
     public override void OnStart()
     {
         chapterPriceBackup = "#gui_chapterTitle";

@@ -1,4 +1,3 @@
-using Engine.Utilities;
 using PlayerProfileNS;
 using System;
 using System.Collections.Generic;

@@ -11,6 +11,11 @@ using UnityEngine.UI;
 
 public static class Utils
 {
+	public static class Separators
+	{
+		public const char Underscore = '_';
+	}
+
 	public static int UnixTimestamp
 	{
 		get
@@ -19,7 +24,7 @@ public static class Utils
 		}
 	}
 
-	public static IEnumerator LoadImage(Image targetImg, string path, string fileName, Image inventoryDuplicate = null, Action action = null)
+	public static IEnumerator LoadImage(Image targetImg, string path, string fileName, Image inventoryDuplicate = null, System.Action action = null)
 	{
 		string longPath = "file:///" + Application.streamingAssetsPath + path;
 		WWW www = new WWW(longPath);
@@ -593,7 +598,7 @@ public static class Utils
 		return scaler.scaleFactor;
 	}
 
-	public static void WaitFrame(MonoBehaviour target, Action Function)
+	public static void WaitFrame(MonoBehaviour target, System.Action Function)
 	{
 		try
 		{
@@ -608,7 +613,7 @@ public static class Utils
 		}
 	}
 
-	public static void DelayedCall(MonoBehaviour target, float delay, Action Function, bool ignoreTimescale = false)
+	public static void DelayedCall(this MonoBehaviour target, float delay, System.Action Function, bool ignoreTimescale = false)
 	{
 		if (!ignoreTimescale)
 		{
@@ -620,13 +625,13 @@ public static class Utils
 		}
 	}
 
-	private static IEnumerator WaitFrameCoroutine(Action Function)
+	private static IEnumerator WaitFrameCoroutine(System.Action Function)
 	{
 		yield return null;
 		Function();
 	}
 
-	public static IEnumerator WaitForRealSeconds(Action Function, float delay)
+	public static IEnumerator WaitForRealSeconds(System.Action Function, float delay)
 	{
 		float start = Time.realtimeSinceStartup;
 		while (Time.realtimeSinceStartup < start + delay)
@@ -636,7 +641,7 @@ public static class Utils
 		Function();
 	}
 
-	private static IEnumerator WaitTimeCoroutine(Action Function, float delay)
+	private static IEnumerator WaitTimeCoroutine(System.Action Function, float delay)
 	{
 		yield return new WaitForSeconds(delay);
 		Function();

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using HutongGames.PlayMaker;
 
+public delegate void ActionManagerEvent();
 public class ActionManager : BaseManager<ActionManager>
 {
     private Dictionary<string, ActionData> _actionDataDictionary = new Dictionary<string, ActionData>();

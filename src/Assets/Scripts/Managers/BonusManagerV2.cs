@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using Engine.Base.UI;
 
+public delegate void BonusManagerV2Ev(BonusManagerV2.BonusType bonusType, int count, string text);
 public class BonusManagerV2 : Singleton<BonusManagerV2>
 {
     public static event BonusManagerV2Ev OnBonus;

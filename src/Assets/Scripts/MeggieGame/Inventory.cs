@@ -5,6 +5,7 @@ using System.Linq;
 
 using Engine.TM.UI;
 
+public delegate void InventoryHandler(int itemsCount, string itemId);
 public class Inventory : MonoBehaviour
 {
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
+public delegate void StockerEventHandler(object sender, int id, int current, int max);
 public class Stocker : MonoBehaviour {
     public static StockerEventHandler OnStockerEv;
 

@@ -1,11 +1,11 @@
 using UnityEngine;
 using System.Collections;
-using Timers;
 using System;
 
 /// <summary>
 /// State required by the usable in order to function.
 /// </summary>
+public delegate void UsableStateGenericEvHandler(UsableState sender);
 public class UsableState : MonoBehaviour
 {
 		#region STATIC VARIABLES

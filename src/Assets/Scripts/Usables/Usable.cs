@@ -4,6 +4,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
+[Serializable]
+public class StringStringPair
+{
+    public string key;
+    public string value;
+}
+
 public class Usable : MonoBehaviour
 {
     private static Texture2D _mouseCursor;
@@ -688,7 +695,7 @@ public class Usable : MonoBehaviour
         }
     }
 
-    public void PlayUseAnimation(float delay)
+    public void PlayUseAnimation(float delay = 0f)
     {
         if (animator == null) return;
 

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Engine.Urban.UI;
-using Engine.Urban.Actions;
 
 /**
  * @class 		ActionFade

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Engine.Urban.Actions;
 
 class ActionFadeHud : Action
 {

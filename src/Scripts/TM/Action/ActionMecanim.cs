@@ -1,5 +1,4 @@
 using System;
-using Engine.Urban.Actions;
 using UnityEngine;
 
 /**

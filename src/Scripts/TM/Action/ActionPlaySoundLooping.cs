@@ -1,4 +1,3 @@
-using Engine.Urban.Actions;
 using UnityEngine;
 
 class ActionPlaySoundLooping : Action

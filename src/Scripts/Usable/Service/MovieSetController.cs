@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Timers;
 using System;
 
 public class MovieSetController : MonoBehaviour {
@@ -181,7 +180,7 @@ public class MovieSetController : MonoBehaviour {
 		/// Dismisses the actors who didn't achieve to help us out. If ignore is set then it won't dismiss that actor.
 		/// </summary>
 		/// <param name="ignore">Actor.</param>
-		public void DismissActors(Action ignore, bool failed)
+		public void DismissActors(Action ignore = null, bool failed = false)
 		{
 				float i = 0;
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using UnityEngine;
 
+public delegate void TMTimelineGenericEventHandler();
 public class TMTimeline
 {
     public event TMTimelineGenericEventHandler OnTimelineEndEvent;

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 
+public delegate void AchievementEventHandler(string achiId, AchievementData data);
 public class AchievementManager : Singleton<AchievementManager>
 {
 	public AchievementManager()

@@ -2,6 +2,7 @@ using PlayerProfileNS;
 using UnityEngine;
 using UnityEngine.UI;
 
+public delegate void AchievementMenuEvent();
 public class AchievementMenu : BaseMenu
 {
     public Button _backButton;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
+public delegate void TrophyMenuEvent();
 public class TrophyMenu : BaseMenu
 {
     public Button backButton;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Engine;
 using Engine.Base;
 using Engine.Base.UI;
-using Engine.Prefabs;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;

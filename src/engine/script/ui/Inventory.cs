@@ -1,8 +1,6 @@
-using DG.Tweening;
 using Engine;
 using Engine.Base;
 using Engine.Base.UI;
-using Engine.Prefabs;
 using Engine.TM.UI;
 using System.Linq;
 using UnityEngine;
@@ -11,6 +9,7 @@ using UnityEngine.UI;
 
 namespace Engine.TM.UI
 {
+    public delegate void UIEventHandler(object sender);
     public class InventorySlot : MonoBehaviour
     {
         public InventorySlot friend;

@@ -5,6 +5,7 @@ using System.Linq;
 
 using UnityEngine;
 
+public delegate void CompoundEvHandler(string item);
 public class Compound : MonoBehaviour
 {
     public static CompoundEvHandler OnFinish;

@@ -4,6 +4,7 @@ using System.Linq;
 using Engine.TM.UI;
 using UnityEngine;
 
+public delegate void ActionChainEvHandler(Usable usable, ActionData aData);
 [RequireComponent(typeof(Character))]
 public class Controllable : MonoBehaviour
 {

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 // DON'T TOUCH THESE VARIABLES. THEY'RE FOR THE BASIC FUNCTIONALITY TO OPENING THE MENU
+public delegate void UpgradableEv();
 [RequireComponent(typeof(BoxCollider2D))]
 public class Upgradable : MonoBehaviour
 {

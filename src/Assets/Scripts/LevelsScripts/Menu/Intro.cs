@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
+public delegate void IntroEvent();
 internal class Intro : BaseMenu
 {
     public static bool WasIntroWatched;

@@ -1,4 +1,3 @@
-using Engine.Urban.Actions;
 
 class ActionStopLoopingSound : Action
 {

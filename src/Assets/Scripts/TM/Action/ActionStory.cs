@@ -1,4 +1,3 @@
-using Engine.Urban.UI;
 using UnityEngine;
 using System.Collections.Generic;
 using Engine.TM.UI;

@@ -115,7 +115,7 @@ public class ImageBubble : MonoBehaviour
 			else
 			{
 				this.images[j].gameObject.SetActive(true);
-				Singleton<IconManager>.Instance.LoadSprite(this.images[j], img[j], new Action[0]);
+				Singleton<IconManager>.Instance.LoadSprite(this.images[j], img[j], new System.Action[0]);
 			}
 		}
 	}
@@ -148,7 +148,7 @@ public class ImageBubble : MonoBehaviour
 			else
 			{
 				this.images[i].gameObject.SetActive(true);
-				Singleton<IconManager>.Instance.LoadSprite(this.images[i], img, new Action[0]);
+				Singleton<IconManager>.Instance.LoadSprite(this.images[i], img, new System.Action[0]);
 			}
 		}
 	}
@@ -181,7 +181,7 @@ public class ImageBubble : MonoBehaviour
 			else
 			{
 				this.images[i].gameObject.SetActive(true);
-				Singleton<IconManager>.Instance.LoadSprite(this.images[i], "exclamation", new Action[0]);
+				Singleton<IconManager>.Instance.LoadSprite(this.images[i], "exclamation", new System.Action[0]);
 			}
 		}
 		this._fillCoroutine = this.StartCoroutine(this.Fill(time));

@@ -3,9 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Engine.TM.UI;
-using HutongGames.PlayMaker.Actions;
 using UnityEngine;
-using UnityEngine.Analytics;
 using UnityEngine.EventSystems;
 #endregion
 

@@ -16,7 +16,7 @@ public class TMPlayerData : PlayerProfileData, IXmlSerializable
     public bool wasLastLevelAnimated = true;
     public string lastLevel = string.Empty;
 
-    public List<Location> Locations = new List<Location>();
+    public List<PlayerProfileNS.Location> Locations = new List<PlayerProfileNS.Location>();
 
     public class TMPlayerDataFactory : PlayerProfile.IPlayerProfileDataFactory
     {
@@ -66,14 +66,14 @@ public class TMPlayerData : PlayerProfileData, IXmlSerializable
         base.InitCheats();
     }
 
-    public Location this[int index]
+    public PlayerProfileNS.Location this[int index]
     {
         get
         {
-            Location l = Locations.Where(r => r.number == index).FirstOrDefault();
+            PlayerProfileNS.Location l = Locations.Where(r => r.number == index).FirstOrDefault();
             if (l == null)
             {
-                 l = new Location { number = index };
+                 l = new PlayerProfileNS.Location { number = index };
                  Locations.Add(l);
 
             }
@@ -152,8 +152,8 @@ public class TMPlayerData : PlayerProfileData, IXmlSerializable
             {
                 while (reader.IsStartElement("Location"))
                 {
-                    XmlSerializer s = new XmlSerializer(typeof(Location));
-                    Locations.Add((Location)(s.Deserialize(reader)));
+                    XmlSerializer s = new XmlSerializer(typeof(PlayerProfileNS.Location));
+                    Locations.Add((PlayerProfileNS.Location)(s.Deserialize(reader)));
                 }
 
                 reader.Read();
@@ -214,9 +214,9 @@ public class TMPlayerData : PlayerProfileData, IXmlSerializable
 
         //Locations
         writer.WriteStartElement("Locations");
-        foreach (Location location in Locations)
+        foreach (PlayerProfileNS.Location location in Locations)
         {
-            XmlSerializer s = new XmlSerializer(typeof(Location));
+            XmlSerializer s = new XmlSerializer(typeof(PlayerProfileNS.Location));
             s.Serialize(writer, location);
         }
         writer.WriteEndElement();

@@ -16,8 +16,8 @@ public class BaseSceneManager : Singleton<BaseSceneManager> {
 
     public static event Action<string> OnLevelLoaded;
     public static event Action<string> OnLevelUnloaded;
-    public static event Action OnHUDLoaded;
-    public static event Action OnHUDUnloaded;
+    public static event System.Action OnHUDLoaded;
+    public static event System.Action OnHUDUnloaded;
 
     protected virtual void Start() {
     }
@@ -51,7 +51,7 @@ public class BaseSceneManager : Singleton<BaseSceneManager> {
         }
     }
 
-    public void LoadLevel(string name, Action action, bool additive = true) {
+    public void LoadLevel(string name, System.Action action, bool additive = true) {
         LoadLevel(name, additive);
         DoWhenSceneLoaded(name, action, true);
     }
@@ -79,7 +79,7 @@ public class BaseSceneManager : Singleton<BaseSceneManager> {
         }
     }
 
-	public virtual void LoadHUD(Action action) {
+	public virtual void LoadHUD(System.Action action) {
 		_isHUDLoaded = false;
 
 		DoWhenHUDLoaded(action);
@@ -153,9 +153,9 @@ public class BaseSceneManager : Singleton<BaseSceneManager> {
     }
 
     // Chamadas para quando tudo carregar
-    private List<Action> _onAllLoaded = new List<Action>();
+    private List<System.Action> _onAllLoaded = new List<System.Action>();
 
-    public void DoWhenAllLoaded(Action action) {
+    public void DoWhenAllLoaded(System.Action action) {
         if (IsDoneLoading()) {
             try {
                 action();
@@ -164,7 +164,7 @@ public class BaseSceneManager : Singleton<BaseSceneManager> {
             }
         } else {
             if (_onAllLoaded == null)
-                _onAllLoaded = new List<Action>();
+                _onAllLoaded = new List<System.Action>();
             _onAllLoaded.Add(action);
         }
     }
@@ -182,9 +182,9 @@ public class BaseSceneManager : Singleton<BaseSceneManager> {
     }
     
     // Chamadas para quando uma fase caregar
-    private Dictionary<string, List<Action>> _onSceneLoaded = new Dictionary<string, List<Action>>();
+    private Dictionary<string, List<System.Action>> _onSceneLoaded = new Dictionary<string, List<System.Action>>();
 
-    public void DoWhenSceneLoaded(string name, Action action, bool loadScene= true) {
+    public void DoWhenSceneLoaded(string name, System.Action action, bool loadScene= true) {
         if (_loadedScenes.Contains(name)) {
             try {
                 action();
@@ -195,14 +195,14 @@ public class BaseSceneManager : Singleton<BaseSceneManager> {
             if(loadScene)
                 LoadLevel(name);
             if (!_onSceneLoaded.ContainsKey(name)) {
-                _onSceneLoaded.Add(name, new List<Action>());
+                _onSceneLoaded.Add(name, new List<System.Action>());
             }
             _onSceneLoaded[name].Add(action);
         }
     }
 
     private void ResolveOnSceneLoad(string name) {
-        List<Action> list = new List<Action>();
+        List<System.Action> list = new List<System.Action>();
         _onSceneLoaded.TryGetValue(name, out list);
         if (list == null)
             return;
@@ -221,9 +221,9 @@ public class BaseSceneManager : Singleton<BaseSceneManager> {
     }
     
     // Chamadas para quando uma hud carregar
-    private List<Action> _onHUDLoaded = new List<Action>();
+    private List<System.Action> _onHUDLoaded = new List<System.Action>();
 
-    public void DoWhenHUDLoaded(Action action) {
+    public void DoWhenHUDLoaded(System.Action action) {
         if (_isHUDLoaded) {
             try {
                 action();
@@ -232,7 +232,7 @@ public class BaseSceneManager : Singleton<BaseSceneManager> {
             }
         } else {
             if (_onHUDLoaded == null)
-                _onHUDLoaded = new List<Action>();
+                _onHUDLoaded = new List<System.Action>();
             _onHUDLoaded.Add(action);
         }
     }

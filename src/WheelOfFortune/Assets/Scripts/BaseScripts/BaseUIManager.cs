@@ -17,9 +17,9 @@ public class BaseUIManager : BaseManager<BaseUIManager> {
     protected List<GameObject> _menus = new List<GameObject>();
     private bool _isFullscreen = true;
 
-    protected List<Action> _onOverlayShowActions = new List<Action>();
+    protected List<System.Action> _onOverlayShowActions = new List<System.Action>();
 
-    public void OnOverlayShow(Action action) {
+    public void OnOverlayShow(System.Action action) {
         _onOverlayShowActions.Add(action);
     }
 

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Linq;
 using UnityEngine;
 
+public delegate void WalkingHandler(float distance, string characterName);
 public class Character : MonoBehaviour
 {
 	public bool IsMoving
@@ -755,7 +756,7 @@ public class Character : MonoBehaviour
 		if (Vector3.Distance(transform.position, targetNode.transform.position) > 0.0f)
 		{
 			if (targetNode is NodeQueue)     //cover quick node change while moving to queue node 
-				(targetNode as NodeQueue).Incoming(this, null);
+				(targetNode as NodeQueue).Incoming(this);
 
 			Movement[] movements = GetComponents<Movement>();
 			foreach (var movement in movements)

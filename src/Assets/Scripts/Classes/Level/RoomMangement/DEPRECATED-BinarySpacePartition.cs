@@ -1,11 +1,12 @@
 using System.Linq;
-using SimpleJSON;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace Engine.TM
 {
+    public enum PathRoomType { Default, Story, Player }
+
     [RequireComponent(typeof (SpriteRenderer))]
     public class PathRoom : MonoBehaviour
     {

@@ -23,7 +23,7 @@ public class Movement : MonoBehaviour
     Queue<Vector2> _path = new Queue<Vector2>();
     private PathSeeker _seeker;
     private List<Vector2> _pathList = new List<Vector2>();
-    private Action _OnReach;
+    private System.Action _OnReach;
 
     private Thread _thread;
     private Vector2 _tPosition;
@@ -45,7 +45,7 @@ public class Movement : MonoBehaviour
 
     private const bool snapToGrid = true;
 
-    public void SetTarget(GameObject target, float speed, Action OnFinish = null)
+    public void SetTarget(GameObject target, float speed, System.Action OnFinish = null)
     {
         _OnReach = OnFinish;
         moveSpeed = 5* speed;
@@ -103,7 +103,7 @@ public class Movement : MonoBehaviour
         _coroutine = StartCoroutine(MoveToPoint(_path.Dequeue(), MoveAlongThePath));
     }
 
-    IEnumerator MoveToPoint(Vector3 target, Action OnFinish)
+    IEnumerator MoveToPoint(Vector3 target, System.Action OnFinish)
     {
         Vector2 origin = transform.position;
         var vector = (Vector2) target - origin;

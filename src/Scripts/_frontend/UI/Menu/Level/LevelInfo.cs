@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DG.Tweening;
 using Engine.Base;
 using UnityEngine;
 using UnityEngine.UI;

@@ -5,9 +5,9 @@ using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
 
+public delegate void ActionEvHandler(object sender, Hashtable hash);
 public class Action : MonoBehaviour
 {
-    public delegate void ActionEvHandler(object sender, Hashtable hash);
     public static event ActionEvHandler OnActionInitEv;
     public static event ActionEvHandler OnActionFireEv;
     public static event ActionEvHandler OnActionCompleteEv;

@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using HutongGames.PlayMaker;
 
 /// <summary>
 /// This hint system manages the hint arrow and 'slot swap' hints

@@ -3,6 +3,7 @@ using System.Linq;
 using TM.Tavern;
 using UnityEngine;
 
+public delegate void BrawlEvHandler(object sender);
 public class StateTableBrawl : UsableState
 {
 
