@@ -1,5 +1,5 @@
 // Stand-in for the game's Excel reader plug-in (global ExcelReader): hands on to the ExcelDataReader package.
-// One DataTable per worksheet, named after it; the first row gives the column names; every cell is a string.
+// One DataTable per worksheet, named after it; the first row gives the column names; every cell is a string (an empty one DBNull).
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -13,7 +13,7 @@ public static class ExcelReader
     // Old .xls workbooks need the legacy code pages; .xlsx does not.
     static ExcelReader() { Encoding.RegisterProvider(CodePagesEncodingProvider.Instance); }
 
-    /// <summary>Reads a workbook (.xlsx or .xls). Rows whose cells are all empty are left out.</summary>
+    /// <summary>Reads a workbook (.xlsx or .xls).</summary>
     public static DataSet GetDataSetFromByteArray(byte[] data, string name)
     {
         var dataSet = new DataSet(string.IsNullOrEmpty(name) ? "NewDataSet" : name);
@@ -41,14 +41,12 @@ public static class ExcelReader
                         continue;
                     }
                     var values = new object[table.Columns.Count];
-                    bool any = false;
                     for (int i = 0; i < values.Length; i++)
                     {
                         string cell = i < reader.FieldCount ? Cell(reader.GetValue(i)) : string.Empty;
-                        values[i] = cell;
-                        any |= cell.Length > 0;
+                        values[i] = cell.Length > 0 ? (object)cell : DBNull.Value;
                     }
-                    if (any) table.Rows.Add(values);
+                    table.Rows.Add(values);
                 }
                 dataSet.Tables.Add(table);
             } while (reader.NextResult());

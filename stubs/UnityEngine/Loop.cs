@@ -412,6 +412,27 @@ namespace StandIn
             }
         }
 
+        /// <summary>As Unity's serializer does for a new component: null serialized strings, arrays, lists and
+        /// serializable classes of the game's own fields become empty ones.</summary>
+        internal static void SerializedDefaults(object o, int depth = 0)
+        {
+            for (Type t = o.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsNotSerialized || f.IsInitOnly || !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
+                    Type ft = f.FieldType;
+                    if (f.GetValue(o) != null || !Serialized(ft) || typeof(Object).IsAssignableFrom(ft)) continue;
+                    if (ft == typeof(string)) f.SetValue(o, string.Empty);
+                    else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (!ft.IsValueType && depth < 7 && ft.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        object v = Activator.CreateInstance(ft);
+                        if (!(v is IList)) SerializedDefaults(v, depth + 1);
+                        f.SetValue(o, v);
+                    }
+                }
+        }
+
         private static bool Serialized(Type t)
         {
             if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;

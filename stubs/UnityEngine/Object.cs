@@ -196,6 +196,7 @@ namespace UnityEngine
                     if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             if (Loop.NeedsRectTransform(type) && !(_transform is RectTransform)) ReplaceTransform(new RectTransform());
             var c = (Component)Activator.CreateInstance(type, true);
+            Cloner.SerializedDefaults(c);
             c.name = name;
             Attach(c);
             Loop.ComponentAdded(c);
