@@ -1,0 +1,48 @@
+// Test helpers: a clean world for each test, and the scenes' objects built as the scenes hold them.
+using System;
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public abstract class WorldTest : IDisposable
+{
+    protected WorldTest()
+    {
+        Loop.Reset();
+    }
+
+    public void Dispose()
+    {
+        Loop.Reset();
+    }
+
+    /// <summary>Loads a scene whose objects <paramref name="build"/> makes, and steps the frame that loads it.</summary>
+    protected static void LoadScene(string name, System.Action build, LoadSceneMode mode = LoadSceneMode.Additive)
+    {
+        OnSceneLoaded(name, build);
+        SceneManager.LoadScene(name, mode);
+        Loop.Step();
+    }
+
+    /// <summary>Builds a scene's objects whenever the game loads it.</summary>
+    protected static void OnSceneLoaded(string name, System.Action build)
+    {
+        SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == name) build(); };
+    }
+
+    /// <summary>The Init scene: the TMInitManager object, whose Awake boots the game.</summary>
+    protected static TMInitManager Boot()
+    {
+        LoadScene("Init", () => new GameObject("TMInitManager").AddComponent<TMInitManager>(), LoadSceneMode.Single);
+        return UnityEngine.Object.FindObjectOfType<TMInitManager>();
+    }
+
+    protected static void AssertNoErrors()
+    {
+        Assert.Empty(Loop.Errors);
+    }
+}
