@@ -20,6 +20,7 @@ internal static class Program
                     preloader.dog = new GameObject("Dog").AddComponent<Animator>();
                     break;
                 case "Init":
+                    new GameObject("LangManager").AddComponent<LangManager>();
                     new GameObject("TMInitManager").AddComponent<TMInitManager>();
                     break;
             }

@@ -8,7 +8,7 @@ public class BootTests : WorldTest
     [Fact]
     public void PreloaderLoadsInitWhoseManagerBootsTheGameAndStartsTheMenuMusic()
     {
-        OnSceneLoaded("Init", () => new GameObject("TMInitManager").AddComponent<TMInitManager>());
+        OnSceneLoaded("Init", InitScene);
         LoadScene("Preloader", () =>
         {
             var preloader = new GameObject("Preloader").AddComponent<AndroidScenePreloader>();
@@ -20,7 +20,7 @@ public class BootTests : WorldTest
         Assert.NotNull(init);
         Assert.IsType<TMPlayerData.TMPlayerDataFactory>(PlayerProfile.PlayerProfileDataFactory);
         Assert.Equal("01_louisiana_studio", init.sceneSheet["1_1"]["#scene"]);
-        Assert.Equal("Serve two customers", LangManager.Instance["sideObjective_description_1_1"]);
+        Assert.Equal("Serve a customer", LangManager.Instance["sideObjective_description_1_1"]);
         Assert.Contains("achi_watch_credits", AchievementManager.Instance.achievements.Keys);
 
         Assert.DoesNotContain(Object.FindObjectsOfType<AudioSource>(), s => s.isPlaying);

@@ -34,11 +34,17 @@ public abstract class WorldTest : IDisposable
         SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == name) build(); };
     }
 
-    /// <summary>The Init scene: the TMInitManager object, whose Awake boots the game.</summary>
+    /// <summary>The Init scene: the language manager and the TMInitManager object, whose Awake boots the game.</summary>
     protected static TMInitManager Boot()
     {
-        LoadScene("Init", () => new GameObject("TMInitManager").AddComponent<TMInitManager>(), LoadSceneMode.Single);
+        LoadScene("Init", InitScene, LoadSceneMode.Single);
         return UnityEngine.Object.FindObjectOfType<TMInitManager>();
+    }
+
+    protected static void InitScene()
+    {
+        new GameObject("LangManager").AddComponent<LangManager>();
+        new GameObject("TMInitManager").AddComponent<TMInitManager>();
     }
 
     protected static void AssertNoErrors()

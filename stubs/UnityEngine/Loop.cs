@@ -26,6 +26,7 @@ namespace StandIn
         internal static readonly Dictionary<string, Object> Assets = new Dictionary<string, Object>();
 
         internal static bool BuildingAsset;
+        internal static bool LoadingScene;
         internal static string CurrentScene = "Untitled";
         internal static int FrameCount;
 
@@ -185,7 +186,10 @@ namespace StandIn
                 mb._awoken = true;
                 Messages.Invoke(mb, "Awake");
             }
-            if (!Object.IsNull(mb) && mb._enabled && mb.gameObject.activeInHierarchy) Messages.Invoke(mb, "OnEnable");
+            if (Object.IsNull(mb) || !mb._enabled || !mb.gameObject.activeInHierarchy) return;
+            Messages.Invoke(mb, "OnEnable");
+            // A UI object is laid out when it appears, which tells it its rect's dimensions
+            if (!Object.IsNull(mb) && mb.transform is RectTransform) Messages.Invoke(mb, "OnRectTransformDimensionsChange");
         }
 
         /// <summary>Runs <paramref name="build"/> with Awake and OnEnable held until it ends, as Unity does for a loaded scene.</summary>
@@ -412,8 +416,9 @@ namespace StandIn
             }
         }
 
-        /// <summary>As Unity's serializer does for a new component: null serialized strings, arrays, lists and
-        /// serializable classes of the game's own fields become empty ones.</summary>
+        /// <summary>As Unity's serializer leaves a component of a scene or prefab (built by the host as the inspector would):
+        /// null serialized strings, arrays, lists and serializable classes of the game's own fields become empty ones.
+        /// A component the game adds at run time keeps its C# defaults.</summary>
         internal static void SerializedDefaults(object o, int depth = 0)
         {
             for (Type t = o.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)

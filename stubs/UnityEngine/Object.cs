@@ -110,7 +110,10 @@ namespace UnityEngine
                 foreach (Component c in go._components)
                     if (!IsNull(c) && type.IsInstanceOfType(c)) found.Add(c);
             }
-            return found.ToArray();
+            // As Unity's, the array is of the type asked for, so `FindObjectsOfType(typeof(T)) as T[]` works
+            Object[] result = typeof(Object).IsAssignableFrom(type) ? (Object[])Array.CreateInstance(type, found.Count) : new Object[found.Count];
+            found.CopyTo(result);
+            return result;
         }
     }
 
@@ -196,7 +199,7 @@ namespace UnityEngine
                     if (rt != null && GetComponent(rt) == null) AddComponent(rt);
             if (Loop.NeedsRectTransform(type) && !(_transform is RectTransform)) ReplaceTransform(new RectTransform());
             var c = (Component)Activator.CreateInstance(type, true);
-            Cloner.SerializedDefaults(c);
+            if (Loop.BuildingAsset || Loop.LoadingScene) Cloner.SerializedDefaults(c);
             c.name = name;
             Attach(c);
             Loop.ComponentAdded(c);
@@ -326,8 +329,11 @@ namespace UnityEngine
             if (_destroyed) return;
             if (activeInHierarchy) Loop.ActiveChanged(this, false);
             foreach (Transform child in _transform._children.ToArray()) child.gameObject.DestroyNow();
-            foreach (Component c in _components.ToArray())
-                if (!IsNull(c)) c.DestroyComponent(false);
+            // As Unity: every component's OnDestroy runs while its siblings still exist, then all go
+            Component[] components = _components.ToArray();
+            foreach (Component c in components)
+                if (!IsNull(c)) Loop.ComponentDestroyed(c);
+            foreach (Component c in components) c._destroyed = true;
             _transform._parent?._children.Remove(_transform);
             _transform._destroyed = true;
             _destroyed = true;

@@ -70,8 +70,9 @@ namespace UnityEngine.SceneManagement
                 Loaded.Add(name);
                 string was = Loop.CurrentScene;
                 Loop.CurrentScene = name;
+                Loop.LoadingScene = true;
                 try { Loop.Deferred(() => sceneLoaded?.Invoke(new Scene { name = name }, mode)); }
-                finally { Loop.CurrentScene = mode == LoadSceneMode.Single || Loaded.Count == 1 ? name : was; }
+                finally { Loop.LoadingScene = false; Loop.CurrentScene = mode == LoadSceneMode.Single || Loaded.Count == 1 ? name : was; }
                 if (mode == LoadSceneMode.Single) Time.LevelLoaded();
                 op.isDone = true;
             }
