@@ -89,8 +89,9 @@ class AnimateAndSoundOnClick : MonoBehaviour
 
     void RestorePreviousData()
     {
-        if (!_hadAction && GetComponent<Action>() == _currentAction) Destroy(_currentAction);
+        if (!_hadAction && _character.GetComponent<Action>() == _currentAction) Destroy(_currentAction);
         else _currentAction.aData.emot = _emot;       
+        _hadAction = false;
 
         _character.leader = _leader;
 

@@ -33,10 +33,7 @@ public class Rotator : MonoBehaviour
 			// Find the difference in the angles between each frame.
 			float angleDelta = prevTouchAngle - touchAngle;
 			
-			camera.gameObject.transform.localRotation = new Quaternion( camera.gameObject.transform.localRotation.x,
-			                                                           camera.gameObject.transform.localRotation.y,
-			                                                           camera.gameObject.transform.localRotation.z + angleDelta * rotationSpeed,
-			                                                           camera.gameObject.transform.localRotation.w);
+			camera.gameObject.transform.localRotation = camera.gameObject.transform.localRotation * Quaternion.Euler(0f, 0f, angleDelta * rotationSpeed);
 		}
 		
 	}

@@ -34,7 +34,7 @@ public static class Utils
 		tex.wrapMode = TextureWrapMode.Clamp;
 		int width = tex.width;
 		int height = tex.height;
-		Sprite newSprite = Sprite.Create(tex, new Rect(0f, 0f, width, height), new Vector2(width / 2f, height / 2f));
+		Sprite newSprite = Sprite.Create(tex, new Rect(0f, 0f, width, height), new Vector2(0.5f, 0.5f));
 		newSprite.name = fileName;
 
 		if (targetImg != null)
@@ -495,7 +495,7 @@ public static class Utils
 
 			string sheetName = worksheet.ToString();
 			string worksheetText = worksheet.ToString();
-			sheetName = worksheetText.Split(new string[] { "Worksheet d1p1:Name=\"" }, StringSplitOptions.None)[1].Split('"')[0].Trim();
+			sheetName = worksheetText.Split(new string[] { ":Name=\"" }, StringSplitOptions.None)[1].Split('"')[0].Trim();
 			data.sheetName.Add(sheetName);
 		}
 		data.sheetContent = sheets;
@@ -681,7 +681,7 @@ public static class Utils
 			}
 			if (i > 1)
 			{
-				multiplier = 1f / (float)Math.Pow(10d, -1f * (2f * i - 2f));
+				multiplier = (float)Math.Pow(10d, -1f * (2f * i - 2f));
 			}
 			total += float.Parse(parts[i]) * multiplier;
 		}

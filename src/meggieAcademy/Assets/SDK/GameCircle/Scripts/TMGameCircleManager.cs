@@ -24,6 +24,7 @@ public class TMGameCircleManager : BaseManager<TMGameCircleManager>
 
 	void Start ()
 	{
+		Init();
 		}
 
     public override void Init()
