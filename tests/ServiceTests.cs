@@ -78,8 +78,10 @@ public class ServiceTests : ServiceWorld
         Assert.True(Loop.Errors.Count() == 0, Log());
     }
 
-    private static TMRateDialogs RateMenu(out MeggieLevelMenu menu)
+    [Fact]
+    public void RatePromptAsksNoOffersMailYesOpensTheRateBoxThenItIsNotAskedAgain()
     {
+        Boot();
         LoadScene("LevelMenu", () =>
         {
             var rate = new GameObject("RateDialogs").AddComponent<TMRateDialogs>();
@@ -87,38 +89,22 @@ public class ServiceTests : ServiceWorld
             rate.rateScreen.rateUrl = "market://details?id=com.studio.maggie";
             new GameObject("LevelMenu").AddComponent<MeggieLevelMenu>().rateDialogs = rate;
         });
-        menu = Object.FindObjectOfType<MeggieLevelMenu>();
-        return menu.rateDialogs;
-    }
-
-    [Fact]
-    public void RatePromptAsksYesOpensTheRateBoxNoOffersMail()
-    {
-        Boot();
-        RateMenu(out MeggieLevelMenu menu);
+        MeggieLevelMenu menu = Object.FindObjectOfType<MeggieLevelMenu>();
         menu.ShowRateScreen();
         Alert like = Alert.LastShown;
         Assert.Equal("Do you like the game?|Yes|No", like.Message + "|" + like.PositiveText + "|" + like.NegativeText);
-        like.PressPositive();
-        Assert.Equal("Rate", Alert.LastShown.PositiveText);
-        Alert.LastShown.PressPositive();
-        Assert.Equal(new[] { "market://details?id=com.studio.maggie" }, Loop.OpenedUrls);
-
-        Alert rated = Alert.LastShown;
-        menu.ShowRateScreen();
-        Assert.Same(rated, Alert.LastShown);
-        AssertNoErrors();
-    }
-
-    [Fact]
-    public void DislikingTheGameOffersAMailToSupport()
-    {
-        Boot();
-        RateMenu(out MeggieLevelMenu menu).ShowWelcomeRatingScreen();
-        Alert.LastShown.PressNegative();
+        like.PressNegative();
         Assert.Equal("Tell us what to improve|Send mail|Close", Alert.LastShown.Message + "|" + Alert.LastShown.PositiveText + "|" + Alert.LastShown.NegativeText);
         Alert.LastShown.PressPositive();
-        Assert.Equal(new[] { "mailto:mobilesupport@studio.example" }, Loop.OpenedUrls);
+
+        menu.ShowRateScreen();
+        Alert.LastShown.PressPositive();
+        Assert.Equal("Rate", Alert.LastShown.PositiveText);
+        Alert rate = Alert.LastShown;
+        rate.PressPositive();
+        Assert.Equal(new[] { "mailto:mobilesupport@studio.example", "market://details?id=com.studio.maggie" }, Loop.OpenedUrls);
+        menu.ShowRateScreen();
+        Assert.Same(rate, Alert.LastShown);
         AssertNoErrors();
     }
 
