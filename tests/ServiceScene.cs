@@ -8,7 +8,6 @@ public abstract class ServiceWorld : WorldTest, System.IDisposable
 {
     public new void Dispose()
     {
-        Social.Reported.Clear();
         TMInitManager.ActivatePlayMode();
         if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
         base.Dispose();

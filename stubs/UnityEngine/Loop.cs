@@ -56,7 +56,7 @@ namespace StandIn
             _deferred = null; BuildingAsset = false; CurrentScene = "Untitled"; FrameCount = 0;
             Time.Reset(); Input.Reset(); SceneManager.Reset(); Screen.Reset();
             UnityEngine.Random.InitState(0);
-            Log.Clear(); OpenedUrls.Clear(); QuitRequested = false;
+            Log.Clear(); OpenedUrls.Clear(); QuitRequested = false; Social.Reported.Clear(); Handheld.Played.Clear();
             if (!keepPrefs) PlayerPrefs.DeleteAll();
             PlayerPrefs.Reload();
             ResetHooks?.Invoke();
