@@ -7,6 +7,7 @@ internal class IntroEvents : MonoBehaviour
 
     void Start()
     {
+        introText = GetComponentInChildren<Text>();
     }
 
     public void ChangeText(string whatText)

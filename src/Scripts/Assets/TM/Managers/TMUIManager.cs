@@ -162,7 +162,8 @@ public class TMUIManager : BaseUIManager
                 break;
             default:
                 exitState = true;
-                BaseSceneManager.Instance.DoWhenAllLoaded(OnApplicationQuit);
+                string state = fsm.ActiveStateName;
+                BaseSceneManager.Instance.DoWhenAllLoaded(() => { exitState = false; if (fsm.ActiveStateName != state) OnApplicationQuit(); });
                 break;
         }
     }

@@ -59,10 +59,10 @@ public abstract class BaseMenu : Singleton<BaseMenu> {
     }
 
     public virtual void Hide(float time = 0f) {
-        _changingState = true;
         if (canvasGroup == null) {
             return;
         }
+        _changingState = true;
         OnHideStart();
         Utils.DelayedCall(BaseUIManager.Instance, _animDelay, () => {
             if (this == null) {
