@@ -125,6 +125,7 @@ namespace UnityEngine
         [NonSerialized] internal Transform _transform;
         [NonSerialized] internal bool _activeSelf = true;
         [NonSerialized] internal bool _asset;
+        [NonSerialized] internal bool _destroying;
         [NonSerialized] internal string _scene;
         public int layer;
         public string tag = "Untagged";
@@ -162,7 +163,7 @@ namespace UnityEngine
         {
             get
             {
-                if (_destroyed || _asset || !_activeSelf) return false;
+                if (_destroyed || _destroying || _asset || !_activeSelf) return false;
                 Transform p = _transform.parent;
                 return p == null || p.gameObject.activeInHierarchy;
             }
@@ -326,8 +327,10 @@ namespace UnityEngine
 
         internal override void DestroyNow()
         {
-            if (_destroyed) return;
+            if (_destroyed || _destroying) return;
             if (activeInHierarchy) Loop.ActiveChanged(this, false);
+            // Disabled once: from here on the object and its children count as inactive
+            _destroying = true;
             foreach (Transform child in _transform._children.ToArray()) child.gameObject.DestroyNow();
             // As Unity: every component's OnDestroy runs while its siblings still exist, then all go
             Component[] components = _components.ToArray();

@@ -243,7 +243,13 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static bool isPlaying { get { return true; } }
         public static void OpenURL(string url) { Loop.OpenedUrls.Add(url); Loop.Write("Log", "OpenURL " + url); }
-        public static void Quit() { Loop.QuitRequested = true; Loop.Write("Log", "Application.Quit"); }
+        /// <summary>Asks to quit (as closing the window does): every behaviour gets OnApplicationQuit, where CancelQuit may refuse.</summary>
+        public static void Quit()
+        {
+            Loop.QuitRequested = true;
+            Loop.Write("Log", "Application.Quit");
+            foreach (MonoBehaviour mb in Object.FindObjectsOfType<MonoBehaviour>()) Messages.Invoke(mb, "OnApplicationQuit");
+        }
         public static void CancelQuit() { Loop.QuitRequested = false; }
     }
 
