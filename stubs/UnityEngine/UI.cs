@@ -289,7 +289,12 @@ namespace UnityEngine.UI
 
         public bool isFocused { get; private set; }
 
-        public virtual void OnPointerClick(PointerEventData eventData) { isFocused = IsInteractable(); }
+        /// <summary>Activates the field: it takes the focus and redraws its label from its text.</summary>
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            isFocused = IsInteractable();
+            if (isFocused && textComponent != null) textComponent.text = _text;
+        }
 
         public override void OnDeselect(BaseEventData eventData) { isFocused = false; }
     }

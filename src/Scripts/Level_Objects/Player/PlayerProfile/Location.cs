@@ -210,6 +210,7 @@ namespace PlayerProfileNS
                 if (UnlockedSlots.Count != 0)
                     reader.Read();
             }
+            reader.Read();
         }
 
         public void WriteXml(XmlWriter writer)
