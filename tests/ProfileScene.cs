@@ -1,32 +1,18 @@
-// Test helper: the UI manager (FSM starting in "MainMenu") and scene "PersistentUI" with the main, profile, new-profile,
-// confirmation, settings and language menus as the scene holds them: inactive menus, inspector references and button handlers.
+// Test helper: the UI manager (FSM starting in "MainMenu") and scene "PersistentUI" holding the main, profile, new-profile,
+// confirmation, settings and language menus: inactive menus, inspector references, button handlers.
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static class ProfileScene
 {
-    private const string Fsm = @"start MainMenu
-MainMenu OnProfileBtn PlayerProfileMenu
-MainMenu OnSettingsBtn SettingsMenu
-MainMenu OnNoProfile PlayerProfileNew
-MainMenu OnLangBtn LangMenu
-LangMenu OnComplete MainMenu
-PlayerProfileMenu OnComplete MainMenu
-PlayerProfileMenu OnNewName PlayerProfileNew
-PlayerProfileMenu OnDeleteBtn ConfirmationMenu
-PlayerProfileNew OnComplete MainMenu
-PlayerProfileNew OnClose MainMenu
-PlayerProfileNew OnFirstProfile MainMenu
-PlayerProfileNew OnHardSelect ConfirmationMenu
-SettingsMenu OnComplete MainMenu
-SettingsMenu OnHardSelect ConfirmationMenu
-ConfirmationMenu OnBackToPlayerProfileMenu PlayerProfileMenu
-ConfirmationMenu OnBackToPlayerProfileNew PlayerProfileNew
-ConfirmationMenu OnBackToSettingsMenu SettingsMenu";
+    private const string Fsm = "start MainMenu\nMainMenu OnProfileBtn PlayerProfileMenu\nMainMenu OnSettingsBtn SettingsMenu\n* OnLangBtn LangMenu\n" +
+        "* OnComplete MainMenu\n* OnFirstProfile MainMenu\n* OnNoProfile PlayerProfileNew\n* OnNewName PlayerProfileNew\n" +
+        "* OnDeleteBtn ConfirmationMenu\n* OnHardSelect ConfirmationMenu\n* OnBackToPlayerProfileMenu PlayerProfileMenu\n" +
+        "* OnBackToPlayerProfileNew PlayerProfileNew\n* OnBackToSettingsMenu SettingsMenu";
 
     public static TMUIManager Add()
     {
@@ -43,8 +29,8 @@ ConfirmationMenu OnBackToSettingsMenu SettingsMenu";
 
     public static void Set(object target, string field, object value)
     {
-        target.GetType().BaseType.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(target, value);
-        target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(target, value);
+        for (System.Type t = target.GetType(); t != null; t = t.BaseType)
+            t.GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)?.SetValue(target, value);
     }
 
     public static T Ui<T>(string name, Transform parent, string text = null) where T : Component
@@ -57,10 +43,10 @@ ConfirmationMenu OnBackToSettingsMenu SettingsMenu";
         return c;
     }
 
-    private static Button Btn(string name, Transform parent, UnityAction onClick)
+    private static Button Btn(string name, Component parent, UnityEngine.Events.UnityAction onClick)
     {
-        Button b = Ui<Button>(name, parent);
-        if (onClick != null) b.onClick.AddListener(onClick);
+        Button b = Ui<Button>(name, parent.transform);
+        b.onClick.AddListener(onClick);
         return b;
     }
 
@@ -74,17 +60,18 @@ ConfirmationMenu OnBackToSettingsMenu SettingsMenu";
         return menu;
     }
 
-    private static WLToggle Toggle(string name, Transform parent)
+    private static WLToggle Toggle(string name, Component parent)
     {
-        WLToggle t = Ui<WLToggle>(name, parent);
+        WLToggle t = Ui<WLToggle>(name, parent.transform);
         Set(t, "_targetImage", Ui<Image>("Check", t.transform));
         return t;
     }
 
-    private static WLToggleGroup Difficulty(Transform parent)
+    private static WLToggleGroup Difficulty(BaseMenu menu)
     {
-        WLToggleGroup group = Ui<WLToggleGroup>("Difficulty", parent);
-        Set(group, "_toggles", new System.Collections.Generic.List<WLToggle> { Toggle("Easy", group.transform), Toggle("Normal", group.transform), Toggle("Expert", group.transform) });
+        WLToggleGroup group = Ui<WLToggleGroup>("Difficulty", menu.transform);
+        Set(group, "_toggles", new List<WLToggle> { Toggle("Easy", group), Toggle("Normal", group), Toggle("Expert", group) });
+        Set(menu, "_difficultyToggles", group);
         return group;
     }
 
@@ -98,8 +85,8 @@ ConfirmationMenu OnBackToSettingsMenu SettingsMenu";
         var confirm = Menu<ConfirmationMenu>(linker, "ConfirmationMenu", blocker);
         confirm.title = Ui<Text>("Title", confirm.transform);
         confirm.question = Ui<Text>("Question", confirm.transform);
-        confirm.yesBtn = Btn("Yes", confirm.transform, confirm.YesButtonHandler);
-        confirm.noBtn = Btn("No", confirm.transform, confirm.NoButtonHandler);
+        confirm.yesBtn = Btn("Yes", confirm, confirm.YesButtonHandler);
+        confirm.noBtn = Btn("No", confirm, confirm.NoButtonHandler);
 
         var profiles = Menu<PlayerProfileMenu>(linker, "PlayerProfileMenu", blocker);
         for (int i = 0; i < profiles.profilePlates.Length; i++)
@@ -109,51 +96,46 @@ ConfirmationMenu OnBackToSettingsMenu SettingsMenu";
             plate.activeFrame = Ui<Image>("Frame", plate.transform).gameObject;
             plate.gameObject.AddComponent<Button>().onClick.AddListener(plate.OnPlateClick);
         }
-        profiles.backButton = Btn("Back", profiles.transform, profiles.CloseButtonhandler);
-        profiles.newNameButton = Btn("NewName", profiles.transform, () => profiles.NewNameButtonHandler(false));
-        profiles.deleteButton = Btn("Delete", profiles.transform, profiles.DeletaButtonHandler);
-        profiles.selectButton = Btn("Select", profiles.transform, profiles.SelectProfile);
+        profiles.backButton = Btn("Back", profiles, profiles.CloseButtonhandler);
+        profiles.newNameButton = Btn("NewName", profiles, () => profiles.NewNameButtonHandler(false));
+        profiles.deleteButton = Btn("Delete", profiles, profiles.DeletaButtonHandler);
+        profiles.selectButton = Btn("Select", profiles, profiles.SelectProfile);
         profiles.confirmationMenu = confirm;
 
         var newName = Menu<TMPlayerProfileNew>(linker, "PlayerProfileNew", blocker);
-        newName.backButton = Btn("Back", newName.transform, newName.CloseButtonHandler);
-        newName.cancelButton = Btn("Cancel", newName.transform, newName.CloseButtonHandler);
-        newName.confirmButton = Btn("Confirm", newName.transform, newName.ConfirmButtonHandler);
+        newName.backButton = Btn("Back", newName, newName.CloseButtonHandler);
+        newName.cancelButton = Btn("Cancel", newName, newName.CloseButtonHandler);
+        newName.confirmButton = Btn("Confirm", newName, newName.ConfirmButtonHandler);
         newName.inputField = Ui<InputField>("Input", newName.transform);
         newName.textField = newName.inputField.textComponent = Ui<Text>("Text", newName.inputField.transform);
         newName.nameTaken = Ui<Text>("NameTaken", newName.transform, "#gui_nameTaken");
         newName.difficultyDescription = Ui<Text>("Description", newName.transform);
-        Set(newName, "_difficultyToggles", Difficulty(newName.transform));
+        Difficulty(newName);
         newName.playerMenu = profiles;
         profiles.enterNameMenu = newName;
 
         var main = Menu<MainMenu>(linker, "MainMenu", blocker);
         main.welcomeText = Ui<Text>("Welcome", main.transform);
-        main.profileButton = Btn("ProfileBtn", main.transform, main.OnProfileButton);
-        main.settingsButton = Btn("SettingsBtn", main.transform, main.OnSettingsButton);
-        main.exitBtn = Btn("ExitBtn", main.transform, main.OnExitButton);
+        main.profileButton = Btn("ProfileBtn", main, main.OnProfileButton);
+        main.settingsButton = Btn("SettingsBtn", main, main.OnSettingsButton);
+        main.exitBtn = Btn("ExitBtn", main, main.OnExitButton);
         main.playerMenu = profiles;
 
         var settings = Menu<SettingsMenu>(linker, "SettingsMenu", blocker);
-        settings.hintsToggle = Toggle("Hints", settings.transform);
-        settings.fullscreenToggle = Toggle("Fullscreen", settings.transform);
+        settings.hintsToggle = Toggle("Hints", settings);
+        settings.fullscreenToggle = Toggle("Fullscreen", settings);
         settings.musicSlider = Ui<Slider>("Music", settings.transform);
         settings.soundSlider = Ui<Slider>("Sound", settings.transform);
-        settings.crossBtn = Btn("Cross", settings.transform, settings.BackButtonHandler);
-        settings.acceptBtn = Btn("Accept", settings.transform, settings.BackButtonHandler);
+        settings.acceptBtn = Btn("Accept", settings, settings.BackButtonHandler);
         settings.difficultyDescription = Ui<Text>("Description", settings.transform);
-        WLToggleGroup difficulty = Difficulty(settings.transform);
-        Set(settings, "_difficultyToggles", difficulty);
-        Set(settings, "_difficultyContainer", difficulty.gameObject);
-        Set(settings, "_fullHeight", 600f);
-        Set(settings, "_smallHeight", 300f);
+        Set(settings, "_difficultyContainer", Difficulty(settings).gameObject);
+        LanguageSelector selector = Ui<LanguageSelector>("Language", settings.transform);
+        Set(selector, "_bindings", new List<string> { "en-US", "fr-FR" });
+        selector.gameObject.AddComponent<Dropdown>().onValueChanged.AddListener(selector.ChangeLanguage);
+        Set(settings, "_langSelector", selector.gameObject);
 
         var lang = Menu<LangMenu>(linker, "LangMenu", blocker);
-        foreach (string code in new[] { "en-US", "fr-FR", "xx-XX" })
-        {
-            Button b = Btn(code, lang.transform, null);
-            ChangeLangButton changer = b.gameObject.AddComponent<ChangeLangButton>();
-            b.onClick.AddListener(() => changer.ChangeLanguage(code));
-        }
+        ChangeLangButton french = Ui<ChangeLangButton>("fr-FR", lang.transform);
+        french.gameObject.AddComponent<Button>().onClick.AddListener(() => french.ChangeLanguage("fr-FR"));
     }
 }

@@ -166,7 +166,9 @@ public class BaseSheetManager<T> : BaseManager<T>
     }
 
     protected bool CheckSheetExists(string name) {
-        return true;
+        var wwwRequest = new WWW(Application.streamingAssetsPath + "/Sheets/" + subFolder + name + ".xlsx");
+        while (!wwwRequest.isDone) { }
+        return string.IsNullOrEmpty(wwwRequest.error);
     }
 
     public override void Init() {
