@@ -320,7 +320,11 @@ namespace StandIn
         private static void Pointer<T>(GameObject go, Action<T> send)
         {
             foreach (Component c in go.GetComponents<Component>())
-                if (c is T h && (!(c is Behaviour b) || b.isActiveAndEnabled) && !Object.IsNull(c)) send(h);
+                if (c is T h && (!(c is Behaviour b) || b.isActiveAndEnabled) && !Object.IsNull(c))
+                {
+                    // As Unity's event system: a handler's exception is logged, the input goes on
+                    try { send(h); } catch (Exception e) { Debug.LogException(e); }
+                }
         }
 
         private static void Trigger(GameObject go, EventTriggerType type, BaseEventData data)
@@ -328,7 +332,10 @@ namespace StandIn
             foreach (EventTrigger t in go.GetComponents<EventTrigger>())
                 if (t.isActiveAndEnabled)
                     foreach (EventTrigger.Entry e in t.triggers.ToArray())
-                        if (e.eventID == type) e.callback.Invoke(data);
+                        if (e.eventID == type)
+                        {
+                            try { e.callback.Invoke(data); } catch (Exception ex) { Debug.LogException(ex); }
+                        }
         }
     }
 
