@@ -182,6 +182,29 @@ public class SoundManager : BaseSheetManager<SoundManager>
 
     private void InitAmbient()
     {
+        foreach (DataRow row in ambientSheet.dt.Rows)
+        {
+            if (_ambient.ContainsKey(row["#id"].ToString()))
+                continue;
+
+            try
+            {
+                _ambient.Add(row["#id"].ToString(), new AudioData
+                {
+                    path = Convert.ToString(row["#filepath"]),
+                    volume = Convert.ToSingle(row["#volume"]),
+                });
+            }
+            catch (Exception e)
+            {
+                Debug.LogError(e.Message + e.StackTrace);
+            }
+        }
+
+        foreach (var v in _ambient.Values)
+        {
+            StartCoroutine(_LoadAmbient(v.path));
+        }
     }
 
     private void InitMusic()
@@ -723,8 +746,8 @@ public class SoundManager : BaseSheetManager<SoundManager>
             currentAudioPlayer.GetComponent<MusicSource>().isPlaying = false;
 
             _musicSources.Remove(currentAudioPlayer);
-            var musicSources = _musicSources.ToArray();
-            var fadeOut = musicSources[UnityEngine.Random.Range(0, musicSources.Length - 1)];
+            var musicSources = _musicSources.Where(_currentMusicSources.Contains).ToArray();
+            var fadeOut = musicSources[UnityEngine.Random.Range(0, musicSources.Length)];
             _musicSources.Add(currentAudioPlayer);
 
             iTween.AudioTo(fadeOut, Mathf.Pow(musicVolume, VOLUME_POWER), 1, FADE_TIME);
@@ -778,7 +801,7 @@ public class SoundManager : BaseSheetManager<SoundManager>
         foreach (var source in _musicSources)
         {
             if (!source.GetComponent<iTween>())
-                source.GetComponent<AudioSource>().volume = (source.GetComponent<MusicSource>().isPlaying ? Mathf.Pow(musicVolume, VOLUME_POWER) : 0) * (masterMute ? 0 : masterVolume);
+                source.GetComponent<AudioSource>().volume = (source.GetComponent<MusicSource>().isPlaying && !musicMute ? Mathf.Pow(musicVolume, VOLUME_POWER) : 0) * (masterMute ? 0 : masterVolume);
 
             source.GetComponent<AudioSource>().spatialBlend = 0;
             source.GetComponent<AudioSource>().pitch = 1;
@@ -801,7 +824,7 @@ public class SoundManager : BaseSheetManager<SoundManager>
         foreach (DataRow row in cascadeSheet.dt.Rows)
         {
             if (_cascade.ContainsKey(Utils.ToInt(row["#id"].ToString())))
-                return;
+                continue;
 
             var d = new AudioData
             {

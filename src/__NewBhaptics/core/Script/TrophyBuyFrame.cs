@@ -124,6 +124,7 @@ public class TrophyBuyFrame : MonoBehaviour
 
             //Increment achievement whenever player buys trophy
             AchievementManager.Instance.UpdateAchievementProgress("achi_all_trophies", 1, true);
+            PlayerProfile.Instance.SaveProfile();
 
             _trophy.UnlockTrophy();
             costInfoPanel.SetActive(false);

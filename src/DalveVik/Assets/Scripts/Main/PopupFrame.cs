@@ -28,7 +28,7 @@ public class PopupFrame : Singleton<PopupFrame>
         }
         isBusy = true;
         ShowOnce(popId);
-        Utils.DelayedCall(this, showTime + delay, () => { CheckQueue(); }, false);
+        Utils.DelayedCall(this, showTime + delay, () => { CheckQueue(); }, true);
     }
 
     void ShowOnce(string popId)
@@ -89,7 +89,7 @@ public class PopupFrame : Singleton<PopupFrame>
         foreach (var popup in list)
         {
             ShowOnce((string)popup);
-            yield return new WaitForSeconds(fulldelay);
+            yield return new WaitForSecondsRealtime(fulldelay);
         }
         CheckQueue();
     }

@@ -143,7 +143,7 @@ public class AudioManager : Singleton<AudioManager>
         {
             get
             {
-                return _fadeTimeEnd <= Time.timeSinceLevelLoad && Time.timeSinceLevelLoad <= _fadeTimeEnd;
+                return _fadeTimeStart <= Time.timeSinceLevelLoad && Time.timeSinceLevelLoad <= _fadeTimeEnd;
             }
         }
 
@@ -195,6 +195,7 @@ public class AudioManager : Singleton<AudioManager>
                 StartFade(0, fadeTime);
                 _removeAfterFade = true;
             } else {
+                _removeAfterFade = true;
                 Unload();
             }
         }
@@ -654,6 +655,7 @@ public class AudioManager : Singleton<AudioManager>
             {
                 break;
             }
+            clip.name = name;
             clips.Add(clip);
             id++;
         }
