@@ -60,7 +60,7 @@ public static class ActionVisualiserHelper
 
                         foreach (var tmac in controllable._actionChain)
                         {
-                            if (!string.IsNullOrEmpty(tmac.actionId) && tmac.actionId.Split(':')[1] == controllable._actionChain[controllable._actionChain.Count - 1].actionId.Split(':')[1])
+                            if (!string.IsNullOrEmpty(tmac.actionId) && tmac.actionId.Split(':')[1] == lastOrDefault.actionId.Split(':')[1])
                                 tmac.actionId = result;
                         }
                     }

@@ -138,7 +138,7 @@ public class ImageMover : MonoBehaviour
 			_itemNo = 5;
 		}
 
-		this._tragetInventorySlot = _HUD.CurrentHUD.inventory.slots.FirstOrDefault(s => s.gameObject.name == ("ItemSlot_" + _itemNo)).gameObject;
+		this._tragetInventorySlot = _HUD.CurrentHUD.inventory.slots.FirstOrDefault(s => s.gameObject.name == ("ItemSlot_" + _itemNo))?.gameObject;
 
 		if (_tragetInventorySlot != null)
 		{

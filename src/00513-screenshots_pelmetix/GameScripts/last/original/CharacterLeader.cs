@@ -116,7 +116,7 @@ public class CharacterLeader : MonoBehaviour
         Node targetNode = base.GetComponent<Character>().GetTargetNode();
         for (int i = 0; i < this.followers.Count; i++)
         {
-            if (targetNode is NodeQueue && (targetNode as NodeQueue).followerNodes.Length != 0 && !(targetNode as NodeQueue).followerNodes[i].Character && (targetNode as NodeQueue).followerNodes[i].Character != this.followers[i])
+            if (targetNode is NodeQueue && (targetNode as NodeQueue).followerNodes.Length > i && !(targetNode as NodeQueue).followerNodes[i].Character && (targetNode as NodeQueue).followerNodes[i].Character != this.followers[i])
             {
                 this.followers[i].MoveToNode((targetNode as NodeQueue).followerNodes[i]);
             }

@@ -31,9 +31,9 @@ public class Satisfaction : MonoBehaviour
 
     void Start ()
     {
-        Init ();
         _difficultyModifier = Singleton<DifficultyManager>.Instance.SatisfactionDropSpeed;
         _graceModifier = Singleton<DifficultyManager>.Instance.GracePeriodMod;
+        Init ();
     }
 
     public void Init ()

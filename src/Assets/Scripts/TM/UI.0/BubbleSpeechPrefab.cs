@@ -31,7 +31,7 @@ public class BubbleSpeechPrefab : MonoBehaviour
 	{
 		RectTransform component = base.GetComponent<RectTransform>();
 		Vector2 vector;
-		Transform transforms = this.bubble.transform.Find("BubblePivot");
+		Transform transforms = this.bubble ? this.bubble.transform.Find("BubblePivot") : null;
 		if (transforms)
 		{
 			Vector3 vector3 = Camera.main.WorldToViewportPoint(transforms.position);

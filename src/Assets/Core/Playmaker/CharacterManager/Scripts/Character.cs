@@ -169,7 +169,7 @@ public class Character : MonoBehaviour
 				}
 		}
 
-		_idleAnimationData = new ActionData(Singleton<BalanceSheet>.Instance.actionSheet["action" + name + "Idle"]);
+		_idleAnimationData = new ActionData(Singleton<BalanceSheet>.Instance.actionSheet["action" + GetSplitedCharName() + "Idle"]);
 	}
 
 	void SetUpDirectionalAnimations()
@@ -309,7 +309,7 @@ public class Character : MonoBehaviour
 
 				if (string.IsNullOrEmpty(_previousAnimState) || _previousAnimState.StartsWith("walk_") || localAction is ActionStory || TMLevel.Instance.currentTimelineType == TMLevel.TimelineType.Gameplay)
 				{
-					if (localAction != null && localAction.IsActionFired() && localAction.aData.emot != string.Empty)
+					if (localAction != null && localAction.IsActionFired() && !string.IsNullOrEmpty(localAction.aData.emot))
 						_baseAnimState = localAction.aData.emot;
 					else
 						_baseAnimState = "idle";

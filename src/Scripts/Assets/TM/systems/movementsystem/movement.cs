@@ -79,7 +79,7 @@ public class Movement : MonoBehaviour
         if (_coroutine != null)
             StopCoroutine(_coroutine);
 
-        if ((_path.Count == 0) && (_coroutine != null))
+        if (_path.Count == 0)
         {
             isMoving = false;
             var character = GetComponent<Character>();
