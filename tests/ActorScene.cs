@@ -54,6 +54,9 @@ public static class ActorScene
             q.transform.position = new Vector3(0, 3 + i * 1.5f, 0);
             behind = behind.previousNode = q.AddComponent<NodeQueue>();
         }
+        Station("cup", 3, "cupReady");
+        Station("bread", 6);
+        Station("ham", 8);
         counter.followerNodes = new[] { -1, 1 }.Select(x =>
         {
             var f = new GameObject("Follower" + (x + 3) / 2);
@@ -61,6 +64,28 @@ public static class ActorScene
             f.transform.position = new Vector3(x, 3, 0);
             return f.AddComponent<NodeFollower>();
         }).ToArray();
+    }
+
+    // A station showing its slot item, with its player's node; the cup's state keeps its one cup.
+    private static Usable Station(string item, float x, string state = "")
+    {
+        var go = new GameObject(item);
+        go.transform.SetParent(GameObject.Find(LevelScene.Name).transform, false);
+        go.transform.position = new Vector3(x, -3, 0);
+        var usable = go.AddComponent<Usable>();
+        usable.initState = state;
+        usable.nodeContainer = new GameObject("Nodes");
+        usable.nodeContainer.transform.SetParent(go.transform, false);
+        var node = new GameObject("NodePlayer") { tag = "NodePlayable" };
+        node.transform.SetParent(usable.nodeContainer.transform, false);
+        node.AddComponent<Node>();
+        var itemGo = new GameObject("Item");
+        itemGo.transform.SetParent(go.transform, false);
+        itemGo.AddComponent<BoxCollider2D>();
+        var slot = go.AddComponent<SlotItem>();
+        slot.itemId = item;
+        slot.spriteRenderer = itemGo.AddComponent<SpriteRenderer>();
+        return usable;
     }
 
     // The tray slots' buttons call InventorySlot.OnClick; the HUD's roots are UI objects.
@@ -73,11 +98,7 @@ public static class ActorScene
 
     private static void Prefabs()
     {
-        Loop.Register("Prefabs/Actors/Animator/Meggie/yawn", new AnimationClip { name = "yawn" });
-        Loop.Register("Prefabs/Actors/Animator/Customer/sit_e", new AnimationClip { name = "sit_e" });
-        Loop.Register("Prefabs/Actors/Animator/Customer/thinkabout_s", new AnimationClip { name = "thinkabout_s" });
-        Loop.Register("Prefabs/Actors/Animator/Customer/angry_order_w", new AnimationClip { name = "angry_order_w" });
-        Loop.Register("Prefabs/Actors/Animator/Customer/order_e", new AnimationClip { name = "order_e" });
+        foreach (string clip in new[] { "sit_e", "order", "thinkabout_s", "angry_order_e" }) Loop.Register("Prefabs/Actors/Animator/Customer/" + clip, new AnimationClip { name = clip });
         foreach (string type in new[] { "BubbleSpeechText", "BubbleSpeechChoice" })
             Loop.Prefab("Prefabs/BubbleSpeech/" + type, b =>
             {

@@ -201,4 +201,151 @@ public class ActorTests : WorldTest, System.IDisposable
         }
         finally { Inventory.OnItemAdd -= onAdd; Inventory.OnItemRemove -= onRemove; }
     }
+
+    [Fact]
+    public void APlayerOnAStationsNodeActsAtOnceWhenIdleOrWhenTheNodeIsDrawnInFront()
+    {
+        ActorScene.Gameplay("Gus");
+        Character meggie = GameObject.Find("Meggie").GetComponent<Character>();
+        Inventory tray = meggie.GetComponent<Inventory>();
+        Usable coffee = GameObject.Find("CoffeeMachine").GetComponent<Usable>();
+        Loop.Click(coffee.gameObject);
+        Assert.True(Loop.RunUntil(() => tray.items.Count == 1 && meggie.GetComponent<Action>() != null, 5), Log());
+        Assert.Equal("ActionIdle", meggie.GetComponent<Action>().GetType().Name);
+        Loop.Step();
+        Loop.Click(coffee.gameObject);
+        Assert.True(Loop.RunUntil(() => tray.items.Count == 2, 3), Log());
+
+        coffee.playerNode.transform.position += new Vector3(0, 0, -1);
+        Loop.Click(coffee.gameObject);
+        Assert.True(Loop.RunUntil(() => tray.items.Count == 3, 3), Log());
+        Assert.False(meggie.IsMoving);
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void TheNodesFacingAndTheMoodPickTheClip()
+    {
+        Character customer = ActorScene.Gameplay("Hal");
+        var moods = new List<object>();
+        ActionEvHandler onMood = (s, h) => moods.Add(h["mood"]);
+        Character.OnChangeMoodEv += onMood;
+        try
+        {
+            customer.GetTargetNode().direction = Node.Direction.w;
+            Loop.Step();
+            Assert.Equal("order_e", Clip(customer));
+            Assert.Equal(180f, customer.transform.rotation.eulerAngles.y, 1);
+            customer.GetComponent<Satisfaction>().SatisfactionLevel = 30;
+            Loop.Step();
+            Assert.Equal("angry_order_e", Clip(customer));
+            Assert.Equal(new object[] { "angry" }, moods);
+            Assert.Equal("angry", customer.GetCurrentMood());
+            AssertNoErrors();
+        }
+        finally { Character.OnChangeMoodEv -= onMood; }
+    }
+
+    [Fact]
+    public void ThePlayerIdlesAfterTheIdleDelayAndAClickEndsIt()
+    {
+        ActorScene.Gameplay("Ida");
+        GameObject meggie = GameObject.Find("Meggie");
+        Assert.True(Loop.RunUntil(() => meggie.GetComponent<Action>() != null, 3), Log());
+        Assert.Equal("ActionIdle", meggie.GetComponent<Action>().GetType().Name);
+        Loop.Step();
+        Assert.Equal("yawn", Clip(meggie.GetComponent<Character>()));
+        Loop.Click(GameObject.Find("CoffeeMachine"));
+        Loop.Step();
+        Assert.DoesNotContain(meggie.GetComponents<Action>(), a => a.GetType().Name == "ActionIdle");
+        Assert.Single(meggie.GetComponent<Controllable>()._actionChain);
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void AGroupLargerThanItsSeatsSeatsWhomItCanAndFollowersGoSoloOnTheirOwnLeave()
+    {
+        ActorScene.Gameplay("Jo").ForceLeave();
+        Character leader = Singleton<ActionManager>.Instance.CreateAction(Singleton<ActionManager>.Instance["actionOrder_crowd"]).GetComponent<Character>();
+        CharacterLeader group = leader.GetComponent<CharacterLeader>();
+        Assert.True(Loop.RunUntil(() => leader.GetComponent<ActionRequireItem>().IsActionFired() && group.followers.Count(f => f.GetCurrentNode() is NodeFollower) == 2), Log());
+        Assert.Equal(3, group.followers.Count);
+        Assert.Null(group.followers[2].GetTargetNode());
+
+        var followers = group.followers.ToList();
+        group.GoSolo();
+        Loop.Step();
+        Assert.True(group == null && followers.All(f => f.leader == null && f.GetComponent<ActionDestroy>() != null));
+        Assert.True(Loop.RunUntil(() => followers.All(f => f == null)), Log());
+        Assert.True(leader.GetComponent<ActionRequireItem>().IsActionFired());
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void PatienceRisesWhenServedAndTheRegisterPaysBySatisfaction()
+    {
+        Character customer = ActorScene.Gameplay("Kim");
+        Satisfaction patience = customer.GetComponent<Satisfaction>();
+        Loop.Run(17f);
+        Assert.InRange(patience.SatisfactionLevel, 48, 55);
+        GameObject meggie = GameObject.Find("Meggie");
+        Loop.Click(GameObject.Find("CoffeeMachine"));
+        Loop.Click(customer.gameObject);
+        Assert.True(Loop.RunUntil(() => customer.GetComponent<ActionSimple>() != null && customer.GetComponent<ActionSimple>().IsActionFired()), Log());
+        Assert.InRange(patience.SatisfactionLevel, 60, 75);
+        Satisfaction.globalSatisfactionSpeedModifier = 0;
+        try
+        {
+            int level = patience.SatisfactionLevel, score = TMLevel.Instance.Score;
+            Loop.Click(GameObject.Find("CashRegister"));
+            Assert.True(Loop.RunUntil(() => TMLevel.Instance.Score != score), Log());
+            Assert.Equal(50 * (level + 1) / 2 / 10, TMLevel.Instance.Score - score);
+        }
+        finally { Satisfaction.globalSatisfactionSpeedModifier = 1; }
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void APickedOnceItemDroppedFromTheTrayFliesBackToItsStation()
+    {
+        ActorScene.Gameplay("Lu");
+        GameObject cup = GameObject.Find("cup");
+        Inventory tray = GameObject.Find("Meggie").GetComponent<Inventory>();
+        Loop.Click(cup);
+        Assert.True(Loop.RunUntil(() => tray.items.Contains("cup") && !cup.activeSelf), Log());
+        Loop.Run(1f);
+        Loop.Click(HUD.Instance.horizontal.inventory.slots[0].gameObject);
+        Assert.Empty(tray.items);
+        Assert.True(cup.activeSelf && !cup.transform.Find("Item").GetComponent<SpriteRenderer>().enabled);
+        Assert.True(Loop.RunUntil(() => cup.transform.Find("Item").GetComponent<SpriteRenderer>().enabled, 2), Log());
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void ACompoundPickJoinsTheGhostOfTheCompoundItPlansToFinish()
+    {
+        ActorScene.Gameplay("Mo");
+        Controllable player = GameObject.Find("Meggie").GetComponent<Controllable>();
+        System.Func<string, Usable> at = n => GameObject.Find(n).GetComponent<Usable>();
+        ActionManager actions = Singleton<ActionManager>.Instance;
+        player.AddtoChain(at("CoffeeMachine"), actions["controllablePickItem"]);
+        player.AddtoChain(at("bread"), actions["controllablePickCompound"]);
+        player.AddtoChain(at("CoffeeMachine"), actions["controllablePickItem"]);
+        player.AddtoChain(at("ham"), actions["controllablePickItemOrCompound"]);
+        Loop.Step();
+        Assert.Equal(new[] { "coffee", "bread__ham", "coffee", "bread__ham" }, player._actionChain.Select(e => e.actionId.Split(':')[0]));
+        Assert.Equal(new[] { "coffee", "bread__ham", "coffee", "" }, HUD.Instance.horizontal.inventory.slots.Take(4).Select(s => s.itemId.Split(':')[0]));
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void AnIconSentToASlotTheTrayLacksStillFliesAndIsGone()
+    {
+        ActorScene.Gameplay("Ned");
+        var mover = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UsableUI/MovingImage")).GetComponent<ImageMover>();
+        mover.Launch(GameObject.Find("CoffeeMachine"), "coffee", 7);
+        Loop.Run(1f);
+        Assert.True(mover == null, Log());
+        AssertNoErrors();
+    }
 }

@@ -163,7 +163,7 @@ public static class LevelScene
             Loop.Register("Prefabs/Materials/Sprite" + m, new Material(Shader.Find("Sprites/Default")) { name = m });
         Loop.Register("Prefabs/Materials/Sprites-Additive", new Material(Shader.Find("Sprites/Additive")));
         foreach (string actor in new[] { "Meggie", "Customer" })
-            foreach (string clip in new[] { "idle", "walk_n", "walk_e", "walk_s", "walk_w", "order_n", "order_e", "order_s", "order_w" })
+            foreach (string clip in new[] { "idle", "yawn", "walk_n", "walk_e", "walk_s", "walk_w", "order_n", "order_e", "order_s", "order_w" })
                 Loop.Register("Prefabs/Actors/Animator/" + actor + "/" + clip, new AnimationClip { name = clip });
         Loop.Prefab("Prefabs/Actors/Customer", c =>
         {

@@ -195,7 +195,7 @@ public class ImageMover : MonoBehaviour
         
         SoundManager.Instance.TryPlaySound("OnItemToInventoryLand");
 			
-		if (_itemNo >= 0)
+		if (_tragetInventorySlot != null)
 		{
 			// reset slot default
 			_tragetInventorySlot.GetComponent<UnityEngine.UI.Button>().OnDeselect(new UnityEngine.EventSystems.BaseEventData(UnityEngine.EventSystems.EventSystem.current));

@@ -25,7 +25,7 @@ internal class ActionIdle : Action
 		{
 			var actionChain = GetComponent<Controllable>()._actionChain;
 			actionChain.Remove(actionChain.FirstOrDefault((action) => action.actionId == aData.id));
-			Object.Destroy(this);
+			Object.DestroyImmediate(this);
 		}
 	}
 }
