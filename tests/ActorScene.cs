@@ -1,5 +1,5 @@
-// Test helper: level 1_1 in Gameplay (tests/LevelScene.cs) with a queue and follower seats at the counter, tray buttons,
-// and the bubble, heart meter and FSM prefabs that actors, bubbles, patience and the tray load.
+// Test helper: level 1_1 in Gameplay (tests/LevelScene.cs) with the exit flagged, a queue and follower seats at the counter,
+// item stations, tray buttons, and the bubble, heart meter and FSM prefabs that actors, bubbles, patience and the tray load.
 using System.Linq;
 using Engine.TM.UI;
 using StandIn;
@@ -9,14 +9,9 @@ using UnityEngine.UI;
 
 public static class ActorScene
 {
-    public static string Log() { return string.Join("\n", Loop.Log); }
-
-    /// <summary>Boots, starts level 1_1's Gameplay with profile <paramref name="profile"/> and runs until its customer orders at the counter.</summary>
-    public static Character Gameplay(string profile, int difficulty = 1)
+    /// <summary>After the boot: starts level 1_1's Gameplay with profile <paramref name="profile"/> and runs until its customer orders at the counter.</summary>
+    public static Character Gameplay(string profile, int difficulty)
     {
-        SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Init") { new GameObject("LangManager").AddComponent<LangManager>(); new GameObject("TMInitManager").AddComponent<TMInitManager>(); } };
-        SceneManager.LoadScene("Init", LoadSceneMode.Single);
-        Loop.Step();
         LevelScene.Add();
         SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == LevelScene.Name) Level(); if (scene.name == "Hud") Hud(); };
         Prefabs();
@@ -33,59 +28,39 @@ public static class ActorScene
         return customer.GetComponent<Character>();
     }
 
-    private static T Ui<T>(string name, Transform parent) where T : Component
+    private static T Ui<T>(string name, Transform parent) where T : Component { return Go<RectTransform>(name, parent).gameObject.AddComponent<T>(); }
+
+    private static T Go<T>(string name, Transform parent, float x = 0, float y = 0) where T : Component
     {
         var go = new GameObject(name);
-        go.AddComponent<RectTransform>();
+        if (typeof(T) == typeof(RectTransform)) go.AddComponent<RectTransform>();
         go.transform.SetParent(parent, false);
+        if (parent != null && !(go.transform is RectTransform)) go.transform.position = new Vector3(x, y, 0);
         return go.AddComponent<T>();
     }
 
-    // The exit's node flagged as the exit; two queue places behind the counter's customer node, two follower seats beside it.
     private static void Level()
     {
         typeof(NodeUsable).GetField("_isExit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(GameObject.Find("Exit").GetComponent<Usable>().nodeNPC, true);
         NodeUsable counter = GameObject.Find("Counter").GetComponent<Usable>().nodeNPC;
-        NodeQueue behind = counter;
-        for (int i = 1; i <= 2; i++)
+        Transform nodes = counter.transform.parent;
+        counter.previousNode = Go<NodeQueue>("NodeQueue1", nodes, 0, 4.5f);
+        counter.previousNode.previousNode = Go<NodeQueue>("NodeQueue2", nodes, 0, 6);
+        counter.followerNodes = new[] { Go<NodeFollower>("Follower1", nodes, -1, 3), Go<NodeFollower>("Follower2", nodes, 1, 3) };
+        int x = 0;
+        foreach (string item in new[] { "cup", "bread", "ham" })
         {
-            var q = new GameObject("NodeQueue" + i);
-            q.transform.SetParent(counter.transform.parent, false);
-            q.transform.position = new Vector3(0, 3 + i * 1.5f, 0);
-            behind = behind.previousNode = q.AddComponent<NodeQueue>();
+            x += 3;
+            // a station showing its item, with its player's node; the cup's state keeps its one cup
+            Usable station = Go<Usable>(item, GameObject.Find(LevelScene.Name).transform, x, -3);
+            station.initState = item == "cup" ? "cupReady" : "";
+            station.nodeContainer = Go<Transform>("Nodes", station.transform, x, -3).gameObject;
+            Go<Node>("NodePlayer", station.nodeContainer.transform, x, -3).tag = "NodePlayable";
+            var slot = station.gameObject.AddComponent<SlotItem>();
+            slot.itemId = item;
+            slot.spriteRenderer = Go<SpriteRenderer>("Item", station.transform, x, -3);
+            slot.spriteRenderer.gameObject.AddComponent<BoxCollider2D>();
         }
-        Station("cup", 3, "cupReady");
-        Station("bread", 6);
-        Station("ham", 8);
-        counter.followerNodes = new[] { -1, 1 }.Select(x =>
-        {
-            var f = new GameObject("Follower" + (x + 3) / 2);
-            f.transform.SetParent(counter.transform.parent, false);
-            f.transform.position = new Vector3(x, 3, 0);
-            return f.AddComponent<NodeFollower>();
-        }).ToArray();
-    }
-
-    // A station showing its slot item, with its player's node; the cup's state keeps its one cup.
-    private static Usable Station(string item, float x, string state = "")
-    {
-        var go = new GameObject(item);
-        go.transform.SetParent(GameObject.Find(LevelScene.Name).transform, false);
-        go.transform.position = new Vector3(x, -3, 0);
-        var usable = go.AddComponent<Usable>();
-        usable.initState = state;
-        usable.nodeContainer = new GameObject("Nodes");
-        usable.nodeContainer.transform.SetParent(go.transform, false);
-        var node = new GameObject("NodePlayer") { tag = "NodePlayable" };
-        node.transform.SetParent(usable.nodeContainer.transform, false);
-        node.AddComponent<Node>();
-        var itemGo = new GameObject("Item");
-        itemGo.transform.SetParent(go.transform, false);
-        itemGo.AddComponent<BoxCollider2D>();
-        var slot = go.AddComponent<SlotItem>();
-        slot.itemId = item;
-        slot.spriteRenderer = itemGo.AddComponent<SpriteRenderer>();
-        return usable;
     }
 
     // The tray slots' buttons call InventorySlot.OnClick; the HUD's roots are UI objects.
@@ -104,27 +79,36 @@ public static class ActorScene
             {
                 var bubble = b.AddComponent<RectTransform>().gameObject.AddComponent<BubbleSpeechPrefab>();
                 bubble.background = Ui<HorizontalLayoutGroup>("Background", b.transform).GetComponent<RectTransform>();
-                bubble.background.GetComponent<HorizontalLayoutGroup>().padding = new RectOffset(10, 10, 10, 10);
                 bubble.textFitter = Ui<LayoutElement>("Fitter", bubble.background).gameObject.AddComponent<TextFitter>();
                 bubble.text = Ui<Text>("Text", bubble.textFitter.transform);
                 bubble.text.fontSize = 20;
                 Ui<Image>("Tip", b.transform).rectTransform.sizeDelta = new Vector2(20, 20);
             });
+        Loop.Prefab("Prefabs/BubbleSpeech/BubbleCompound", c =>
+        {
+            var bubble = c.AddComponent<RectTransform>().gameObject.AddComponent<BubbleCompound>();
+            bubble.mainItem = Ui<Image>("Main", c.transform);
+            bubble.addedItem = Ui<Image>("Added", c.transform);
+            bubble.plus = Ui<Image>("Plus", c.transform);
+            (bubble.animator = c.AddComponent<Animator>()).runtimeAnimatorController = new RuntimeAnimatorController
+            { animationClips = new[] { new AnimationClip { name = "CompoundBubbleFinalize", length = 0.5f }, new AnimationClip { name = "CompoundBubbleHide", length = 0.3f } } };
+        });
         Loop.Prefab("Prefabs/Satisfaction/SatisfactionMetter", s =>
         {
             s.AddComponent<RectTransform>().gameObject.AddComponent<CanvasGroup>();
             for (int i = 0; i < 5; i++) Ui<Image>("Heart" + i, s.transform);
         });
         Loop.Prefab("Prefabs/ActionFSM/actionThinkFSM", f => f.AddComponent<PlayMakerFSM>().startState = "actionThink").GetComponent<PlayMakerFSM>()
-            .AddTransition("actionThink", "onTimeout", "actionOrder").AddTransition("actionOrder", "onService", "actionPay").AddTransition("*", "onTimeout", "actionLeave");
+            .AddTransition("actionThink", "onTimeout", "actionOrder").AddTransition("*", "onTimeout", "actionLeave");
     }
 
     /// <summary>A station's image bubble on the HUD canvas: three item images, a fill, a heart meter and a broken heart.</summary>
     public static ImageBubble ImageBubble()
     {
         var b = Ui<ImageBubble>("ImageBubble", GameObject.Find("Canvas").transform);
-        foreach (string part in new[] { "background", "tip", "thinking" })
-            typeof(ImageBubble).GetField(part).SetValue(b, Ui<RectTransform>(part, b.transform));
+        b.background = Ui<RectTransform>("Background", b.transform);
+        b.tip = Ui<RectTransform>("Tip", b.transform);
+        b.thinking = Ui<RectTransform>("Thinking", b.transform);
         for (int i = 0; i < 3; i++) b.images.Add(Ui<Image>("Item" + i, b.background));
         b.fill = Ui<Image>("Fill", b.transform);
         b.satisfactionMeter = Ui<SatisfactionMetter>("Meter", b.transform);

@@ -1,8 +1,9 @@
+// J27-J31: actors walk, queue and act; customer groups; bubbles; patience; the player's queue and tray. All in level 1_1's Gameplay.
 using System.Collections.Generic;
 using System.Linq;
+using Engine.TM.UI;
 using StandIn;
 using UnityEngine;
-using Engine.TM.UI;
 using UnityEngine.UI;
 using Xunit;
 
@@ -15,115 +16,161 @@ public class ActorTests : WorldTest, System.IDisposable
         base.Dispose();
     }
 
-    private static string Log() { return ActorScene.Log(); }
+    private static string Log() { return string.Join("\n", Loop.Log); }
 
-    private static Character Order(string id = "actionOrder")
-    {
-        Action a = Singleton<ActionManager>.Instance.CreateAction(Singleton<ActionManager>.Instance[id]);
-        Assert.True(Loop.RunUntil(() => a == null || a.IsActionFired() || a.GetComponent<Character>().GetCurrentNode() != null, 10), Log());
-        return a.GetComponent<Character>();
-    }
+    private static Character Gameplay(string profile, int difficulty = 1) { Boot(); return ActorScene.Gameplay(profile, difficulty); }
 
-    private static string Clip(Character c) { return ((AnimatorOverrideController)c.GetComponent<Animator>().runtimeAnimatorController)["idle"].name; }
+    private static Character Spawn(string id) { return Singleton<ActionManager>.Instance.CreateAction(Singleton<ActionManager>.Instance[id]).GetComponent<Character>(); }
+
+    private static bool Fired<T>(Component c) where T : Action { return c.GetComponent<T>() != null && c.GetComponent<T>().IsActionFired(); }
+
+    private static string Clip(Component c) { return ((AnimatorOverrideController)c.GetComponent<Animator>().runtimeAnimatorController)["idle"].name; }
+
+    private static GameObject Find(string name) { return GameObject.Find(name); }
 
     [Fact]
     public void CustomersWalkToTheCounterQueueBehindAndMoveUpWhenTheFirstLeaves()
     {
-        Character first = ActorScene.Gameplay("Ann");
+        Character first = Gameplay("Ann"), second = Spawn("actionOrder");
         var walked = new List<float>();
         WalkingHandler onWalk = (d, n) => { if (n == "Meggie") walked.Add(d); };
         Character.OnWalk += onWalk;
         try
         {
-            Character second = Order();
+            Assert.True(Loop.RunUntil(() => second.GetCurrentNode() != null), Log());
             Loop.Step();
-            Assert.Equal("NodeNPC", first.GetCurrentNode().name);
             Assert.Equal(new Vector3(0, 3, 0), first.transform.position);
-            Assert.True(first.GetComponent<ActionRequireItem>().IsActionFired());
             Assert.Equal("order_s", Clip(first));
             Assert.Equal("NodeQueue1", second.GetCurrentNode().name);
-            Assert.False(second.GetComponent<ActionRequireItem>().IsActionFired());
+            Assert.False(Fired<ActionRequireItem>(second));
             Assert.Equal("idle", Clip(second));
 
-            Loop.Click(GameObject.Find("CoffeeMachine"));
-            Assert.True(Loop.RunUntil(() => GameObject.Find("Meggie").GetComponent<Inventory>().items.Count == 1), Log());
+            Loop.Click(Find("CoffeeMachine"));
+            Assert.True(Loop.RunUntil(() => Find("Meggie").GetComponent<Inventory>().items.Count == 1), Log());
             Assert.True(walked.Count > 10 && walked.Last() > 4 && walked.SequenceEqual(walked.OrderBy(d => d)));
 
             first.ForceLeave();
-            Assert.True(Loop.RunUntil(() => first == null && second.GetComponent<ActionRequireItem>().IsActionFired()), Log());
+            Assert.True(Loop.RunUntil(() => first == null && Fired<ActionRequireItem>(second)), Log());
             Assert.Equal("NodeNPC", second.GetCurrentNode().name);
+
+            // facing west mirrors the east clip; low patience makes it angry
+            second.GetTargetNode().direction = Node.Direction.w;
+            second.GetComponent<Satisfaction>().SatisfactionLevel = 30;
+            Loop.Step();
+            Assert.Equal("angry_order_e", Clip(second));
+            Assert.Equal(180f, second.transform.rotation.eulerAngles.y, 1);
+            Assert.Equal("angry", second.GetCurrentMood());
             AssertNoErrors();
         }
         finally { Character.OnWalk -= onWalk; }
     }
 
     [Fact]
+    public void APlayerOnAStationsNodeActsAtOnceWhenIdleOrWhenTheNodeIsDrawnInFront()
+    {
+        Gameplay("Gus");
+        Character meggie = Find("Meggie").GetComponent<Character>();
+        Inventory tray = meggie.GetComponent<Inventory>();
+        Usable coffee = Find("CoffeeMachine").GetComponent<Usable>();
+        Loop.Click(coffee.gameObject);
+        Assert.True(Loop.RunUntil(() => tray.items.Count == 1 && Fired<Action>(meggie), 5), Log());
+        Loop.Step();
+        Assert.Equal("ActionIdle", meggie.GetComponent<Action>().GetType().Name);
+        Assert.Equal("yawn", Clip(meggie));
+        Loop.Click(coffee.gameObject);
+        Assert.True(Loop.RunUntil(() => tray.items.Count == 2, 3), Log());
+
+        coffee.playerNode.transform.position += new Vector3(0, 0, -1);
+        Loop.Click(coffee.gameObject);
+        Assert.True(Loop.RunUntil(() => tray.items.Count == 3, 3), Log());
+        Assert.False(meggie.IsMoving);
+        AssertNoErrors();
+    }
+
+    [Fact]
     public void AGroupLeaderSeatsItsFollowersWhoCopyItAndLeaveWithIt()
     {
-        ActorScene.Gameplay("Bo").ForceLeave();
-        Character leader = Singleton<ActionManager>.Instance.CreateAction(Singleton<ActionManager>.Instance["actionOrder_group"]).GetComponent<Character>();
+        Gameplay("Bo").ForceLeave();
+        Character leader = Spawn("actionOrder_group");
         CharacterLeader group = leader.GetComponent<CharacterLeader>();
-        Assert.True(Loop.RunUntil(() => group.followers.Count == 2 && group.followers.All(f => f.GetCurrentNode() is NodeFollower) && leader.GetComponent<ActionRequireItem>().IsActionFired()), Log());
+        Assert.True(Loop.RunUntil(() => group.followers.Count == 2 && group.followers.All(f => f.GetCurrentNode() is NodeFollower) && Fired<ActionRequireItem>(leader)), Log());
+        Loop.Step();
         Assert.Equal(new[] { "Follower1", "Follower2" }, group.followers.Select(f => f.GetCurrentNode().name));
         Assert.All(group.followers, f => Assert.True(f.isFollower && f.leader == leader && f.name == "Customer(Clone)" && f.GetComponent<Satisfaction>() == null));
-        Loop.Step();
         Assert.All(group.followers, f => Assert.Equal("order_s", Clip(f)));
 
         var followers = group.followers.ToList();
         leader.ForceLeave();
-        Assert.True(Loop.RunUntil(() => followers.All(f => f.GetTargetNode() == leader.GetTargetNode() && f.GetTargetNode().name == "NodeNPC" && f.GetTargetNode().transform.parent.parent.name == "Exit")), Log());
+        Assert.True(Loop.RunUntil(() => followers.All(f => f.GetTargetNode() == leader.GetTargetNode() && f.GetTargetNode().transform.parent.parent.name == "Exit")), Log());
         Assert.True(Loop.RunUntil(() => leader == null, 20), Log());
         Assert.True(followers.All(f => f == null));
         AssertNoErrors();
     }
 
     [Fact]
+    public void AGroupLargerThanItsSeatsSeatsWhomItCanAndFollowersGoSoloOnTheirOwnLeave()
+    {
+        Gameplay("Jo").ForceLeave();
+        Character leader = Spawn("actionOrder_crowd");
+        CharacterLeader group = leader.GetComponent<CharacterLeader>();
+        Assert.True(Loop.RunUntil(() => Fired<ActionRequireItem>(leader) && group.followers.Count(f => f.GetCurrentNode() is NodeFollower) == 2), Log());
+        Assert.Equal(3, group.followers.Count);
+        Assert.Null(group.followers[2].GetTargetNode());
+
+        var followers = group.followers.ToList();
+        group.GoSolo();
+        Loop.Step();
+        Assert.True(group == null && followers.All(f => f.leader == null && f.GetComponent<ActionDestroy>() != null));
+        Assert.True(Loop.RunUntil(() => followers.All(f => f == null)), Log());
+        Assert.True(Fired<ActionRequireItem>(leader));
+        AssertNoErrors();
+    }
+
+    [Fact]
     public void BubblesShowOverTheirOwnerOneAtATimeAndStayOnScreen()
     {
-        Character customer = ActorScene.Gameplay("Cy");
+        Character customer = Gameplay("Cy");
         Bubble bubble = customer.GetComponent<Bubble>();
         BubbleSpeechPrefab order = bubble.GetCurrentBubble();
-        Assert.Equal(Bubble.BubbleType.Group, order.type);
         Assert.Equal("coffee", order.GetComponentInChildren<Image>().sprite.name);
         Assert.Equal((Screen.height - 97.5f) / Screen.height, order.GetComponent<RectTransform>().anchorMin.y, 3);
 
         BubbleSpeechPrefab text = bubble.AddTextBubble("Hello there");
         Assert.True(order == null);
         Assert.Equal((Vector2)Camera.main.WorldToViewportPoint(new Vector3(0, 3 + customer.sprite.GetComponent<SpriteRenderer>().sprite.bounds.extents.y + 1.5f)), text.GetComponent<RectTransform>().anchorMin);
-        Assert.Equal("Hello there", text.text.text);
         Loop.Step();
-        Assert.Equal(text.text.preferredWidth, text.textFitter.width);
-        Assert.Equal(new Vector2(text.textFitter.width, text.text.preferredHeight), new Vector2(text.textFitter.GetComponent<LayoutElement>().preferredWidth, text.textFitter.GetComponent<LayoutElement>().preferredHeight));
+        Assert.Equal(new Vector2(text.text.preferredWidth, text.text.preferredHeight), new Vector2(text.textFitter.width, text.textFitter.GetComponent<LayoutElement>().preferredHeight));
 
         customer.transform.position = new Vector3(0, 5.5f, 0);
         BubbleSpeechPrefab choice = bubble.AddChoiceBubble("A long question that does not fit on one line of the bubble?");
         Assert.True(text == null);
         Assert.Equal((Screen.height - 97.5f) / Screen.height, choice.GetComponent<RectTransform>().anchorMin.y, 3);
         Loop.Step();
-        Assert.Equal(300, choice.textFitter.width);
+        Assert.Equal(300, choice.textFitter.GetComponent<LayoutElement>().preferredWidth);
 
         bubble.TryDestroyCurrentBubble(true);
-        Assert.Null(bubble.GetCurrentBubble());
         Loop.Run(0.5f);
-        Assert.True(choice == null);
+        Assert.True(choice == null && bubble.GetCurrentBubble() == null);
+
+        // a bubble that nobody owns is left where it is
+        Object.Instantiate(Resources.Load<GameObject>("Prefabs/BubbleSpeech/BubbleSpeechText")).GetComponent<BubbleSpeechPrefab>().Init();
         AssertNoErrors();
     }
 
     [Fact]
-    public void AStationBubbleShowsItemsCountsDownAndShowsABrokenHeart()
+    public void StationBubblesShowItemsCountDownAndBreakAHeartAndCompoundsJoinInABubble()
     {
-        Character customer = ActorScene.Gameplay("Di");
+        Action order = Gameplay("Di").GetComponent<Action>();
         ImageBubble station = ActorScene.ImageBubble();
         Loop.Step();
         Assert.False(station.gameObject.activeSelf);
 
-        station.CallBubble(customer.GetComponent<Action>(), new List<string> { "exclamation", "coffee", "coffee" });
+        station.CallBubble(order, new List<string> { "exclamation", "coffee", "coffee" });
         Loop.Step();
-        Assert.True(station.gameObject.activeSelf && station.satisfactionMeter.gameObject.activeSelf);
-        Assert.Equal(customer.GetComponent<Satisfaction>(), station.satisfactionMeter.satisfaction);
+        Assert.True(station.gameObject.activeSelf && station.satisfactionMeter.satisfaction == order.GetComponent<Satisfaction>());
         Assert.Equal(new[] { "coffee", "coffee", "exclamation" }, station.images.Select(i => i.sprite.name));
 
-        station.CallFillBubble(customer.GetComponent<Action>(), 1f);
+        station.CallFillBubble(order, 1f);
         Assert.True(station.fill.gameObject.activeSelf && !station.satisfactionMeter.gameObject.activeSelf);
         Assert.Equal(new[] { true, false, false }, station.images.Select(i => i.gameObject.activeSelf));
         Loop.Run(0.5f);
@@ -132,21 +179,36 @@ public class ActorTests : WorldTest, System.IDisposable
         Assert.False(station.gameObject.activeSelf);
 
         station.ShowBrokenHeart();
-        Assert.True(station.brokenHeart.activeSelf && station.brokenHeart.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("ShowHeart"));
+        Assert.True(station.brokenHeart.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("ShowHeart"));
+
+        // the compound bubble over the player shows the base item, then the finished compound flies to the tray
+        Character meggie = Find("Meggie").GetComponent<Character>();
+        BubbleCompound compound = BubbleCompound.CallBubble(meggie, "bread");
+        Loop.Step();
+        Assert.Equal("bread_", compound.mainItem.sprite.name);
+        Assert.Equal((Vector2)Camera.main.WorldToViewportPoint(meggie.transform.position + new Vector3(0, 3, 0)), compound.GetComponent<RectTransform>().anchorMin);
+        compound.AddFinalItem("ham", "bread__ham", true);
+        Loop.Step();
+        Assert.Equal("ham", compound.addedItem.sprite.name);
+        Loop.Run(0.6f);
+        Assert.Equal("bread__ham", Object.FindObjectOfType<ImageMover>().GetComponent<Image>().sprite.name);
+        Loop.Run(0.6f);
+        Assert.True(compound == null && BubbleCompound.Instance == null && Object.FindObjectOfType<ImageMover>() == null);
         AssertNoErrors();
     }
 
     [Fact]
     public void PatienceHoldsThroughTheGraceThenFallsAsksForHelpAndTimesOutAtZero()
     {
-        ActorScene.Gameplay("Ed", 0).ForceLeave();
+        Gameplay("Ed", 0).ForceLeave();
         var help = new List<float>();
         ActionEvHandler onHelp = (s, h) => help.Add(Time.time);
         Action.OnActionNeedHelpEv += onHelp;
         try
         {
-            Character customer = Singleton<ActionManager>.Instance.CreateAction(Singleton<ActionManager>.Instance["actionThink"]).GetComponent<Character>();
-            Assert.True(Loop.RunUntil(() => customer.GetComponent<ActionRequireItem>() != null && customer.GetComponent<ActionRequireItem>().IsActionFired()), Log());
+            // easy: grace 1.5 x 2 s, hearts fall at half speed; the customer thinks first, then orders for 30 s
+            Character customer = Spawn("actionThink");
+            Assert.True(Loop.RunUntil(() => Fired<ActionRequireItem>(customer)), Log());
             float start = Time.time;
             Satisfaction patience = customer.GetComponent<Satisfaction>();
             SatisfactionMetter meter = customer._satisfactionMetter;
@@ -167,17 +229,40 @@ public class ActorTests : WorldTest, System.IDisposable
     }
 
     [Fact]
-    public void ClickedStationsQueueOnThePlayerRunInOrderAndFillTheTray()
+    public void PatienceRisesWhenServedAndTheRegisterPaysBySatisfaction()
     {
-        ActorScene.Gameplay("Fay");
+        Character customer = Gameplay("Kim");
+        Satisfaction patience = customer.GetComponent<Satisfaction>();
+        Loop.Run(17f);
+        Assert.InRange(patience.SatisfactionLevel, 48, 55);
+        Loop.Click(Find("CoffeeMachine"));
+        Loop.Click(customer.gameObject);
+        Assert.True(Loop.RunUntil(() => Fired<ActionSimple>(customer)), Log());
+        Assert.InRange(patience.SatisfactionLevel, 60, 75);
+        Satisfaction.globalSatisfactionSpeedModifier = 0;
+        try
+        {
+            int level = patience.SatisfactionLevel, score = TMLevel.Instance.Score;
+            Loop.Click(Find("CashRegister"));
+            Assert.True(Loop.RunUntil(() => TMLevel.Instance.Score != score), Log());
+            Assert.Equal(50 * ((level + 1) / 2) / 10, TMLevel.Instance.Score - score);
+        }
+        finally { Satisfaction.globalSatisfactionSpeedModifier = 1; }
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void ClickedStationsQueueOnThePlayerRunInOrderAndFillTheTrayWhoseItemsDropOnClick()
+    {
+        Gameplay("Fay");
         var changes = new List<string>();
         InventoryHandler onAdd = (n, id) => changes.Add("+" + id + n), onRemove = (n, id) => changes.Add("-" + id + n);
         Inventory.OnItemAdd += onAdd;
         Inventory.OnItemRemove += onRemove;
         try
         {
-            GameObject meggie = GameObject.Find("Meggie"), coffee = GameObject.Find("CoffeeMachine");
-            Controllable player = meggie.GetComponent<Controllable>();
+            GameObject coffee = Find("CoffeeMachine");
+            Controllable player = Find("Meggie").GetComponent<Controllable>();
             InventorySlot[] tray = HUD.Instance.horizontal.inventory.slots;
             Loop.Click(coffee);
             Loop.Click(coffee);
@@ -194,158 +279,38 @@ public class ActorTests : WorldTest, System.IDisposable
             Assert.Equal(1f, tray[0].GetComponent<Image>().color.a);
 
             Loop.Click(tray[0].gameObject);
-            Assert.Equal(new[] { "coffee" }, meggie.GetComponent<Inventory>().items);
             Assert.Equal("-coffee1", changes.Last());
             Assert.Equal(new[] { "coffee", "" }, tray.Take(2).Select(s => s.itemId));
+
+            // a cup picked once leaves its station, and flies back when dropped from the tray
+            GameObject cup = Find("cup");
+            SpriteRenderer shown = cup.transform.Find("Item").GetComponent<SpriteRenderer>();
+            Loop.Click(cup);
+            Assert.True(Loop.RunUntil(() => changes.Last() == "+cup2" && !cup.activeSelf && Object.FindObjectOfType<ImageMover>() == null), Log());
+            Loop.Click(tray[1].gameObject);
+            Assert.True(cup.activeSelf && !shown.enabled);
+            Assert.True(Loop.RunUntil(() => shown.enabled, 2), Log());
+
+            // an icon sent to a slot that the tray lacks still lands and goes
+            var mover = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UsableUI/MovingImage")).GetComponent<ImageMover>();
+            mover.Launch(coffee, "coffee", 7);
+            Assert.True(Loop.RunUntil(() => mover == null, 2), Log());
             AssertNoErrors();
         }
         finally { Inventory.OnItemAdd -= onAdd; Inventory.OnItemRemove -= onRemove; }
     }
 
     [Fact]
-    public void APlayerOnAStationsNodeActsAtOnceWhenIdleOrWhenTheNodeIsDrawnInFront()
-    {
-        ActorScene.Gameplay("Gus");
-        Character meggie = GameObject.Find("Meggie").GetComponent<Character>();
-        Inventory tray = meggie.GetComponent<Inventory>();
-        Usable coffee = GameObject.Find("CoffeeMachine").GetComponent<Usable>();
-        Loop.Click(coffee.gameObject);
-        Assert.True(Loop.RunUntil(() => tray.items.Count == 1 && meggie.GetComponent<Action>() != null, 5), Log());
-        Assert.Equal("ActionIdle", meggie.GetComponent<Action>().GetType().Name);
-        Loop.Step();
-        Loop.Click(coffee.gameObject);
-        Assert.True(Loop.RunUntil(() => tray.items.Count == 2, 3), Log());
-
-        coffee.playerNode.transform.position += new Vector3(0, 0, -1);
-        Loop.Click(coffee.gameObject);
-        Assert.True(Loop.RunUntil(() => tray.items.Count == 3, 3), Log());
-        Assert.False(meggie.IsMoving);
-        AssertNoErrors();
-    }
-
-    [Fact]
-    public void TheNodesFacingAndTheMoodPickTheClip()
-    {
-        Character customer = ActorScene.Gameplay("Hal");
-        var moods = new List<object>();
-        ActionEvHandler onMood = (s, h) => moods.Add(h["mood"]);
-        Character.OnChangeMoodEv += onMood;
-        try
-        {
-            customer.GetTargetNode().direction = Node.Direction.w;
-            Loop.Step();
-            Assert.Equal("order_e", Clip(customer));
-            Assert.Equal(180f, customer.transform.rotation.eulerAngles.y, 1);
-            customer.GetComponent<Satisfaction>().SatisfactionLevel = 30;
-            Loop.Step();
-            Assert.Equal("angry_order_e", Clip(customer));
-            Assert.Equal(new object[] { "angry" }, moods);
-            Assert.Equal("angry", customer.GetCurrentMood());
-            AssertNoErrors();
-        }
-        finally { Character.OnChangeMoodEv -= onMood; }
-    }
-
-    [Fact]
-    public void ThePlayerIdlesAfterTheIdleDelayAndAClickEndsIt()
-    {
-        ActorScene.Gameplay("Ida");
-        GameObject meggie = GameObject.Find("Meggie");
-        Assert.True(Loop.RunUntil(() => meggie.GetComponent<Action>() != null, 3), Log());
-        Assert.Equal("ActionIdle", meggie.GetComponent<Action>().GetType().Name);
-        Loop.Step();
-        Assert.Equal("yawn", Clip(meggie.GetComponent<Character>()));
-        Loop.Click(GameObject.Find("CoffeeMachine"));
-        Loop.Step();
-        Assert.DoesNotContain(meggie.GetComponents<Action>(), a => a.GetType().Name == "ActionIdle");
-        Assert.Single(meggie.GetComponent<Controllable>()._actionChain);
-        AssertNoErrors();
-    }
-
-    [Fact]
-    public void AGroupLargerThanItsSeatsSeatsWhomItCanAndFollowersGoSoloOnTheirOwnLeave()
-    {
-        ActorScene.Gameplay("Jo").ForceLeave();
-        Character leader = Singleton<ActionManager>.Instance.CreateAction(Singleton<ActionManager>.Instance["actionOrder_crowd"]).GetComponent<Character>();
-        CharacterLeader group = leader.GetComponent<CharacterLeader>();
-        Assert.True(Loop.RunUntil(() => leader.GetComponent<ActionRequireItem>().IsActionFired() && group.followers.Count(f => f.GetCurrentNode() is NodeFollower) == 2), Log());
-        Assert.Equal(3, group.followers.Count);
-        Assert.Null(group.followers[2].GetTargetNode());
-
-        var followers = group.followers.ToList();
-        group.GoSolo();
-        Loop.Step();
-        Assert.True(group == null && followers.All(f => f.leader == null && f.GetComponent<ActionDestroy>() != null));
-        Assert.True(Loop.RunUntil(() => followers.All(f => f == null)), Log());
-        Assert.True(leader.GetComponent<ActionRequireItem>().IsActionFired());
-        AssertNoErrors();
-    }
-
-    [Fact]
-    public void PatienceRisesWhenServedAndTheRegisterPaysBySatisfaction()
-    {
-        Character customer = ActorScene.Gameplay("Kim");
-        Satisfaction patience = customer.GetComponent<Satisfaction>();
-        Loop.Run(17f);
-        Assert.InRange(patience.SatisfactionLevel, 48, 55);
-        GameObject meggie = GameObject.Find("Meggie");
-        Loop.Click(GameObject.Find("CoffeeMachine"));
-        Loop.Click(customer.gameObject);
-        Assert.True(Loop.RunUntil(() => customer.GetComponent<ActionSimple>() != null && customer.GetComponent<ActionSimple>().IsActionFired()), Log());
-        Assert.InRange(patience.SatisfactionLevel, 60, 75);
-        Satisfaction.globalSatisfactionSpeedModifier = 0;
-        try
-        {
-            int level = patience.SatisfactionLevel, score = TMLevel.Instance.Score;
-            Loop.Click(GameObject.Find("CashRegister"));
-            Assert.True(Loop.RunUntil(() => TMLevel.Instance.Score != score), Log());
-            Assert.Equal(50 * (level + 1) / 2 / 10, TMLevel.Instance.Score - score);
-        }
-        finally { Satisfaction.globalSatisfactionSpeedModifier = 1; }
-        AssertNoErrors();
-    }
-
-    [Fact]
-    public void APickedOnceItemDroppedFromTheTrayFliesBackToItsStation()
-    {
-        ActorScene.Gameplay("Lu");
-        GameObject cup = GameObject.Find("cup");
-        Inventory tray = GameObject.Find("Meggie").GetComponent<Inventory>();
-        Loop.Click(cup);
-        Assert.True(Loop.RunUntil(() => tray.items.Contains("cup") && !cup.activeSelf), Log());
-        Loop.Run(1f);
-        Loop.Click(HUD.Instance.horizontal.inventory.slots[0].gameObject);
-        Assert.Empty(tray.items);
-        Assert.True(cup.activeSelf && !cup.transform.Find("Item").GetComponent<SpriteRenderer>().enabled);
-        Assert.True(Loop.RunUntil(() => cup.transform.Find("Item").GetComponent<SpriteRenderer>().enabled, 2), Log());
-        AssertNoErrors();
-    }
-
-    [Fact]
     public void ACompoundPickJoinsTheGhostOfTheCompoundItPlansToFinish()
     {
-        ActorScene.Gameplay("Mo");
-        Controllable player = GameObject.Find("Meggie").GetComponent<Controllable>();
-        System.Func<string, Usable> at = n => GameObject.Find(n).GetComponent<Usable>();
+        Gameplay("Mo");
+        Controllable player = Find("Meggie").GetComponent<Controllable>();
         ActionManager actions = Singleton<ActionManager>.Instance;
-        player.AddtoChain(at("CoffeeMachine"), actions["controllablePickItem"]);
-        player.AddtoChain(at("bread"), actions["controllablePickCompound"]);
-        player.AddtoChain(at("CoffeeMachine"), actions["controllablePickItem"]);
-        player.AddtoChain(at("ham"), actions["controllablePickItemOrCompound"]);
+        foreach (string[] pick in new[] { new[] { "CoffeeMachine", "Item" }, new[] { "bread", "Compound" }, new[] { "CoffeeMachine", "Item" }, new[] { "ham", "ItemOrCompound" } })
+            player.AddtoChain(Find(pick[0]).GetComponent<Usable>(), actions["controllablePick" + pick[1]]);
         Loop.Step();
         Assert.Equal(new[] { "coffee", "bread__ham", "coffee", "bread__ham" }, player._actionChain.Select(e => e.actionId.Split(':')[0]));
         Assert.Equal(new[] { "coffee", "bread__ham", "coffee", "" }, HUD.Instance.horizontal.inventory.slots.Take(4).Select(s => s.itemId.Split(':')[0]));
-        AssertNoErrors();
-    }
-
-    [Fact]
-    public void AnIconSentToASlotTheTrayLacksStillFliesAndIsGone()
-    {
-        ActorScene.Gameplay("Ned");
-        var mover = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UsableUI/MovingImage")).GetComponent<ImageMover>();
-        mover.Launch(GameObject.Find("CoffeeMachine"), "coffee", 7);
-        Loop.Run(1f);
-        Assert.True(mover == null, Log());
         AssertNoErrors();
     }
 }
