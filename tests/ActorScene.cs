@@ -63,9 +63,12 @@ public static class ActorScene
         }
     }
 
-    // The tray slots' buttons call InventorySlot.OnClick; the HUD's roots are UI objects.
+    // The tray slots' buttons call InventorySlot.OnClick; the HUD's roots are UI objects; the bubble layer is a scaled canvas.
     private static void Hud()
     {
+        GameObject layer = GameObject.Find("BubbleCanvas");
+        layer.AddComponent<CanvasScaler>();
+        layer.transform.Find("Panel").gameObject.AddComponent<BubbleCanvas>().rectTransform = layer.transform.Find("Panel").gameObject.AddComponent<RectTransform>();
         HUD hud = Object.FindObjectOfType<HUD>();
         hud.horizontal.root.AddComponent<RectTransform>();
         foreach (InventorySlot slot in hud.horizontal.inventory.slots) slot.GetComponent<Button>().onClick.AddListener(slot.OnClick);

@@ -152,6 +152,13 @@ public class ActorTests : WorldTest, System.IDisposable
         Loop.Run(0.5f);
         Assert.True(choice == null && bubble.GetCurrentBubble() == null);
 
+        // the bubble layer keeps its background's ratio: letterboxed on 4:3, pillarboxed on 16:9 (canvas scale 0.5)
+        RectTransform layer = Find("BubbleCanvas").GetComponentInChildren<BubbleCanvas>().rectTransform;
+        Assert.InRange((layer.sizeDelta - new Vector2(2048, 1024 / 1.484058f * 2)).magnitude, 0, 1);
+        Screen.SetResolution(1920, 1080, false);
+        Loop.Step();
+        Assert.InRange((layer.sizeDelta - new Vector2(1080 * 1.484058f * 2, 2160)).magnitude, 0, 1);
+
         // a bubble that nobody owns is left where it is
         Object.Instantiate(Resources.Load<GameObject>("Prefabs/BubbleSpeech/BubbleSpeechText")).GetComponent<BubbleSpeechPrefab>().Init();
         AssertNoErrors();
