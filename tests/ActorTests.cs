@@ -16,7 +16,7 @@ public class ActorTests : WorldTest, System.IDisposable
         base.Dispose();
     }
 
-    private static string Log() { return string.Join("\n", Loop.Log); }
+    private static void Until(System.Func<bool> condition, float seconds = 60) { Assert.True(Loop.RunUntil(condition, seconds), string.Join("\n", Loop.Log)); }
 
     private static Character Gameplay(string profile, int difficulty = 1) { Boot(); return ActorScene.Gameplay(profile, difficulty); }
 
@@ -37,7 +37,7 @@ public class ActorTests : WorldTest, System.IDisposable
         Character.OnWalk += onWalk;
         try
         {
-            Assert.True(Loop.RunUntil(() => second.GetCurrentNode() != null), Log());
+            Until(() => second.GetCurrentNode() != null);
             Loop.Step();
             Assert.Equal(new Vector3(0, 3, 0), first.transform.position);
             Assert.Equal("order_s", Clip(first));
@@ -46,11 +46,11 @@ public class ActorTests : WorldTest, System.IDisposable
             Assert.Equal("idle", Clip(second));
 
             Loop.Click(Find("CoffeeMachine"));
-            Assert.True(Loop.RunUntil(() => Find("Meggie").GetComponent<Inventory>().items.Count == 1), Log());
+            Until(() => Find("Meggie").GetComponent<Inventory>().items.Count == 1);
             Assert.True(walked.Count > 10 && walked.Last() > 4 && walked.SequenceEqual(walked.OrderBy(d => d)));
 
             first.ForceLeave();
-            Assert.True(Loop.RunUntil(() => first == null && Fired<ActionRequireItem>(second)), Log());
+            Until(() => first == null && Fired<ActionRequireItem>(second));
             Assert.Equal("NodeNPC", second.GetCurrentNode().name);
 
             // facing west mirrors the east clip; low patience makes it angry
@@ -73,16 +73,16 @@ public class ActorTests : WorldTest, System.IDisposable
         Inventory tray = meggie.GetComponent<Inventory>();
         Usable coffee = Find("CoffeeMachine").GetComponent<Usable>();
         Loop.Click(coffee.gameObject);
-        Assert.True(Loop.RunUntil(() => tray.items.Count == 1 && Fired<Action>(meggie), 5), Log());
+        Until(() => tray.items.Count == 1 && Fired<Action>(meggie), 5);
         Loop.Step();
         Assert.Equal("ActionIdle", meggie.GetComponent<Action>().GetType().Name);
         Assert.Equal("yawn", Clip(meggie));
         Loop.Click(coffee.gameObject);
-        Assert.True(Loop.RunUntil(() => tray.items.Count == 2, 3), Log());
+        Until(() => tray.items.Count == 2, 3);
 
         coffee.playerNode.transform.position += new Vector3(0, 0, -1);
         Loop.Click(coffee.gameObject);
-        Assert.True(Loop.RunUntil(() => tray.items.Count == 3, 3), Log());
+        Until(() => tray.items.Count == 3, 3);
         Assert.False(meggie.IsMoving);
         AssertNoErrors();
     }
@@ -93,7 +93,7 @@ public class ActorTests : WorldTest, System.IDisposable
         Gameplay("Bo").ForceLeave();
         Character leader = Spawn("actionOrder_group");
         CharacterLeader group = leader.GetComponent<CharacterLeader>();
-        Assert.True(Loop.RunUntil(() => group.followers.Count == 2 && group.followers.All(f => f.GetCurrentNode() is NodeFollower) && Fired<ActionRequireItem>(leader)), Log());
+        Until(() => group.followers.Count == 2 && group.followers.All(f => f.GetCurrentNode() is NodeFollower) && Fired<ActionRequireItem>(leader));
         Loop.Step();
         Assert.Equal(new[] { "Follower1", "Follower2" }, group.followers.Select(f => f.GetCurrentNode().name));
         Assert.All(group.followers, f => Assert.True(f.isFollower && f.leader == leader && f.name == "Customer(Clone)" && f.GetComponent<Satisfaction>() == null));
@@ -101,8 +101,8 @@ public class ActorTests : WorldTest, System.IDisposable
 
         var followers = group.followers.ToList();
         leader.ForceLeave();
-        Assert.True(Loop.RunUntil(() => followers.All(f => f.GetTargetNode() == leader.GetTargetNode() && f.GetTargetNode().transform.parent.parent.name == "Exit")), Log());
-        Assert.True(Loop.RunUntil(() => leader == null, 20), Log());
+        Until(() => followers.All(f => f.GetTargetNode() == leader.GetTargetNode() && f.GetTargetNode().transform.parent.parent.name == "Exit"));
+        Until(() => leader == null, 20);
         Assert.True(followers.All(f => f == null));
         AssertNoErrors();
     }
@@ -113,7 +113,7 @@ public class ActorTests : WorldTest, System.IDisposable
         Gameplay("Jo").ForceLeave();
         Character leader = Spawn("actionOrder_crowd");
         CharacterLeader group = leader.GetComponent<CharacterLeader>();
-        Assert.True(Loop.RunUntil(() => Fired<ActionRequireItem>(leader) && group.followers.Count(f => f.GetCurrentNode() is NodeFollower) == 2), Log());
+        Until(() => Fired<ActionRequireItem>(leader) && group.followers.Count(f => f.GetCurrentNode() is NodeFollower) == 2);
         Assert.Equal(3, group.followers.Count);
         Assert.Null(group.followers[2].GetTargetNode());
 
@@ -121,7 +121,7 @@ public class ActorTests : WorldTest, System.IDisposable
         group.GoSolo();
         Loop.Step();
         Assert.True(group == null && followers.All(f => f.leader == null && f.GetComponent<ActionDestroy>() != null));
-        Assert.True(Loop.RunUntil(() => followers.All(f => f == null)), Log());
+        Until(() => followers.All(f => f == null));
         Assert.True(Fired<ActionRequireItem>(leader));
         AssertNoErrors();
     }
@@ -215,21 +215,21 @@ public class ActorTests : WorldTest, System.IDisposable
         {
             // easy: grace 1.5 x 2 s, hearts fall at half speed; the customer thinks first, then orders for 30 s
             Character customer = Spawn("actionThink");
-            Assert.True(Loop.RunUntil(() => Fired<ActionRequireItem>(customer)), Log());
+            Until(() => Fired<ActionRequireItem>(customer));
             float start = Time.time;
             Satisfaction patience = customer.GetComponent<Satisfaction>();
             SatisfactionMetter meter = customer._satisfactionMetter;
             Loop.Run(2.5f);
             Assert.Equal(100, patience.SatisfactionLevel);
             Assert.Equal(5, meter.images.Count(i => i.gameObject.activeSelf));
-            Assert.True(Loop.RunUntil(() => help.Count > 0, 5), Log());
+            Until(() => help.Count > 0, 5);
             Assert.InRange(help[0] - start, 2.9f, 3.2f);
             Loop.Run(30f);
             Assert.InRange(patience.SatisfactionLevel, 48, 52);
             Assert.Equal(3, meter.images.Count(i => i.gameObject.activeSelf));
-            Assert.True(Loop.RunUntil(() => customer.GetComponent<ActionDestroy>() != null, 40), Log());
+            Until(() => customer.GetComponent<ActionDestroy>() != null, 40);
             Assert.Equal(0, patience.SatisfactionLevel);
-            Assert.True(Loop.RunUntil(() => customer == null), Log());
+            Until(() => customer == null);
             AssertNoErrors();
         }
         finally { Action.OnActionNeedHelpEv -= onHelp; }
@@ -244,14 +244,14 @@ public class ActorTests : WorldTest, System.IDisposable
         Assert.InRange(patience.SatisfactionLevel, 48, 55);
         Loop.Click(Find("CoffeeMachine"));
         Loop.Click(customer.gameObject);
-        Assert.True(Loop.RunUntil(() => Fired<ActionSimple>(customer)), Log());
+        Until(() => Fired<ActionSimple>(customer));
         Assert.InRange(patience.SatisfactionLevel, 60, 75);
         Satisfaction.globalSatisfactionSpeedModifier = 0;
         try
         {
             int level = patience.SatisfactionLevel, score = TMLevel.Instance.Score;
             Loop.Click(Find("CashRegister"));
-            Assert.True(Loop.RunUntil(() => TMLevel.Instance.Score != score), Log());
+            Until(() => TMLevel.Instance.Score != score);
             Assert.Equal(50 * ((level + 1) / 2) / 10, TMLevel.Instance.Score - score);
         }
         finally { Satisfaction.globalSatisfactionSpeedModifier = 1; }
@@ -279,8 +279,8 @@ public class ActorTests : WorldTest, System.IDisposable
             Assert.Equal(new[] { "coffee", "coffee", "" }, tray.Take(3).Select(s => s.itemId.Split(':')[0]));
             Assert.Equal(0.5f, tray[0].GetComponent<Image>().color.a);
 
-            Assert.True(Loop.RunUntil(() => Object.FindObjectOfType<ImageMover>() != null), Log());
-            Assert.True(Loop.RunUntil(() => player._actionChain.Count == 0 && Object.FindObjectOfType<ImageMover>() == null), Log());
+            Until(() => Object.FindObjectOfType<ImageMover>() != null);
+            Until(() => player._actionChain.Count == 0 && Object.FindObjectOfType<ImageMover>() == null);
             Assert.Equal(new[] { "+coffee1", "+coffee2" }, changes);
             Assert.Equal(new[] { "coffee", "coffee", "" }, tray.Take(3).Select(s => s.itemId));
             Assert.Equal(1f, tray[0].GetComponent<Image>().color.a);
@@ -293,15 +293,15 @@ public class ActorTests : WorldTest, System.IDisposable
             GameObject cup = Find("cup");
             SpriteRenderer shown = cup.transform.Find("Item").GetComponent<SpriteRenderer>();
             Loop.Click(cup);
-            Assert.True(Loop.RunUntil(() => changes.Last() == "+cup2" && !cup.activeSelf && Object.FindObjectOfType<ImageMover>() == null), Log());
+            Until(() => changes.Last() == "+cup2" && !cup.activeSelf && Object.FindObjectOfType<ImageMover>() == null);
             Loop.Click(tray[1].gameObject);
             Assert.True(cup.activeSelf && !shown.enabled);
-            Assert.True(Loop.RunUntil(() => shown.enabled, 2), Log());
+            Until(() => shown.enabled, 2);
 
             // an icon sent to a slot that the tray lacks still lands and goes
             var mover = Object.Instantiate(Resources.Load<GameObject>("Prefabs/UsableUI/MovingImage")).GetComponent<ImageMover>();
             mover.Launch(coffee, "coffee", 7);
-            Assert.True(Loop.RunUntil(() => mover == null, 2), Log());
+            Until(() => mover == null, 2);
             AssertNoErrors();
         }
         finally { Inventory.OnItemAdd -= onAdd; Inventory.OnItemRemove -= onRemove; }
