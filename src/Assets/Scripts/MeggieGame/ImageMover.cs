@@ -138,7 +138,7 @@ public class ImageMover : MonoBehaviour
 			_itemNo = 5;
 		}
 
-		this._tragetInventorySlot = _HUD.CurrentHUD.inventory.slots.FirstOrDefault(s => s.gameObject.name == ("ItemSlot_" + _itemNo)).gameObject;
+		this._tragetInventorySlot = _HUD.CurrentHUD.inventory.slots.FirstOrDefault(s => s.gameObject.name == ("ItemSlot_" + _itemNo))?.gameObject;
 
 		if (_tragetInventorySlot != null)
 		{
@@ -195,7 +195,7 @@ public class ImageMover : MonoBehaviour
         
         SoundManager.Instance.TryPlaySound("OnItemToInventoryLand");
 			
-		if (_itemNo >= 0)
+		if (_tragetInventorySlot != null)
 		{
 			// reset slot default
 			_tragetInventorySlot.GetComponent<UnityEngine.UI.Button>().OnDeselect(new UnityEngine.EventSystems.BaseEventData(UnityEngine.EventSystems.EventSystem.current));
