@@ -149,6 +149,9 @@ public static class LevelScene
         var inGame = Go("StateInGame", linker.transform);
         inGame.SetActive(false);
         linker.menus.Add(inGame.AddComponent<StateInGame>());
+        var edit = Go("StateInLevelEdit", linker.transform);
+        edit.SetActive(false);
+        linker.menus.Add(edit.AddComponent<StateInLevelEdit>());
         var complete = Go("LevelComplete", linker.transform);
         complete.SetActive(false);
         var menu = complete.AddComponent<LevelComplete>();

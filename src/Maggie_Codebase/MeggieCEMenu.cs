@@ -271,7 +271,7 @@ public class MeggieCEMenu : CEMenu
         Hide(1f);
         TMUIManager.Instance.ChangeFSMState("OnComplete");
         CEManager.inCEContent = false;
-        var anim = Singleton<BaseMenu>.Instance.GetComponent<Animator>();
+        var anim = Singleton<BaseUIManager>.Instance.GetMenu<LevelMenu>().menuAnimator;
         anim.Play("LM_Enter");
         Utils.DelayedCall(Singleton<BaseUIManager>.Instance, 0.7f, () => {
             Singleton<BaseSceneManager>.Instance.UnloadLevel("CEUI");

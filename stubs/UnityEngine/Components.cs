@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine: the built-in components. There is no renderer: renderers, canvases and
-// text hold their values; the camera converts points for an orthographic view of the screen; the animator
-// keeps the state last played and its parameters; an audio source plays for its clip's length.
+// text hold their values (a renderer counts as visible while a camera's view holds its bounds); the camera
+// converts points for an orthographic view of the screen; the animator keeps the state last played and its
+// parameters; an audio source plays for its clip's length.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,7 +26,20 @@ namespace UnityEngine
 
         public Material sharedMaterial { get { return material; } set { material = value; } }
 
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
+        /// <summary>True when an enabled camera's view holds some of the renderer's bounds.</summary>
+        public bool isVisible
+        {
+            get
+            {
+                if (!enabled || !gameObject.activeInHierarchy) return false;
+                Bounds b = bounds;
+                return FindObjectsOfType<Camera>().Any(c =>
+                {
+                    Vector3 min = c.WorldToViewportPoint(b.min), max = c.WorldToViewportPoint(b.max);
+                    return c.enabled && min.x <= 1 && max.x >= 0 && min.y <= 1 && max.y >= 0;
+                });
+            }
+        }
 
         public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
     }

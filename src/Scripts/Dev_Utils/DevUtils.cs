@@ -89,6 +89,7 @@ public class DevUtils : Singleton<DevUtils>
             ((TMPlayerData) PlayerProfile.Data)[7][bonus2].stars = 1;
             bonus2++;
         }
+        Singleton<PlayerProfile>.Instance.SaveProfile();
     }
 
     public void InitAchiData(bool showInGameLog = true)															// Initializes achievement data for all achievements.
@@ -130,6 +131,7 @@ public class DevUtils : Singleton<DevUtils>
             counter++;
             line += counter + ": " + achi.id + " [" + achi.progress + "/" + Singleton<AchievementManager>.Instance.achievements[achi.id.ToString()].Value + "] " + achi.completed + "\n";
         }
+        Debug.Log(line);
     }
 
     public void ShowAchievementLog(string id, string logName, bool showInGameLog = true)						// Just shows current achievement progress.

@@ -92,6 +92,7 @@ public class TMInitManager : BaseSheetManager<TMInitManager>
 
         if( currentScene != string.Empty )
         {
+            Singleton<DevUtils>.Instance.LevelLoaded = false;
             foreach ( Character character in FindObjectsOfType<Character>() )
             {
                 DestroyImmediate( character.gameObject );

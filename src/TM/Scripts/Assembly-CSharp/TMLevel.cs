@@ -209,6 +209,7 @@ public class TMLevel : BaseSheetManager<TMLevel>
 
     private void BeginLevel()
     {
+        Singleton<DevUtils>.Instance.LevelLoaded = true;
         float dayLength = 0f;
         foreach (Sheet.Row row in this[TimelineType.Gameplay.ToString()])
         {

@@ -120,7 +120,7 @@ public class ScrollingMenuInfinite : BaseMenu
             {
                 _elements[i].localPosition = new Vector3(i * _elementWidth, 0, 0);
 
-                if (currentlyChosenOption == _elements[i])
+                if (currentlyChosenOption == _elements[i].gameObject)
                     offset = i;
             }
 

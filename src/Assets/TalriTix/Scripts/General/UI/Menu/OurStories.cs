@@ -19,7 +19,7 @@ public class OurStories : TMBaseMenu
             this.id = id;
             string strId = (id + 1).ToString().PadLeft(2, '0');
 
-            link = new GHLinkGenerator((Singleton<BaseMenu>.Instance as OurStories).Games[id]).ToString();
+            link = new GHLinkGenerator(UnityEngine.Object.FindObjectOfType<OurStories>().Games[id]).ToString();
             sprite = Resources.Load<Sprite>("Prefabs/OurStories/" + strId);
 
             text = Singleton<LangManager>.Instance["gui_ourStoriesDesc" + strId];
