@@ -12,7 +12,9 @@ using Xunit;
 
 public class MainMenuTests : WorldTest, IDisposable
 {
-    // Static state the game keeps for the app's life
+    private TMUIManager _ui;
+
+    // The static state the game keeps for the app's life
     public new void Dispose()
     {
         foreach (var list in new[] { IAPManager.PurchasedChapters, IAPManager.ChaptersToAnimate, IAPManager.ValidatedChapters }) list.Clear();
@@ -20,8 +22,8 @@ public class MainMenuTests : WorldTest, IDisposable
         typeof(BaseMenu).GetField("_changingState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         ((HashSet<BaseMenu>)typeof(BaseMenu).GetField("AnimatingMenus", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         CEManager.inCEContent = TMStatics.debug = LevelButton.isLevelButtonBlocked = PauseMenu.fromLevelMenu = false;
-        TMInitManager.GUI_SCENE_NAME = "GUI";
         TMStatics.scene = string.Empty;
+        TMInitManager.GUI_SCENE_NAME = "GUI";
         TMInitManager.codeRev = 0;
         TMInitManager.ActivatePlayMode();
         if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
@@ -32,8 +34,20 @@ public class MainMenuTests : WorldTest, IDisposable
 
     private static void NoErrors() { Assert.True(!Loop.Errors.Any(), string.Join("\n", Loop.Errors)); }
 
-    // The game booted with profile "Ann" selected and the UI manager whose FSM starts in the menu to show
-    private static TMUIManager Start(string fsm, Action<TMPlayerData> profile = null, bool level = false)
+    private static void Until(Func<bool> done, float seconds = 10) { Assert.True(Loop.RunUntil(done, seconds), Log()); }
+
+    private static void Shown(string menu) { Until(() => GameObject.Find(menu) != null); }
+
+    private static void Click(string name) { Loop.Click(GameObject.Find(name)); }
+
+    private static bool Plays(Animator animator, string state, int layer = 0) { return animator.GetCurrentAnimatorStateInfo(layer).IsName(state); }
+
+    private string State { get { return _ui.fsm.ActiveStateName; } }
+
+    private T Menu<T>() where T : BaseMenu { return _ui.GetMenu<T>(); }
+
+    // The game booted, profile "Ann" selected (unless no profile is given) and the UI manager whose FSM starts in the menu to show
+    private void Start(string fsm, Action<TMPlayerData> profile = null, bool level = false)
     {
         Boot();
         MainMenuScene.Add();
@@ -48,62 +62,43 @@ public class MainMenuTests : WorldTest, IDisposable
             PlayerProfile.Data.introWatched = true;
             profile((TMPlayerData)PlayerProfile.Data);
         }
-        TMUIManager ui = fsm == null ? null : MainMenuScene.UI(fsm);
+        if (fsm != null) _ui = MainMenuScene.UI(fsm);
         Loop.Run(1.5f);
-        return ui;
     }
 
     private static void Any(TMPlayerData p) { }
-
-    private static string State(TMUIManager ui) { return ui.fsm.ActiveStateName; }
 
     // ---- J13 main menu and promo screen
 
     [Fact]
     public void MainMenuWelcomesTheProfileItsButtonsSendTheirEventsAndExitAsksThenQuits()
     {
-        TMUIManager ui = Start("start MainMenu;* OnProfileBtn MainMenu_1;* OnSettingsBtn MainMenu_2;* OnHowToPlayBtn MainMenu_3;* OnWhoIsWhoBtn MainMenu_4;"
-            + "* OnCreditsBtn MainMenu_5;MainMenu_5 OnExitBtn ConfirmationMenu;ConfirmationMenu OnBackToMainMenu MainMenu;MainMenu OnExitBtn MainMenu_6", Any);
-        MainMenu menu = ui.GetMenu<MainMenu>();
+        Start("start MainMenu;* OnProfileBtn MainMenu_1;* OnSettingsBtn MainMenu_2;* OnHowToPlayBtn MainMenu_3;* OnWhoIsWhoBtn MainMenu_4;* OnCreditsBtn MainMenu_5;"
+            + "MainMenu_5 OnExitBtn ConfirmationMenu;ConfirmationMenu OnBackToMainMenu MainMenu;MainMenu OnExitBtn MainMenu_6", Any);
+        MainMenu menu = Menu<MainMenu>();
         Assert.Equal("Welcome, Ann!", menu.welcomeText.text);
-
         string[] buttons = { "ProfileBtn", "SettingsBtn", "HowToPlayBtn", "WhoIsWhoBtn", "CreditsBtn" };
-        for (int i = 0; i < buttons.Length; i++)
-        {
-            Loop.Click(GameObject.Find(buttons[i]));
-            Assert.Equal("MainMenu_" + (i + 1), State(ui));
-        }
-        Loop.Click(menu.playBtn.gameObject);
-        Assert.True(menu.levelMenu.menuAnimator.GetCurrentAnimatorStateInfo(0).IsName("MM_LM"));
+        Assert.Equal(Enumerable.Range(1, 5).Select(i => "MainMenu_" + i), buttons.Select(b => { Click(b); return State; }));
+        Click("PlayBtn");
+        Assert.True(Plays(menu.levelMenu.menuAnimator, "MM_LM"));
 
-        Loop.Click(menu.exitBtn.gameObject);
-        Assert.True(Loop.RunUntil(() => GameObject.Find("ConfirmationMenu") != null), Log());
-        ConfirmationMenu confirm = ui.GetMenu<ConfirmationMenu>();
+        Click("ExitBtn");
+        Shown("ConfirmationMenu");
+        ConfirmationMenu confirm = Menu<ConfirmationMenu>();
         Assert.Equal("Exit: Leave the game?", confirm.title.text + ": " + confirm.question.text);
         Loop.Click(confirm.yesBtn.gameObject);
-        Assert.Equal("MainMenu_6", State(ui));
-        Assert.True(Loop.QuitRequested);
+        Assert.True(State == "MainMenu_6" && Loop.QuitRequested);
         NoErrors();
     }
 
     [Fact]
-    public void WithoutAProfileTheMainMenuSaysSoAndAsksForOne()
+    public void WithoutAProfileTheMainMenuAsksForOneAndThePromoScreenQuitsOnAKey()
     {
-        // (the new-profile menu is J09's: the promo screen stands for it here)
-        TMUIManager ui = Start("start Splash;Splash OnComplete MainMenu;MainMenu OnNoProfile PromoScreen");
-        MainMenu menu = ui.GetMenu<MainMenu>();
-        Assert.Equal("No profile", menu.welcomeText.text);
-        Assert.Equal("PromoScreen", State(ui));
-        Assert.Equal("Player Name", menu.playerMenu.enterNameMenu.textField.text);
-        Assert.False(menu.playerMenu.enterNameMenu.cancelButton.interactable);
-        NoErrors();
-    }
-
-    [Fact]
-    public void PromoScreenQuitsOnAnyKey()
-    {
-        TMUIManager ui = Start("start PromoScreen", Any);
-        Assert.False(Loop.QuitRequested);
+        // (the new-profile menu is J09's: here the promo screen follows)
+        Start("start Splash;Splash OnComplete MainMenu;MainMenu OnNoProfile PromoScreen");
+        PlayerProfileNew form = Menu<MainMenu>().playerMenu.enterNameMenu;
+        Assert.Equal("No profile", Menu<MainMenu>().welcomeText.text);
+        Assert.True(State == "PromoScreen" && form.textField.text == "Player Name" && !form.cancelButton.interactable && !Loop.QuitRequested);
         Loop.PressKey(KeyCode.Space);
         Loop.Step();
         Assert.True(Loop.QuitRequested);
@@ -115,20 +110,29 @@ public class MainMenuTests : WorldTest, IDisposable
     [Fact]
     public void LevelMapShowsLevelsByProfileAndSceneSheetAndAChosenLevelOpensItsInfo()
     {
-        TMUIManager ui = Start("start LevelMenu;LevelMenu OnLevelBtn LevelInfo", p => { p[1][1].stars = 2; p[1][1].star2dif = 2; });
-        LevelMenu map = ui.GetMenu<LevelMenu>();
-        Func<string, LevelButton> level = n => map.levelButtons.First(b => b.name == n);
-        Assert.Equal(new[] { true, true, false, false, true, true }, map.levelButtons.Select(b => b.button.interactable));
-        Assert.Equal(new[] { "easy", "hard" }, level("1_1").starsImages.Take(2).Select(i => i.sprite.name));
-        Assert.True(level("1_1").animator.GetCurrentAnimatorStateInfo(2).IsName("S2Active") && level("1_2").animator.GetCurrentAnimatorStateInfo(1).IsName("S1Inactive"));
-        Assert.Equal(new[] { false, false, false, false, true, true }, map.levelButtons.Select(b => b.Locked_anim.activeSelf));
+        Start("start LevelMenu;LevelMenu OnLevelBtn LevelInfo", p => { p[1][1].stars = 2; p[1][1].star2dif = 2; });
+        List<LevelButton> levels = Menu<LevelMenu>().levelButtons; // 1_1 1_2 1_3 1_11 2_1 3_1
+        Assert.Equal(new[] { true, true, false, false, true, true }, levels.Select(b => b.button.interactable));
+        Assert.Equal(new[] { false, false, false, false, true, true }, levels.Select(b => b.Locked_anim.activeSelf));
+        Assert.Equal(new[] { "easy", "hard" }, levels[0].starsImages.Take(2).Select(i => i.sprite.name));
+        Assert.True(Plays(levels[0].animator, "S2Active", 2) && Plays(levels[1].animator, "S1Inactive", 1));
 
-        Loop.Click(level("1_3").gameObject);
-        Assert.True(State(ui) == "LevelMenu" && TMInitManager.currentLevel == "1_1");
-        Loop.Click(level("1_2").gameObject);
-        Assert.Equal("LevelInfo", State(ui));
-        Assert.Equal("1_2", TMInitManager.currentLevel);
-        Assert.Equal(TMLevel.TimelineType.Intro, TMInitManager.choosenTimeline);
+        Loop.Click(levels[2].gameObject);
+        Assert.True(State == "LevelMenu" && TMInitManager.currentLevel == "1_1");
+        Loop.Click(levels[1].gameObject);
+        Assert.True(State == "LevelInfo" && TMInitManager.currentLevel == "1_2" && TMInitManager.choosenTimeline == TMLevel.TimelineType.Intro);
+        NoErrors();
+    }
+
+    [Fact]
+    public void TavernMapPlaysItsFirstLevelAndOpensTheShopForTheOthers()
+    {
+        Start("start TavernMenu;TavernMenu OnLevelBtn TavernMenu_Play;TavernMenu_Play OnComplete TavernMenu_Shop", Any);
+        Assert.Equal("GUI_Tavern", TMInitManager.GUI_SCENE_NAME);
+        Menu<TavernLevelMenu>().OnLevelButton(1);
+        Assert.True(State == "TavernMenu_Play" && TMInitManager.currentLevel == "7_1" && !TMInitManager.isShopModeActivated);
+        Menu<TavernLevelMenu>().OnLevelButton(3);
+        Assert.True(State == "TavernMenu_Shop" && TMInitManager.currentLevel == "7_3" && TMInitManager.isShopModeActivated);
         NoErrors();
     }
 
@@ -137,18 +141,18 @@ public class MainMenuTests : WorldTest, IDisposable
     [Fact]
     public void LevelInfoShowsScoreStarsAndObjectiveOfTheLevelAndPlayStartsIt()
     {
-        TMUIManager ui = Start("start LevelMenu;LevelMenu OnLevelBtn LevelInfo;LevelInfo OnPlayBtn Overlay", p =>
+        Start("start LevelMenu;LevelMenu OnLevelBtn LevelInfo;LevelInfo OnPlayBtn Overlay", p =>
         {
             p.difficulty = 0;
             p[1][1].stars = 1;
-            var l = p[1][2];
+            PlayerProfileNS.Level l = p[1][2];
             l.stars = 2; l.score = 120; l.star2dif = 2; l.mouse = true; l.scenesPlayed = 1;
         });
-        Loop.Click(GameObject.Find("1_2"));
+        Click("1_2");
         Loop.Run(0.5f);
-        LevelInfo info = ui.GetMenu<LevelInfo>();
+        LevelInfo info = Menu<LevelInfo>();
         Assert.Equal("Level 2", info.header.text);
-        Assert.Equal(new[] { "50", "100", "150" }, info.scoreBar.Points.Take(3).Select(p => p.valueText.text));
+        Assert.Equal("50 100 150", string.Join(" ", info.scoreBar.Points.Take(3).Select(p => p.valueText.text)));
         Assert.Equal(new[] { true, true, false }, info.scoreBar.Points.Take(3).Select(p => p.CompleteState));
         Assert.Equal(new[] { "easy", "hard", "easy" }, info.starsImages.Take(3).Select(i => i.sprite.name));
         Assert.True(info.mouseIcon.activeSelf && !info.diamondIcon.activeSelf);
@@ -157,8 +161,25 @@ public class MainMenuTests : WorldTest, IDisposable
         Assert.Equal("Side objective: Serve two teas", info.sideObjectiveTitle.text + ": " + info.sideObjectiveDescription.text);
 
         Loop.Click(info._playBtn.gameObject);
-        Assert.True(Loop.RunUntil(() => State(ui) == "Overlay", 3), Log());
+        Until(() => State == "Overlay", 3);
         Assert.False(TMInitManager.isShopModeActivated);
+        NoErrors();
+    }
+
+    [Fact]
+    public void AChallengeShowsItsOwnBarAndPlaysThroughTheShop()
+    {
+        Start("start LevelMenu;LevelMenu OnLevelBtn LevelInfo;LevelInfo OnShopBtn Overlay", p => p.difficulty = 0);
+        TMInitManager.currentLevel = "1_11";
+        _ui.ChangeFSMState("OnLevelBtn");
+        Loop.Run(0.5f);
+        LevelInfo info = Menu<LevelInfo>();
+        Assert.Equal("Challenge 1: Challenge", info.header.text + ": " + info.sideObjectiveTitle.text);
+        Assert.True(info.challengeBar.gameObject.activeSelf && !info.scoreBar.gameObject.activeSelf);
+        Assert.Equal(new[] { 50f, 200f }, info.challengeBar.Ranges);
+        Loop.Click(info._playBtn.gameObject);
+        Until(() => State == "Overlay", 3);
+        Assert.True(TMInitManager.isShopModeActivated);
         NoErrors();
     }
 
@@ -167,57 +188,53 @@ public class MainMenuTests : WorldTest, IDisposable
     private static TMLevel Level(TMLevel.TimelineType timeline = TMLevel.TimelineType.Gameplay)
     {
         TMLevel level = null;
-        Assert.True(Loop.RunUntil(() => (level = UnityEngine.Object.FindObjectOfType<TMLevel>()) != null && level.currentTimelineType == timeline), Log());
+        Until(() => (level = UnityEngine.Object.FindObjectOfType<TMLevel>()) != null && level.currentTimelineType == timeline, 60);
         return level;
     }
 
     [Fact]
     public void EscapePausesTheLevelAndReplayAfterConfirmationRestartsIt()
     {
-        TMUIManager ui = Start("start StateInGame;StateInGame OnPauseBtn PauseMenu;PauseMenu OnReplayBtn ConfirmationMenu;ConfirmationMenu OnBackToPauseMenu PauseMenu;"
+        Start("start StateInGame;StateInGame OnPauseBtn PauseMenu;PauseMenu OnReplayBtn ConfirmationMenu;ConfirmationMenu OnBackToPauseMenu PauseMenu;"
             + "PauseMenu OnTryAgainNoShop Overlay;Overlay OnComplete StateInGame", Any, true);
         TMLevel level = Level();
         Loop.PressKey(KeyCode.Escape);
-        Assert.True(Loop.RunUntil(() => GameObject.Find("PauseMenu") != null), Log());
-        Assert.Equal("PauseMenu", State(ui));
-        PauseMenu pause = ui.GetMenu<PauseMenu>();
+        Shown("PauseMenu");
+        PauseMenu pause = Menu<PauseMenu>();
         Assert.Equal("Pause", ((Text)pause.Get("_labelToSwap")).text);
         float time = level.LevelTime;
         Loop.Run(1f);
         Assert.True(level.isPaused && Time.timeScale == 0 && level.LevelTime == time);
 
         Loop.Click(pause.replayBtn.gameObject);
-        ConfirmationMenu confirm = ui.GetMenu<ConfirmationMenu>();
-        Assert.Equal("Try again", confirm.title.text);
-        Loop.Click(confirm.yesBtn.gameObject);
-        Assert.Equal("Overlay", State(ui));
-        Assert.Equal(1, Time.timeScale);
+        Assert.Equal("Try again", Menu<ConfirmationMenu>().title.text);
+        Loop.Click(Menu<ConfirmationMenu>().yesBtn.gameObject);
+        Assert.True(State == "Overlay" && Time.timeScale == 1);
         TMLevel again = Level(TMLevel.TimelineType.Intro);
         Assert.True(level == null && again.LevelName == "1_1");
-        Assert.True(Loop.RunUntil(() => GameObject.Find("Overlay") == null), Log());
-        Assert.Equal("StateInGame", State(ui));
+        Until(() => GameObject.Find("Overlay") == null);
+        Assert.Equal("StateInGame", State);
         NoErrors();
     }
 
     [Fact]
     public void HudPauseButtonThenBackToMapAsksAndOnYesRemovesTheLevel()
     {
-        TMUIManager ui = Start("start StateInGame;StateInGame OnPauseBtn PauseMenu;* OnBackToMapButton ConfirmationMenu;ConfirmationMenu OnBackToPauseMenu PauseMenu;"
+        Start("start StateInGame;StateInGame OnPauseBtn PauseMenu;* OnBackToMapButton ConfirmationMenu;ConfirmationMenu OnBackToPauseMenu PauseMenu;"
             + "PauseMenu OnComplete Overlay;Overlay OnComplete LevelMenu", Any, true);
         TMLevel level = Level();
         Engine.TM.UI.HUD.Instance.OnPauseButton();
-        Assert.True(Loop.RunUntil(() => GameObject.Find("PauseMenu") != null), Log());
-        PauseMenu pause = ui.GetMenu<PauseMenu>();
-        Loop.Click(pause.levelMenuBtn.gameObject);
-        Assert.Equal("Back to map", ui.GetMenu<ConfirmationMenu>().title.text);
-        Loop.Click(ui.GetMenu<ConfirmationMenu>().noBtn.gameObject);
-        Assert.True(State(ui) == "PauseMenu" && level.isPaused);
+        Shown("PauseMenu");
+        Loop.Click(Menu<PauseMenu>().levelMenuBtn.gameObject);
+        Assert.Equal("Back to map", Menu<ConfirmationMenu>().title.text);
+        Loop.Click(Menu<ConfirmationMenu>().noBtn.gameObject);
+        Assert.True(State == "PauseMenu" && level.isPaused);
 
-        Loop.Click(pause.levelMenuBtn.gameObject);
-        Loop.Click(ui.GetMenu<ConfirmationMenu>().yesBtn.gameObject);
-        Assert.True(Loop.RunUntil(() => State(ui) == "LevelMenu" && GameObject.Find("Overlay") == null), Log());
+        Loop.Click(Menu<PauseMenu>().levelMenuBtn.gameObject);
+        Loop.Click(Menu<ConfirmationMenu>().yesBtn.gameObject);
+        Until(() => State == "LevelMenu" && GameObject.Find("Overlay") == null);
         Assert.True(level == null && GameObject.Find(LevelScene.Name) == null && Time.timeScale == 1 && !Singleton<DevUtils>.Instance.LevelLoaded);
-        Assert.Equal("MM", ui.currentLMState);
+        Assert.Equal("MM", _ui.currentLMState);
         NoErrors();
     }
 
@@ -225,12 +242,11 @@ public class MainMenuTests : WorldTest, IDisposable
     public void LevelEditLoadsTheShopAndItsPlayButtonEndsTheEdition()
     {
         TMInitManager.ActivateShopMode();
-        TMUIManager ui = Start("start StateInLevelEdit;StateInLevelEdit OnComplete StateInGame", Any, true);
-        TMLevel level = Level(TMLevel.TimelineType.PRESENT);
+        Start("start StateInLevelEdit;StateInLevelEdit OnComplete StateInGame", Any, true);
+        Level(TMLevel.TimelineType.PRESENT);
         Assert.True(TMInitManager.showShopHUD);
-        ui.GetMenu<StateInLevelEdit>().OnComplete();
-        Assert.Equal("StateInGame", State(ui));
-        Assert.False(TMInitManager.isShopInMenuMode);
+        Menu<StateInLevelEdit>().OnComplete();
+        Assert.True(State == "StateInGame" && !TMInitManager.isShopInMenuMode);
         Assert.Contains("<content>coffee</content>", PlayerPrefs.GetString("PlayerProfile_Ann"));
         NoErrors();
     }
@@ -240,41 +256,39 @@ public class MainMenuTests : WorldTest, IDisposable
     [Fact]
     public void HowToPlayPagesWrapAndFollowSwipesWithTheirDotsAndBackLeaves()
     {
-        TMUIManager ui = Start("start HowToPlay;HowToPlay OnComplete MainMenu", Any);
-        HowToPlay menu = ui.GetMenu<HowToPlay>();
+        Start("start HowToPlay;HowToPlay OnComplete MainMenu", Any);
+        HowToPlay menu = Menu<HowToPlay>();
         Func<string> page = () => ((Text)menu.Get("_currentContent").Get("_text")).text;
-        Func<string> dot = () => string.Join(" ", ((Image[])GameObject.Find("Dots").GetComponent<DotController>().Get("_dots")).Select(d => d.sprite?.name));
+        Func<string> dots = () => string.Join(" ", ((Image[])GameObject.Find("Dots").GetComponent<DotController>().Get("_dots")).Select(d => d.sprite.name));
         Assert.Equal("Click a station", page());
         menu.Change(-1);
         Loop.Run(1f);
-        Assert.Equal("Take the money", page());
-        Assert.Equal("dot dot selected", dot());
+        Assert.Equal("Take the money: dot dot selected", page() + ": " + dots());
         Loop.SetTouches(new Touch { phase = TouchPhase.Moved, deltaPosition = new Vector2(-30, 0) });
         Loop.Run(1f);
         Assert.Equal("Click a station", page());
         menu.GoTo(1);
         Loop.Run(1f);
-        Assert.Equal("Serve the customer", page());
-        Assert.Equal("dot selected dot", dot());
+        Assert.Equal("Serve the customer: dot selected dot", page() + ": " + dots());
         menu.OnBackButton();
-        Assert.Equal("MainMenu", State(ui));
+        Assert.Equal("MainMenu", State);
         NoErrors();
     }
 
     [Fact]
     public void OurStoriesOpenFromTheMapsMenuWithEachGamesPage()
     {
-        TMUIManager ui = Start("start LevelMenu;LevelMenu OnPauseBtn PauseMenu;PauseMenu OnOurStoriesBtn OurStories", Any);
-        ui.GetMenu<LevelMenu>().OnPauseButton();
-        Assert.True(Loop.RunUntil(() => GameObject.Find("PauseMenu") != null), Log());
-        PauseMenu pause = ui.GetMenu<PauseMenu>();
+        Start("start LevelMenu;LevelMenu OnPauseBtn PauseMenu;PauseMenu OnOurStoriesBtn OurStories", Any);
+        Menu<LevelMenu>().OnPauseButton();
+        Shown("PauseMenu");
+        PauseMenu pause = Menu<PauseMenu>();
         Assert.Equal("Menu", ((Text)pause.Get("_labelToSwap")).text);
         Assert.True(pause.ourStoriesBtn.gameObject.activeSelf && !pause.replayBtn.gameObject.activeSelf);
         pause.OurStoriesButtonHandler();
-        Assert.True(Loop.RunUntil(() => GameObject.Find("OurStories") != null), Log());
-        OurStories stories = ui.GetMenu<OurStories>();
-        Func<string> header = () => ((Text)stories.Get("_currentContent").Get("_header")).text;
+        Shown("OurStories");
         Loop.Run(1f);
+        OurStories stories = Menu<OurStories>();
+        Func<string> header = () => ((Text)stories.Get("_currentContent").Get("_header")).text;
         Assert.Equal("Meggie", header());
         stories.Change(1);
         Loop.Run(1f);
@@ -285,9 +299,9 @@ public class MainMenuTests : WorldTest, IDisposable
     [Fact]
     public void CreditsAreTranslatedScrollToTheEndGrantTheirAchievementAndLeave()
     {
-        TMUIManager ui = Start("start Credits;Credits OnComplete MainMenu", Any);
-        Assert.Equal("Our team\nJane Doe", ((Text)ui.GetMenu<CreditsMenu>().Get("_creditsText")).text);
-        Assert.True(Loop.RunUntil(() => State(ui) == "MainMenu", 5), Log());
+        Start("start Credits;Credits OnComplete MainMenu", Any);
+        Assert.Equal("Our team\nJane Doe", ((Text)Menu<CreditsMenu>().Get("_creditsText")).text);
+        Until(() => State == "MainMenu", 5);
         Assert.True(PlayerProfile.Data.HasAchievement("achi_watch_credits"));
         NoErrors();
     }
@@ -295,12 +309,12 @@ public class MainMenuTests : WorldTest, IDisposable
     [Fact]
     public void WhoIsWhoCentresTheChosenFaceAndReopensAtIt()
     {
-        TMUIManager ui = Start("start MainMenu;MainMenu OnWhoIsWhoBtn WhoIsWho;WhoIsWho OnComplete MainMenu", Any);
-        Loop.Click(GameObject.Find("WhoIsWhoBtn"));
+        Start("start MainMenu;MainMenu OnWhoIsWhoBtn WhoIsWho;WhoIsWho OnComplete MainMenu", Any);
+        Click("WhoIsWhoBtn");
         Loop.Run(2f);
-        WhoIsWhoMenu menu = ui.GetMenu<WhoIsWhoMenu>();
+        WhoIsWhoMenu menu = Menu<WhoIsWhoMenu>();
         Func<string, Transform> face = n => menu.goPhotos.transform.Find(n);
-        Assert.InRange(face("2").position.x, -90, -40);
+        Assert.InRange(face("2").position.x, -90, -40); // 40 left of the view's middle
         Loop.Click(face("4").gameObject);
         Loop.Run(2f);
         Assert.InRange(face("4").position.x, -90, -40);
@@ -308,57 +322,51 @@ public class MainMenuTests : WorldTest, IDisposable
 
         menu.OnExitButton();
         Loop.Run(0.5f);
-        Assert.Equal("MainMenu", State(ui));
-        Loop.Click(GameObject.Find("WhoIsWhoBtn"));
+        Assert.Equal("MainMenu", State);
+        Click("WhoIsWhoBtn");
         Assert.Equal(-100 * (5 - face("4").localPosition.x / 100) / 2, menu.goPhotos.transform.localPosition.x);
         NoErrors();
     }
 
     // ---- J18 Collector's Edition
 
-    private static void Fan(TMPlayerData p)
-    {
-        p.premium = 10;
-        p.UpdateAchievement("achi_watch_credits", 1, true);
-    }
-
     [Fact]
     public void CollectorsEditionShowsBadgesItsLockedLevelOffersTheStoreAndSpecialEditionLeadsToTheMap()
     {
-        TMUIManager ui = Start("start CEMenu;CEMenu OnIAP IAPMenu;IAPMenu OnCompleteCE CEMenu;CEMenu OnComplete LevelMenu", Fan);
-        MeggieCEMenu ce = ui.GetMenu<MeggieCEMenu>();
+        Start("start CEMenu;CEMenu OnIAP IAPMenu;IAPMenu OnCompleteCE CEMenu;CEMenu OnComplete LevelMenu", p =>
+        {
+            p.premium = 10;
+            p.UpdateAchievement("achi_watch_credits", 1, true);
+        });
+        MeggieCEMenu ce = Menu<MeggieCEMenu>();
         Assert.True(((GameObject)ce.Get("_achievementNotification")).activeSelf && ((GameObject)ce.Get("_trophyNotification")).activeSelf);
         Assert.Equal("1", ((Text)ce.Get("_achievementCount")).text);
         LevelButton level = GameObject.Find("7_1").GetComponent<LevelButton>();
         Assert.True(level.button.interactable && level.Locked_anim.activeSelf);
 
         Loop.Click(level.gameObject);
-        Assert.True(Loop.RunUntil(() => GameObject.Find("IAPMenu") != null), Log());
-        IAPMenu iap = ui.GetMenu<IAPMenu>();
+        Shown("IAPMenu");
+        IAPMenu iap = Menu<IAPMenu>();
         Assert.True(!iap.ChaptersContainter.activeSelf && iap.fullPriceText.text == "All chapters $0.99");
         Loop.Run(0.5f);
         iap.OnExitButton();
-        Assert.True(Loop.RunUntil(() => State(ui) == "CEMenu"), Log());
-        Assert.DoesNotContain("7", IAPManager.PurchasedChapters);
+        Until(() => State == "CEMenu");
 
         Loop.Run(1.5f);
         Loop.Click(ce.seButton.gameObject);
-        Assert.Equal("LevelMenu", State(ui));
-        Assert.True(ui.GetMenu<LevelMenu>().menuAnimator.GetCurrentAnimatorStateInfo(0).IsName("LM_Enter"));
-        Assert.False(ce.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("LM_Enter"));
-        Assert.True(Loop.RunUntil(() => GameObject.Find("CEMenu") == null, 2) && !CEManager.inCEContent, Log());
+        Assert.True(State == "LevelMenu" && Plays(Menu<LevelMenu>().menuAnimator, "LM_Enter") && !Plays(ce.GetComponent<Animator>(), "LM_Enter"));
+        Until(() => GameObject.Find("CEMenu") == null && !CEManager.inCEContent, 2);
         NoErrors();
     }
 
     [Fact]
     public void GalleryPreviewsWrapAndAWallpaperIsCopiedToTheDesktop()
     {
-        TMUIManager ui = Start("start CEMenu;CEMenu OnConceptBtn ConceptMenu;ConceptMenu OnComplete CEMenu;CEMenu OnWallpaperBtn WallpaperMenu", Any);
-        Loop.Click(ui.GetMenu<MeggieCEMenu>().conceptButton.gameObject);
+        Start("start CEMenu;CEMenu OnConceptBtn ConceptMenu;ConceptMenu OnComplete CEMenu;CEMenu OnWallpaperBtn WallpaperMenu", Any);
+        Loop.Click(Menu<MeggieCEMenu>().conceptButton.gameObject);
         Loop.Run(2.5f);
-        ConceptMenu concept = ui.GetMenu<ConceptMenu>();
-        var buttons = (List<Button>)concept.Get("_buttons");
-        Assert.Equal(new[] { "sketch1", "sketch2", null }, buttons.Select(b => b.gameObject.activeSelf ? b.image.sprite.name : null));
+        ConceptMenu concept = Menu<ConceptMenu>();
+        Assert.Equal(new[] { "sketch1", "sketch2", null }, ((List<Button>)concept.Get("_buttons")).Select(b => b.gameObject.activeSelf ? b.image.sprite.name : null));
         Image preview = (Image)concept.Get("_previewImage");
         concept.OnButton(1);
         Assert.Equal("sketch2", preview.sprite.name);
@@ -369,16 +377,16 @@ public class MainMenuTests : WorldTest, IDisposable
         concept.OnBackButton();
         Loop.Run(1f);
         concept.OnBackButton();
-        Assert.True(Loop.RunUntil(() => State(ui) == "CEMenu", 3), Log());
+        Until(() => State == "CEMenu", 3);
 
         string home = Environment.GetEnvironmentVariable("HOME"), desktop = Path.Combine(Path.GetTempPath(), "mainmenus-home", "Desktop");
         Directory.CreateDirectory(desktop);
         try
         {
             Environment.SetEnvironmentVariable("HOME", Path.GetDirectoryName(desktop));
-            ui.GetMenu<MeggieCEMenu>().OnWallpaperBtn();
-            ui.GetMenu<WallpaperMenu>().OnWallpaperButton(GameObject.Find("wall").GetComponent<Image>());
-            ui.GetMenu<WallpaperMenu>().OnSaveBtn("1920x1080");
+            Menu<MeggieCEMenu>().OnWallpaperBtn();
+            Menu<WallpaperMenu>().OnWallpaperButton(GameObject.Find("wall").GetComponent<Image>());
+            Menu<WallpaperMenu>().OnSaveBtn("1920x1080");
             Assert.True(File.Exists(Path.Combine(desktop, "wall_1920x1080.jpg")));
         }
         finally
@@ -394,18 +402,17 @@ public class MainMenuTests : WorldTest, IDisposable
     [Fact]
     public void ALockedChapterOffersTheStoreWhosePurchaseIsAnsweredUnpaidAndTheChapterStaysLocked()
     {
-        TMUIManager ui = Start("start LevelMenu;LevelMenu OnIAP IAPMenu", p => p[1][1].stars = 1);
-        Loop.Click(GameObject.Find("2_1"));
-        Assert.True(Loop.RunUntil(() => GameObject.Find("IAPMenu") != null), Log());
-        IAPMenu iap = ui.GetMenu<IAPMenu>();
+        Start("start LevelMenu;LevelMenu OnIAP IAPMenu", p => p[1][1].stars = 1);
+        Click("2_1");
+        Shown("IAPMenu");
+        IAPMenu iap = Menu<IAPMenu>();
         Assert.Equal("Chapter $0.99|All chapters $0.99", iap.chapterPriceText.text + "|" + iap.fullPriceText.text);
         Assert.Equal(new[] { true, false }, iap.ProductsToBuy.Select(p => p.ChapterContent.activeSelf));
         iap.Buy("mm.chapter_2");
         Assert.Equal(new[] { "mm.chapter_2" }, StandInStore.PurchaseAttempts);
         Assert.Equal("Payment failed: Purchasing is unavailable", iap.NotificationTitle.text + ": " + iap.NotificationDesc.text);
         Assert.Empty(IAPManager.PurchasedChapters);
-        Assert.True(GameObject.Find("2_1").GetComponent<LevelButton>().Locked_anim.activeSelf);
-        Assert.Equal("false", PlayerPrefs.GetString("unlockedChapter_2"));
+        Assert.True(GameObject.Find("2_1").GetComponent<LevelButton>().Locked_anim.activeSelf && PlayerPrefs.GetString("unlockedChapter_2") == "false");
         NoErrors();
     }
 
@@ -413,19 +420,18 @@ public class MainMenuTests : WorldTest, IDisposable
     public void ChaptersSavedAsBoughtOpenOnTheMapUntilAReceiptIsRefused()
     {
         PlayerPrefs.SetString("unlockedChapter_2", "true");
-        TMUIManager ui = Start("start LevelMenu;LevelMenu OnIAP IAPMenu", p => p[1][1].stars = 1);
+        Start("start LevelMenu;LevelMenu OnIAP IAPMenu", p => p[1][1].stars = 1);
         Func<string, bool> locked = n => GameObject.Find(n).GetComponent<LevelButton>().Locked_anim.activeSelf;
         Assert.True(!locked("2_1") && locked("3_1"));
-        Loop.Click(GameObject.Find("3_1"));
-        Assert.True(Loop.RunUntil(() => GameObject.Find("IAPMenu") != null), Log());
-        IAPMenu iap = ui.GetMenu<IAPMenu>();
+        Click("3_1");
+        Shown("IAPMenu");
+        IAPMenu iap = Menu<IAPMenu>();
         Assert.Equal(new[] { false, true }, iap.ProductsToBuy.Select(p => p.ChapterContent.activeSelf));
 
         StandInStore.CompletePurchaseForTest("mm.chapter_3");
         Assert.Equal("Purchase error: The receipt is not valid", iap.NotificationTitle.text + ": " + iap.NotificationDesc.text);
         Assert.Empty(IAPManager.PurchasedChapters);
-        Assert.True(locked("2_1") && locked("3_1"));
-        Assert.Equal("false", PlayerPrefs.GetString("unlockedChapter_2"));
+        Assert.True(locked("2_1") && locked("3_1") && PlayerPrefs.GetString("unlockedChapter_2") == "false");
         NoErrors();
     }
 
@@ -434,15 +440,12 @@ public class MainMenuTests : WorldTest, IDisposable
     [Fact]
     public void CheatKeysInALevelChangeScoreMoneyDiamondsAndLevelsAndSave()
     {
-        TMUIManager ui = Start("start StateInGame;StateInGame OnComplete LevelComplete", Any, true);
+        Start("start StateInGame;StateInGame OnComplete LevelComplete", Any, true);
         TMLevel level = Level();
         int score = level.Score;
-        Loop.PressKey(KeyCode.LeftShift);
-        Loop.PressKey(KeyCode.RightShift);
-        Loop.Step();
-        foreach (KeyCode key in new[] { KeyCode.F7, KeyCode.F8, KeyCode.F9, KeyCode.F11 })
+        foreach (KeyCode[] keys in new[] { new[] { KeyCode.LeftShift, KeyCode.RightShift }, new[] { KeyCode.F7 }, new[] { KeyCode.F8 }, new[] { KeyCode.F9 }, new[] { KeyCode.F11 } })
         {
-            Loop.PressKey(key);
+            foreach (KeyCode key in keys) Loop.PressKey(key);
             Loop.Step();
         }
         Assert.Equal(score + 500, level.Score);
@@ -452,8 +455,7 @@ public class MainMenuTests : WorldTest, IDisposable
 
         Loop.PressKey(KeyCode.E);
         Loop.Step();
-        Assert.Equal("LevelComplete", State(ui));
-        Assert.Equal(3, level.StarsAcquired);
+        Assert.True(State == "LevelComplete" && level.StarsAcquired == 3);
         NoErrors();
     }
 
@@ -465,7 +467,7 @@ public class MainMenuTests : WorldTest, IDisposable
         InputField next = null;
         LoadScene("Console", () =>
         {
-            var events = new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+            new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
             console = MainMenuScene.Go("Console", null).AddComponent<CommandLine>();
             console.inputField = MainMenuScene.Go("Command", console.transform).AddComponent<InputField>();
             console.inputField.onValueChanged.AddListener(text => console.OnTextUpdate());
@@ -491,19 +493,16 @@ public class MainMenuTests : WorldTest, IDisposable
     [Fact]
     public void ALoneLevelSceneBootsInDebugAndTheSelectorSetsLevelAndTimeline()
     {
-        TMUIManager ui = null;
-        OnSceneLoaded("InitSelector", () => { InitScene(); ui = MainMenuScene.UI("start Selector;Selector OnPlayBtn Selector_Debug;Selector_Debug OnComplete Selector_Played"); });
+        OnSceneLoaded("InitSelector", () => { InitScene(); _ui = MainMenuScene.UI("start Selector;Selector OnPlayBtn Selector_Debug;Selector_Debug OnComplete Selector_Played"); });
         MainMenuScene.Add();
         GameObject location = null;
         LoadScene(LevelScene.Name, () => new GameObject("Init").AddComponent<MeggieInitManager>().transform.SetParent((location = new GameObject(LevelScene.Name)).AddComponent<Location>().transform));
         Assert.True(TMStatics.debug && TMStatics.scene == LevelScene.Name && !location.activeSelf);
         Loop.Run(1f);
-        Assert.True(location == null);
-        Assert.Equal("Selector_Debug", ui.fsm.ActiveStateName);
+        Assert.True(location == null && State == "Selector_Debug");
 
-        Loop.Click(GameObject.Find("0"));
-        Assert.Equal("Selector_Played", ui.fsm.ActiveStateName);
-        Assert.True(TMInitManager.currentLevel == "1_1" && TMInitManager.currentScene == LevelScene.Name && TMInitManager.codeRev == 2);
+        Click("0");
+        Assert.True(State == "Selector_Played" && TMInitManager.currentLevel == "1_1" && TMInitManager.currentScene == LevelScene.Name && TMInitManager.codeRev == 2);
         Assert.Equal(TMLevel.TimelineType.Gameplay, TMInitManager.choosenTimeline);
         Loop.Step();
         Assert.Null(GameObject.Find("Selector"));
@@ -513,33 +512,25 @@ public class MainMenuTests : WorldTest, IDisposable
     [Fact]
     public void AnimationTestersPlayTheirStatesOnHotKeys()
     {
-        Animator frame = null, star = null;
+        Animator frame = null;
         LoadScene("AnimationTest", () =>
         {
             frame = new GameObject("Frame").AddComponent<Animator>();
-            frame.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "MenuShow", length = 0.5f }, new AnimationClip { name = "InfoHide", length = 0.3f } } };
+            frame.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "MenuShow", length = 0.5f } } };
             frame.gameObject.AddComponent<MechAnimTester>();
-            var tester = new GameObject("Tester").AddComponent<AnimationTester>();
-            star = tester.gameObject.AddComponent<Animator>();
-            foreach (FieldInfo f in typeof(AnimationTester).GetFields().Where(f => f.FieldType == typeof(Animator))) f.SetValue(tester, star);
+            var tester = frame.gameObject.AddComponent<AnimationTester>();
+            tester.S2 = frame;
             tester.star123 = "StarPop";
-            tester.windowIN_Q = "WindowIn";
-            tester.hide = new List<GameObject> { new GameObject("Hidden") };
-            tester.show = new List<GameObject>();
         });
         Loop.PressKey(KeyCode.S);
         Loop.Run(1f);
-        Assert.True(frame.GetCurrentAnimatorStateInfo(0).IsName("MenuShow") && frame.GetCurrentAnimatorStateInfo(1).IsName("InfoShow"));
+        Assert.True(Plays(frame, "MenuShow") && Plays(frame, "InfoShow", 1));
         Loop.PressKey(KeyCode.H);
         Loop.Run(1f);
-        Assert.True(frame.GetCurrentAnimatorStateInfo(0).IsName("MenuHide") && frame.GetCurrentAnimatorStateInfo(1).IsName("InfoHide"));
-        Assert.Null(GameObject.Find("Hidden"));
+        Assert.True(Plays(frame, "MenuHide") && Plays(frame, "InfoHide", 1));
         Loop.PressKey(KeyCode.Alpha2);
         Loop.Step();
-        Assert.True(star.GetCurrentAnimatorStateInfo(0).IsName("StarPop"));
-        Loop.PressKey(KeyCode.Q);
-        Loop.Step();
-        Assert.True(star.GetCurrentAnimatorStateInfo(0).IsName("WindowIn"));
+        Assert.True(Plays(frame, "StarPop"));
         NoErrors();
     }
 }

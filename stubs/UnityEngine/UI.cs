@@ -294,15 +294,14 @@ namespace UnityEngine.UI
         public override void OnDeselect(BaseEventData eventData) { isFocused = false; }
     }
 
-    /// <summary>Holds its values; after each frame a velocity moves the content on the axes it scrolls and slows by the
-    /// deceleration rate (with no inertia it stops). There are no bounds: elastic and clamped movement are not applied.</summary>
+    /// <summary>Holds its values; after each frame a velocity moves the content on the axes it scrolls and slows at Unity's
+    /// default deceleration rate (with no inertia it stops). There are no bounds: elastic and clamped movement are not applied.</summary>
     public class ScrollRect : UIBehaviour
     {
         public enum MovementType { Unrestricted, Elastic, Clamped }
         public RectTransform content;
         public bool horizontal = true, vertical = true, inertia = true;
         public MovementType movementType = MovementType.Elastic;
-        public float decelerationRate = 0.135f;
         public Vector2 velocity;
         public float verticalNormalizedPosition;
         public float horizontalNormalizedPosition;
@@ -312,7 +311,7 @@ namespace UnityEngine.UI
             if (content == null || velocity == Vector2.zero) return;
             if (!inertia) { velocity = Vector2.zero; return; }
             float dt = Time.unscaledDeltaTime;
-            velocity *= Mathf.Pow(decelerationRate, dt);
+            velocity *= Mathf.Pow(0.135f, dt);
             content.anchoredPosition += new Vector2(horizontal ? velocity.x : 0, vertical ? velocity.y : 0) * dt;
         }
     }
