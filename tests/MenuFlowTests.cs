@@ -114,11 +114,9 @@ public class MenuFlowTests : WorldTest, IDisposable
         CloseWindow(ui);
         Assert.False(Loop.QuitRequested);
         Assert.True(ui.exitState);
-        Assert.True(Loop.RunUntil(() => ui.CurrentMenu is Splash && ui.CurrentMenu.gameObject.activeInHierarchy), Log());
-        // Loaded, still on the splash: the next close is asked again, not let through
-        Assert.False(ui.exitState);
-        CloseWindow(ui);
-        Assert.False(Loop.QuitRequested);
+        // Once all is loaded the quit asked for goes through
+        Assert.True(Loop.RunUntil(() => Loop.QuitRequested), Log());
+        Assert.Contains("PersistentUI", SceneManager.LoadedScenes);
 
         // A state whose menu is nowhere indexed
         ui.fsm.AddTransition("Splash", "OnBogus", "Nowhere");

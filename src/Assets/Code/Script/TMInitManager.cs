@@ -92,6 +92,8 @@ public class TMInitManager : BaseSheetManager<TMInitManager>
 
         if( currentScene != string.Empty )
         {
+            DevUtils devUtils = FindObjectOfType<DevUtils>();
+            if ( devUtils != null ) devUtils.LevelLoaded = false;
             foreach ( Character character in FindObjectsOfType<Character>() )
             {
                 DestroyImmediate( character.gameObject );

@@ -209,6 +209,8 @@ public class TMLevel : BaseSheetManager<TMLevel>
 
     private void BeginLevel()
     {
+        DevUtils devUtils = FindObjectOfType<DevUtils>();
+        if (devUtils != null) devUtils.LevelLoaded = true;
         float dayLength = 0f;
         foreach (Sheet.Row row in this[TimelineType.Gameplay.ToString()])
         {

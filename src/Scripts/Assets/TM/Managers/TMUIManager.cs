@@ -162,8 +162,7 @@ public class TMUIManager : BaseUIManager
                 break;
             default:
                 exitState = true;
-                string state = fsm.ActiveStateName;
-                BaseSceneManager.Instance.DoWhenAllLoaded(() => { exitState = false; if (fsm.ActiveStateName != state) OnApplicationQuit(); });
+                BaseSceneManager.Instance.DoWhenAllLoaded(Application.Quit);
                 break;
         }
     }
