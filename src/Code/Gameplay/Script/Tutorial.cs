@@ -142,7 +142,7 @@ public class Tutorial : MonoBehaviour
             string target = TMLevel.Instance["Tutorial"][id.ToString()]["#target"].ToString();
             string emot = TMLevel.Instance["Tutorial"][id.ToString()]["#emot"].ToString();
             float delay = Utils.ToFloat(TMLevel.Instance["Tutorial"][id.ToString()]["#delay"]);
-            tutorial._messages.Add(id, new TutorialMessage(actor, text, target, emot, delay));
+            tutorial._messages.Add(tutorial._messages.Count, new TutorialMessage(actor, text, target, emot, delay));
         }
         return tutorial;
     }

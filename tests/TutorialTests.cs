@@ -1,0 +1,89 @@
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class TutorialTests : WorldTest, System.IDisposable
+{
+    public new void Dispose()
+    {
+        TMInitManager.ActivatePlayMode();
+        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
+        base.Dispose();
+    }
+
+    private static string Log() { return string.Join("\n", Loop.Log); }
+
+    private static void StartLevel(string level, TMLevel.TimelineType timeline)
+    {
+        Boot();
+        LevelScene.Add();
+        TutorialScene.Add();
+        PlayerProfile.Instance.CreateProfile("Tia");
+        PlayerProfile.Instance.SelectProfile("Tia");
+        AchievementManager.Instance.UpdateProfileAchievementData(PlayerProfile.Data);
+        PlayerProfile.Data.introWatched = true;
+        TMInitManager.currentLevel = level;
+        TMInitManager.choosenTimeline = timeline;
+        LevelScene.UIManager();
+    }
+
+    private static Usable U(string name) { return GameObject.Find(name).GetComponent<Usable>(); }
+
+    private static string Says(string who = "Narrator") { return GameObject.Find(who).GetComponent<Bubble>().GetCurrentBubble()?.text.text; }
+
+    private static string Arrow() { var a = Object.FindObjectOfType<HintArrow>(); return a ? a.transform.parent.name : null; }
+
+    [Fact]
+    public void TheTutorialTakesThePlayerThroughAnOrderStepByStep()
+    {
+        StartLevel("1_9", TMLevel.TimelineType.Intro);
+        GameObject prompt = null;
+        Assert.True(Loop.RunUntil(() => (prompt = GameObject.Find("TextBubble_Meggie")) != null), Log());
+        Assert.Equal("Shall I show you around?", prompt.GetComponentInChildren<Text>().text);
+        float time = TMLevel.Instance.LevelTime;
+        Loop.Run(3);
+        Assert.Equal(time, TMLevel.Instance.LevelTime);
+
+        Loop.Click(prompt.transform.Find("Yes").gameObject);
+        Loop.Step();
+        Assert.True(Tutorial.Instance != null && U("CoffeeMachine").isBlocked, Log());
+        Assert.True(Loop.RunUntil(() => Arrow() == "CoffeeMachine"), Log());
+        Assert.True(Loop.RunUntil(() => Says() == "Take a coffee from the machine", 1), Log());
+        Assert.True(U("Counter").isBlocked && U("CashRegister").isBlocked && !U("CoffeeMachine").isBlocked, string.Join(",", Object.FindObjectsOfType<Usable>().Select(u => u.name + u.isBlocked)) + Log());
+        time = TMLevel.Instance.LevelTime;
+
+        Inventory tray = GameObject.Find("Meggie").GetComponent<Inventory>();
+        Loop.Click(GameObject.Find("CoffeeMachine"));
+        Assert.True(Loop.RunUntil(() => tray.items.Contains("coffee") && Arrow() == "Counter"), "tray=" + string.Join(",", tray.items) + " arrow=" + Arrow() + " says=" + Says() + string.Join(",", Object.FindObjectsOfType<Usable>().Select(u => u.name + u.isBlocked)) + Log());
+        Assert.Equal("Now give it to the customer", Says());
+        Assert.Equal(time, TMLevel.Instance.LevelTime);
+
+        Loop.Click(GameObject.Find("Counter"));
+        Assert.True(Loop.RunUntil(() => Says() == "Well done!" && tray.items.Count == 0), Log());
+        Assert.True(Loop.RunUntil(() => Tutorial.Instance == null), Log());
+        Assert.True(TMLevel.Instance.LevelTime >= 20 && TMLevel.Instance.currentTimelineType == TMLevel.TimelineType.Intro);
+        Assert.False(U("Counter").isBlocked || U("CashRegister").isBlocked || U("CoffeeMachine").isBlocked);
+        Assert.True(Loop.Errors.Count() == 0, Log());
+    }
+
+    [Fact]
+    public void AnsweringNoSkipsTheTutorialPartOfTheIntro()
+    {
+        int skips = 0;
+        System.Action skip = () => skips++;
+        ActionTutorialStart.OnTutorialSkip += skip;
+        StartLevel("1_9", TMLevel.TimelineType.Intro);
+        GameObject prompt = null;
+        Assert.True(Loop.RunUntil(() => (prompt = GameObject.Find("TextBubble_Meggie")) != null), Log());
+        Loop.Click(prompt.transform.Find("No").gameObject);
+        ActionTutorialStart.OnTutorialSkip -= skip;
+
+        Assert.Equal(1, skips);
+        Assert.Equal(20f, TMLevel.Instance.LevelTime);
+        Assert.True(Loop.RunUntil(() => TMLevel.Instance.timeLineFinished, 3), Log());
+        Assert.True(Tutorial.Instance == null && GameObject.Find("Customer") == null && prompt == null);
+        Assert.True(Loop.Errors.Count() == 0, Log());
+    }
+}
