@@ -86,4 +86,77 @@ public class TutorialTests : WorldTest, System.IDisposable
         Assert.True(Tutorial.Instance == null && GameObject.Find("Customer") == null && prompt == null);
         Assert.True(Loop.Errors.Count() == 0, Log());
     }
+
+    private static GameObject OrderFired()
+    {
+        GameObject customer = null;
+        Assert.True(Loop.RunUntil(() => (customer = GameObject.Find("Customer")) != null && customer.GetComponent<ActionRequireItem>().IsActionFired()), Log());
+        return customer;
+    }
+
+    [Fact]
+    public void AfterAPauseAHintArrowPointsAtTheSourceOfANeededItemOncePerProfile()
+    {
+        StartLevel("1_9", TMLevel.TimelineType.Gameplay);
+        GameObject first = OrderFired();
+        Assert.Null(Arrow());
+        Loop.Run(1.5f);
+        Assert.Null(Arrow());
+        Assert.True(Loop.RunUntil(() => Arrow() == "CoffeeMachine", 4), Log());
+        Assert.Equal("coffee", Object.FindObjectOfType<HintArrow>().name);
+        Assert.Contains("coffee", ((TMPlayerData)PlayerProfile.Data).Hints);
+
+        Loop.Step();
+        Loop.Click(GameObject.Find("CoffeeMachine"));
+        Assert.True(Loop.RunUntil(() => Arrow() == null, 0.1f), Log());
+        Assert.True(Loop.RunUntil(() => GameObject.Find("Meggie").GetComponent<Inventory>().items.Count == 1), Log());
+        Loop.Click(first);
+        Assert.True(Loop.RunUntil(() => Object.FindObjectsOfType<ActionRequireItem>().Any(a => a.IsActionFired() && a.gameObject != first), 20), Log());
+        Loop.Run(5);
+        Assert.Null(Arrow());
+        Assert.True(Loop.Errors.Count() == 0, Log());
+    }
+
+    [Fact]
+    public void NewSlotsArePresentedOnceWhenTheGameplayStarts()
+    {
+        StartLevel("1_9", TMLevel.TimelineType.Gameplay);
+        GameObject shown = null;
+        Assert.True(Loop.RunUntil(() => (shown = GameObject.Find("NewSlot(Clone)")) != null), Log());
+        Assert.True(shown.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("NewProductShow"));
+        Assert.Equal("Level", shown.GetComponentInChildren<Text>().text);
+        Assert.Contains("CoffeeSlot", ((TMPlayerData)PlayerProfile.Data)[1].UnlockedSlots);
+        Assert.True(Loop.RunUntil(() => shown == null, 6), Log());
+
+        TMHintManager.Instance.InitNewSlots();
+        Loop.Run(1);
+        Assert.Null(GameObject.Find("NewSlot(Clone)"));
+        Assert.True(Loop.Errors.Count() == 0, Log());
+    }
+
+    [Fact]
+    public void ANamedTutorialPopUpShowsOnceAndPausesTimeUntilItsUsableIsClicked()
+    {
+        StartLevel("1_9", TMLevel.TimelineType.Gameplay);
+        Assert.True(Loop.RunUntil(() => Object.FindObjectOfType<TMLevel>()?.currentTimelineType == TMLevel.TimelineType.Gameplay), Log());
+        TMInGameTutorialManager tutorials = TMInGameTutorialManager.Instance;
+        Assert.False(tutorials.TryPlayTutorial("Tutorial_Machine_Missing"));
+        Assert.DoesNotContain("Tutorial_Machine_Missing", ((TMPlayerData)PlayerProfile.Data).Hints);
+
+        Assert.True(tutorials.TryPlayTutorial("Tutorial_Machine"));
+        GameObject popup = tutorials.popups[0].gameObject;
+        Assert.True(popup.activeSelf && TMInGameTutorialManager.isHintOn && Time.timeScale == 0);
+        Assert.Equal(new[] { "Machines", "Click the machine" }, new[] { "Header", "Message" }.Select(t => popup.transform.Find(t).GetComponent<Text>().text));
+        Assert.True(U("Counter").isBlocked && !U("CoffeeMachine").isBlocked);
+        float time = TMLevel.Instance.LevelTime;
+        Loop.Run(2);
+        Assert.Equal(time, TMLevel.Instance.LevelTime);
+
+        Loop.Click(GameObject.Find("CoffeeMachine"));
+        Assert.True(popup.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("WindowOut"));
+        Assert.True(Loop.RunUntil(() => !popup.activeSelf, 1), Log());
+        Assert.True(Time.timeScale == 1 && !TMInGameTutorialManager.isHintOn && !U("Counter").isBlocked);
+        Assert.False(tutorials.TryPlayTutorial("Tutorial_Machine"));
+        Assert.True(Loop.Errors.Count() == 0, Log());
+    }
 }

@@ -35,12 +35,11 @@ public class TMInGameTutorialManager : MonoBehaviour
         if (name != string.Empty && Hints.Contains(name))
             return false;
 
-        Hints.Add(name);
-
         var popup = popups.Where(p => p.name == name).FirstOrDefault();
         if (!popup)
             return false;
 
+        Hints.Add(name);
         popup.Show();
         return true;
     }
