@@ -1,5 +1,5 @@
 // Test helper: what level 1_1's scene adds for tutorials and hints (the hint manager and its arrow, the in-game tutorial
-// pop-up, the speech bubbles of Meggie and of the tutorial's narrator), the HUD's product dialog, and the speech bubble prefabs.
+// pop-up, the speech bubbles of Meggie and of the tutorial's narrator, the fake mouse), the HUD's product dialog, and the speech bubble prefabs.
 using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -63,6 +63,9 @@ public static class TutorialScene
     {
         GameObject.Find("Meggie").AddComponent<Bubble>();
         new GameObject("Narrator").AddComponent<Bubble>();
+        var mouse = new GameObject("FakeCollectible");
+        mouse.AddComponent<BoxCollider2D>();
+        mouse.AddComponent<FakeCollectible>().animator = mouse.AddComponent<Animator>();
         var hints = new GameObject("TMHintManager").AddComponent<TMHintManager>();
         hints.HintArrowPrefab = Loop.Asset("HintArrow", a => a.AddComponent<HintArrow>());
         hints.newSlotPrefab = Loop.Asset("NewSlot", s => { s.AddComponent<RectTransform>(); Animator(s, "NewProductHide"); Ui<Text>("Label", s.transform).text = "gui_level"; });

@@ -62,6 +62,12 @@ public class TutorialTests : WorldTest, System.IDisposable
 
         Loop.Click(GameObject.Find("Counter"));
         Assert.True(Loop.RunUntil(() => Says() == "Well done!" && tray.items.Count == 0), Log());
+        Assert.True(TMLevel.Instance.LevelTime > time);
+        Assert.True(Loop.RunUntil(() => Says() == "Keep the machine going" && Arrow() == "CoffeeMachine"), Log());
+        Assert.False(U("CoffeeMachine").isBlocked);
+        Loop.Step();
+        Loop.Click(GameObject.Find("CoffeeMachine"));
+        Assert.True(U("CoffeeMachine").isBlocked && Tutorial.Instance != null);
         Assert.True(Loop.RunUntil(() => Tutorial.Instance == null), Log());
         Assert.True(TMLevel.Instance.LevelTime >= 20 && TMLevel.Instance.currentTimelineType == TMLevel.TimelineType.Intro);
         Assert.False(U("Counter").isBlocked || U("CashRegister").isBlocked || U("CoffeeMachine").isBlocked);
@@ -82,6 +88,7 @@ public class TutorialTests : WorldTest, System.IDisposable
 
         Assert.Equal(1, skips);
         Assert.Equal(20f, TMLevel.Instance.LevelTime);
+        Assert.False(U("Counter").isBlocked);
         Assert.True(Loop.RunUntil(() => TMLevel.Instance.timeLineFinished, 3), Log());
         Assert.True(Tutorial.Instance == null && GameObject.Find("Customer") == null && prompt == null);
         Assert.True(Loop.Errors.Count() == 0, Log());
@@ -157,6 +164,35 @@ public class TutorialTests : WorldTest, System.IDisposable
         Assert.True(Loop.RunUntil(() => !popup.activeSelf, 1), Log());
         Assert.True(Time.timeScale == 1 && !TMInGameTutorialManager.isHintOn && !U("Counter").isBlocked);
         Assert.False(tutorials.TryPlayTutorial("Tutorial_Machine"));
+        Assert.True(Loop.Errors.Count() == 0, Log());
+    }
+
+    [Fact]
+    public void AForcedClickAndTheFakeMouseHoldTheTimelineUntilThePlayerDoesAsAsked()
+    {
+        StartLevel("1_9", TMLevel.TimelineType.Gameplay);
+        Assert.True(Loop.RunUntil(() => Object.FindObjectOfType<TMLevel>()?.currentTimelineType == TMLevel.TimelineType.Gameplay), Log());
+        ActionManager actions = ActionManager.Instance;
+        actions.CreateAction(actions["actionForceClickMachine"]);
+        float time = TMLevel.Instance.LevelTime;
+        Loop.Run(2);
+        Assert.Equal(time, TMLevel.Instance.LevelTime);
+        Loop.Click(GameObject.Find("CoffeeMachine"));
+        Assert.True(Loop.RunUntil(() => TMLevel.Instance.LevelTime > time), Log());
+        Assert.Contains("coffee", GameObject.Find("Meggie").GetComponent<Inventory>().items);
+        Assert.True(Object.FindObjectsOfType<Usable>().All(u => u.isBlocked));
+
+        GameObject mouse = GameObject.Find("FakeCollectible");
+        Assert.False(mouse.GetComponent<Collider2D>().enabled);
+        actions.CreateAction(actions["actionFakeMouse"]);
+        Assert.True(Loop.RunUntil(() => Says() == "A mouse! Catch it!" && Arrow() == "FakeCollectible"), Log());
+        Assert.True(mouse.GetComponent<Collider2D>().enabled);
+        time = TMLevel.Instance.LevelTime;
+        Loop.Run(5);
+        Assert.Equal(time, TMLevel.Instance.LevelTime);
+        Loop.Click(mouse);
+        Assert.True(Loop.RunUntil(() => mouse == null && TMLevel.Instance.LevelTime > time), Log());
+        Assert.Null(Object.FindObjectOfType<ActionFakeMouse>());
         Assert.True(Loop.Errors.Count() == 0, Log());
     }
 }

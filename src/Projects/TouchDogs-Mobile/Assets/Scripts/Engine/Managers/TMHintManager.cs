@@ -292,6 +292,8 @@ public class TMHintManager : BaseManager<TMHintManager>
                 InitNewSlots();
                 _currentlyRequiredItems = new List<string>();
 
+                Action.OnActionFireEv -= new ActionEvHandler(OnActionFire);
+                Action.OnActionDestroyEv -= new ActionEvHandler(OnActionDestroy);
                 Action.OnActionFireEv += new ActionEvHandler(OnActionFire);
                 Action.OnActionDestroyEv += new ActionEvHandler(OnActionDestroy);
             }
