@@ -1,5 +1,5 @@
 // Test helper: what level 1_1's scene adds for tutorials and hints (the hint manager and its arrow, the in-game tutorial
-// pop-up, the speech bubbles of Meggie and of the tutorial's narrator, the fake mouse), the HUD's product dialog, and the speech bubble prefabs.
+// pop-ups, the speech bubbles of Meggie and of the tutorial's narrator, the fake mouse), the HUD's product dialog, toggles and play button, and the speech bubble prefabs.
 using StandIn;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,7 +13,7 @@ public static class TutorialScene
         SceneManager.sceneLoaded += (scene, mode) =>
         {
             if (scene.name == LevelScene.Name) Level();
-            if (scene.name == "Hud") Dialog(new GameObject("ProductDialog", typeof(RectTransform)), GameObject.Find("Canvas").transform);
+            if (scene.name == "Hud") Hud();
         };
         Bubble("BubbleSpeechText", b => b.GetComponent<BubbleSpeechPrefab>().text = Ui<Text>("Text", b.transform));
         Bubble("BubbleSpeechChoice", b => { Ui<Text>("Text", b.transform); Dialog(b, null); });
@@ -59,6 +59,28 @@ public static class TutorialScene
         foreach (string bonus in new[] { "Burn", "Quick", "Spill", "Tip" }) Ui<Text>("Text", Ui<RectTransform>(bonus, bonuses).transform);
     }
 
+    private static void Hud()
+    {
+        Dialog(new GameObject("ProductDialog", typeof(RectTransform)), GameObject.Find("Canvas").transform);
+        var hud = Object.FindObjectOfType<Engine.TM.UI.HUD>();
+        foreach (var e in new[] { hud.horizontal, hud.vertical, hud.verticalNarrow })
+        {
+            e.toggles = Ui<ToggleGroup>("Toggles", e.root.transform);
+            e.playButton = Ui<Button>("Play", e.root.transform);
+        }
+    }
+
+    private static T Popup<T>(TMInGameTutorialManager tutorials, string name) where T : TMInGameTutorialPopUp
+    {
+        var popup = Ui<T>(name, tutorials.transform);
+        popup.message = Ui<Text>("Message", popup.transform);
+        popup.header = Ui<Text>("Header", popup.transform);
+        popup.animator = Animator(popup.gameObject, "WindowOut");
+        popup.gameObject.SetActive(false);
+        tutorials.popups.Add(popup);
+        return popup;
+    }
+
     private static void Level()
     {
         GameObject.Find("Meggie").AddComponent<Bubble>();
@@ -71,12 +93,11 @@ public static class TutorialScene
         hints.newSlotPrefab = Loop.Asset("NewSlot", s => { s.AddComponent<RectTransform>(); Animator(s, "NewProductHide"); Ui<Text>("Label", s.transform).text = "gui_level"; });
 
         var tutorials = new GameObject("InGameTutorials", typeof(RectTransform)).AddComponent<TMInGameTutorialManager>();
-        var popup = Ui<TMInGameTutorialPopUp>("Tutorial_Machine", tutorials.transform);
-        popup.message = Ui<Text>("Message", popup.transform);
-        popup.header = Ui<Text>("Header", popup.transform);
-        popup.animator = Animator(popup.gameObject, "WindowOut");
-        popup.usableToClick = GameObject.Find("CoffeeMachine").GetComponent<Usable>();
-        popup.gameObject.SetActive(false);
-        tutorials.popups.Add(popup);
+        Popup<TMInGameTutorialPopUp>(tutorials, "Tutorial_Machine").usableToClick = GameObject.Find("CoffeeMachine").GetComponent<Usable>();
+        var buttonPopup = Popup<TMButtonPopUp>(tutorials, "Tutorial_Button");
+        buttonPopup.button = Ui<Button>("Ok", buttonPopup.transform);
+        buttonPopup.button.onClick.AddListener(buttonPopup.Hide);
+        Popup<TMShopTutorialPopUp>(tutorials, "Tutorial_Shop");
+        GameObject.Find("CoffeeSlot").AddComponent<BoxCollider2D>();
     }
 }

@@ -195,4 +195,44 @@ public class TutorialTests : WorldTest, System.IDisposable
         Assert.Null(Object.FindObjectOfType<ActionFakeMouse>());
         Assert.True(Loop.Errors.Count() == 0, Log());
     }
+
+    [Fact]
+    public void AButtonPopUpBlocksOtherButtonsAndTheShopPopUpWaitsForTheShop()
+    {
+        StartLevel("1_9", TMLevel.TimelineType.Gameplay);
+        Assert.True(Loop.RunUntil(() => Object.FindObjectOfType<TMLevel>()?.currentTimelineType == TMLevel.TimelineType.Gameplay), Log());
+        TMInGameTutorialManager tutorials = TMInGameTutorialManager.Instance;
+        Engine.TM.UI.HUD.HudElements hud = Engine.TM.UI.HUD.Instance.CurrentHUD;
+        Button tray = hud.inventory.slots[0].GetComponent<Button>(), play = hud.playButton;
+        GameObject popup = tutorials.popups[1].gameObject;
+        Assert.True(tutorials.TryPlayTutorial("Tutorial_Button"));
+        Assert.True(!tray.interactable && !play.interactable && popup.GetComponentInChildren<Button>().interactable && Time.timeScale == 0);
+        Loop.Click(popup.transform.Find("Ok").gameObject);
+        Assert.True(Loop.RunUntil(() => !popup.activeSelf, 1), Log());
+        Assert.True(tray.interactable && play.interactable && Time.timeScale == 1);
+
+        popup = tutorials.popups[2].gameObject;
+        Collider2D slot = GameObject.Find("CoffeeSlot").GetComponent<Collider2D>();
+        Assert.True(tutorials.TryPlayTutorial("Tutorial_Shop"));
+        Assert.True(!slot.enabled && !play.interactable && popup.transform.parent == Engine.TM.UI.HUD.Instance.CurrentHUD.toggles.transform);
+        TMLevel.Instance.ShopBtnHandler(false);
+        Assert.True(Loop.RunUntil(() => !popup.activeSelf, 1), Log());
+        Assert.True(slot.enabled && play.interactable && Time.timeScale == 1);
+        Assert.True(Loop.Errors.Count() == 0, Log());
+    }
+
+    [Fact]
+    public void RainPlaysItsFirstTimeAnimationOnlyOnce()
+    {
+        var rain = ScriptableObject.CreateInstance<RainAnimatorBehaviour>();
+        rain.firstTimeAnimationName = "RainFirst";
+        var animator = new GameObject("Rain").AddComponent<Animator>();
+        animator.behaviours.Add(rain);
+        animator.SetBool("firstTime", true);
+        animator.Play("Rain");
+        Assert.True(animator.GetCurrentAnimatorStateInfo(1).IsName("RainFirst") && !animator.GetBool("firstTime"));
+        animator.Play("Drizzle", 1);
+        animator.Play("Rain");
+        Assert.True(animator.GetCurrentAnimatorStateInfo(1).IsName("Drizzle"));
+    }
 }
