@@ -143,6 +143,9 @@ public class TutorialTests : WorldTest, System.IDisposable
     {
         StartLevel(TMLevel.TimelineType.Gameplay);
         TMInGameTutorialManager tutorials = TMInGameTutorialManager.Instance;
+        PlayerProfile.Data.tutorial = false;
+        Assert.False(tutorials.TryPlayTutorial("Tutorial_Machine"));
+        PlayerProfile.Data.tutorial = true;
         Assert.False(tutorials.TryPlayTutorial("Tutorial_Missing"));
         Assert.DoesNotContain("Tutorial_Missing", ((TMPlayerData)PlayerProfile.Data).Hints);
 
