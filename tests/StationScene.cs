@@ -12,6 +12,7 @@ public static class StationScene
     public static void Gameplay(string profile, System.Action build, bool shop = false)
     {
         LevelScene.Add();
+        foreach (string clip in new[] { "no_no", "work" }) Loop.Register("Prefabs/Actors/Animator/Meggie/" + clip, new AnimationClip { name = clip });
         SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == LevelScene.Name) build(); };
         PlayerProfile.Instance.CreateProfile(profile);
         PlayerProfile.Instance.SelectProfile(profile);

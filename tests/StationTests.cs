@@ -52,4 +52,43 @@ public class StationTests : WorldTest, System.IDisposable
         Assert.False(SoundManager.Instance.IsLoopingSoundPlaying("TimerCountingLoop"));
         AssertNoErrors();
     }
+
+    private static Stocker Stocker(Usable u, int count, int max, Usable target = null)
+    {
+        var stocker = u.gameObject.AddComponent<Stocker>();
+        stocker.stockerCount = count;
+        stocker.maxItemsAmount = max;
+        stocker.stockerItems = new[] { u.GetUsableSlotItem() };
+        if (target != null) stocker.targetStocker = target.GetComponent<Stocker>();
+        return stocker;
+    }
+
+    [Fact]
+    public void CookingTakesTheRequiredItemFromTheTrayAndAnAutoStockStoveSendsItsSteakToTheShelfAndStopsItsLoops()
+    {
+        Boot();
+        Usable stove = null, shelf = null;
+        Gameplay("Bo", () =>
+        {
+            shelf = Station("Shelf", -2, -3, "steak", "start shelfStock");
+            Stocker(shelf, 0, 3);
+            stove = Stove(4);
+            Stocker(stove, 1, 1, shelf);
+            stove.gameObject.AddComponent<UpgradeBonusAutoStock>();
+            stove.gameObject.AddComponent<RequireSlotItem>().targetSlotItem = Slot(Go("Bread", null), "bread");
+        });
+        Loop.Click(stove.gameObject);
+        Until(() => Tray.GetComponent<ActionStartTimer>() == null, 5);
+        Assert.Equal("StateTimerRequireActivate stoveRaw", State(stove));
+
+        Tray.AddItem("bread");
+        Loop.Click(stove.gameObject);
+        Until(() => stove.currentState is StateTimerCounting, 5);
+        Assert.Empty(Tray.items);
+        Until(() => shelf.GetComponent<Stocker>().stockerCount == 1, 3);
+        Loop.Step();
+        Assert.Equal("StateTimerRequireActivate stoveRaw", State(stove));
+        Assert.False(SoundManager.Instance.IsLoopingSoundPlaying("TimerCountingLoop") || SoundManager.Instance.IsLoopingSoundPlaying("TimerReadyLoop"));
+        AssertNoErrors();
+    }
 }

@@ -40,8 +40,8 @@ public class StateTimerRequireActivate : UsableState {
             trans.StopAnimation();
         }
         var usable = GetComponent<Usable>();
-        Singleton<SoundManager>.Instance.StopLoopingSound(usable.timerSoundNormal.Length > 0 ? usable.timerSoundNormal : "TimerCounting");
-        Singleton<SoundManager>.Instance.StopLoopingSound("TimerReady");
+        Singleton<SoundManager>.Instance.StopLoopingSound(usable.timerSoundLoop.Length > 0 ? usable.timerSoundLoop : "TimerCountingLoop");
+        Singleton<SoundManager>.Instance.StopLoopingSound(usable.timerSoundReadyLoop.Length > 0 ? usable.timerSoundReadyLoop : "TimerReadyLoop");
     }
 
     public override void OnMouseUp() {
