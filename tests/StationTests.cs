@@ -75,13 +75,13 @@ public class StationTests : WorldTest, System.IDisposable
             stove = Stove(4);
             Stocker(stove, 1, 1, shelf);
             stove.gameObject.AddComponent<UpgradeBonusAutoStock>();
-            stove.gameObject.AddComponent<RequireSlotItem>().targetSlotItem = Slot(Go("Bread", null), "bread");
+            stove.gameObject.AddComponent<RequireSlotItem>().targetSlotItem = Slot(Go("Pie", null), "pie");
         });
         Loop.Click(stove.gameObject);
         Until(() => Tray.GetComponent<ActionStartTimer>() == null, 5);
         Assert.Equal("StateTimerRequireActivate stoveRaw", State(stove));
 
-        Tray.AddItem("bread");
+        Tray.AddItem("pie");
         Loop.Click(stove.gameObject);
         Until(() => stove.currentState is StateTimerCounting, 5);
         Assert.Empty(Tray.items);
@@ -89,6 +89,44 @@ public class StationTests : WorldTest, System.IDisposable
         Loop.Step();
         Assert.Equal("StateTimerRequireActivate stoveRaw", State(stove));
         Assert.False(SoundManager.Instance.IsLoopingSoundPlaying("TimerCountingLoop") || SoundManager.Instance.IsLoopingSoundPlaying("TimerReadyLoop"));
+        AssertNoErrors();
+    }
+
+    private static Usable Oven(float x, int dough)
+    {
+        Usable oven = Station("Oven", x, -3, "pie", "start ovenEmpty\novenEmpty OnService ovenBaking\novenBaking OnTimeout ovenReady\n" +
+            "ovenReady OnTimeout ovenBurned\novenReady OnService ovenEmpty\novenBurned OnTimeout ovenEmpty");
+        oven.GetUsableSlotItem().spriteRenderer.sprite = UnityEngine.Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        oven.GetUsableSlotItem().spriteRenderer.sprite.name = "pie";
+        Usable stock = Station("Dough", x - 3, -3, "pie", "start doughStock");
+        Stocker(stock, dough, 2);
+        stock.gameObject.AddComponent<TargetObject>().target = oven.gameObject;
+        return oven;
+    }
+
+    [Fact]
+    public void DoughPlacedInTheOvenBakesThroughItsSpritesIsReadyThenBurnsAndIsClearedAndTheNextIsPicked()
+    {
+        Boot();
+        Usable oven = null;
+        Gameplay("Cy", () => oven = Oven(4, 2));
+        Until(() => Sprite(oven) == "hidden");
+        Loop.Click(GameObject.Find("Dough"));
+        Until(() => Sprite(oven) == "pieA Default", 3);
+        Assert.Equal(1, GameObject.Find("Dough").GetComponent<Stocker>().stockerCount);
+        Until(() => Sprite(oven) == "pieB Default", 1);
+        Until(() => Sprite(oven) == "pie BlinkingAggressive", 1);
+        Assert.Equal("StatePlaceTimerOfferItem ovenReady", State(oven));
+        Until(() => Sprite(oven) == "pie Burned", 2.5f);
+        Until(() => Sprite(oven) == "hidden" && oven.currentState is StatePlaceTimerRequireActivate, 1.5f);
+
+        Loop.Click(GameObject.Find("Dough"));
+        Until(() => oven.currentState is StatePlaceTimerOfferItem, 3);
+        Loop.Step();
+        Loop.Click(oven.gameObject);
+        Until(() => Tray.items.Contains("pie"), 3);
+        Assert.Equal("StatePlaceTimerRequireActivate ovenEmpty", State(oven));
+        Assert.Equal("hidden", Sprite(oven));
         AssertNoErrors();
     }
 }
