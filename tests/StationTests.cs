@@ -105,7 +105,7 @@ public class StationTests : WorldTest, System.IDisposable
     }
 
     [Fact]
-    public void DoughPlacedInTheOvenBakesThroughItsSpritesIsReadyThenBurnsAndIsClearedAndTheNextIsPicked()
+    public void DoughPlacedInTheOvenBakesThroughItsSpritesIsReadyThenBurnsAndIsClearedTheNextIsPickedAndAnEmptyStockPlacesNothing()
     {
         Boot();
         Usable oven = null;
@@ -127,6 +127,11 @@ public class StationTests : WorldTest, System.IDisposable
         Until(() => Tray.items.Contains("pie"), 3);
         Assert.Equal("StatePlaceTimerRequireActivate ovenEmpty", State(oven));
         Assert.Equal("hidden", Sprite(oven));
+        // the stock is empty now: placing does nothing
+        Loop.Click(GameObject.Find("Dough"));
+        Until(() => Tray.GetComponent<ActionPlaceItem>() != null, 5);
+        Until(() => Tray.GetComponent<ActionPlaceItem>() == null, 5);
+        Assert.Equal("StatePlaceTimerRequireActivate ovenEmpty", State(oven));
         AssertNoErrors();
     }
 }
