@@ -12,7 +12,7 @@ public static class StationScene
     public static void Gameplay(string profile, System.Action build, bool shop = false)
     {
         LevelScene.Add();
-        foreach (string clip in new[] { "no_no", "work" }) Loop.Register("Prefabs/Actors/Animator/Meggie/" + clip, new AnimationClip { name = clip });
+        foreach (string clip in new[] { "no_no", "work_s", "work_n", "clean_s", "clean_n" }) Loop.Register("Prefabs/Actors/Animator/Meggie/" + clip, new AnimationClip { name = clip });
         SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == LevelScene.Name) build(); };
         PlayerProfile.Instance.CreateProfile(profile);
         PlayerProfile.Instance.SelectProfile(profile);
@@ -27,6 +27,9 @@ public static class StationScene
     }
 
     public static void Until(System.Func<bool> condition, float seconds = 30) { Assert.True(Loop.RunUntil(condition, seconds), string.Join("\n", Loop.Log)); }
+
+    /// <summary>Runs until the station is in state <typeparamref name="T"/>, and one frame more for the state's Start.</summary>
+    public static void Enter<T>(Usable u, float seconds = 5) where T : UsableState { Until(() => u.currentState is T, seconds); Loop.Step(); }
 
     public static GameObject Go(string name, Transform parent, float x = 0, float y = 0)
     {

@@ -44,8 +44,7 @@ public class StationTests : WorldTest, System.IDisposable
         Assert.False(SoundManager.Instance.IsLoopingSoundPlaying("TimerReadyLoop"));
 
         Loop.Click(stove.gameObject);
-        Until(() => stove.currentState is StateTimerOfferItem);
-        Loop.Step();
+        Enter<StateTimerOfferItem>(stove);
         Loop.Click(stove.gameObject);
         Until(() => Tray.items.Contains("steak"), 3);
         Assert.Equal("StateTimerRequireActivate stoveRaw", State(stove));
@@ -121,8 +120,7 @@ public class StationTests : WorldTest, System.IDisposable
         Until(() => Sprite(oven) == "hidden" && oven.currentState is StatePlaceTimerRequireActivate, 1.5f);
 
         Loop.Click(GameObject.Find("Dough"));
-        Until(() => oven.currentState is StatePlaceTimerOfferItem, 3);
-        Loop.Step();
+        Enter<StatePlaceTimerOfferItem>(oven);
         Loop.Click(oven.gameObject);
         Until(() => Tray.items.Contains("pie"), 3);
         Assert.Equal("StatePlaceTimerRequireActivate ovenEmpty", State(oven));
@@ -133,5 +131,55 @@ public class StationTests : WorldTest, System.IDisposable
         Until(() => Tray.GetComponent<ActionPlaceItem>() == null, 5);
         Assert.Equal("StatePlaceTimerRequireActivate ovenEmpty", State(oven));
         AssertNoErrors();
+    }
+
+    private static Usable Shelf(int count)
+    {
+        Usable shelf = Station("Shelf", -2, -3, "soda", "start shelfStock");
+        Stocker(shelf, count, 3).incrementVal = 2;
+        var meter = Go("StockerMeter", shelf.transform).AddComponent<SpriteCounter>();
+        meter.spriteToChange = meter.gameObject.AddComponent<SpriteRenderer>();
+        meter.spriteNumbers = Enumerable.Range(0, 4).Select(n => UnityEngine.Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero)).ToArray();
+        for (int n = 0; n < 4; n++) meter.spriteNumbers[n].name = n.ToString();
+        return shelf;
+    }
+
+    [Fact]
+    public void TheShelfCountsDownAsSodasAreTakenRefusesWhenEmptyAndTheCrateRestocksItOneItemAtATime()
+    {
+        Boot();
+        Usable shelf = null, crate = null;
+        var counts = new System.Collections.Generic.List<int>();
+        StockerEventHandler onStock = (sender, id, current, max) => { if (id == shelf.gameObject.GetInstanceID()) counts.Add(current); };
+        global::Stocker.OnStockerEv += onStock;
+        try
+        {
+            Gameplay("Ed", () =>
+            {
+                shelf = Shelf(1);
+                crate = Station("Crate", -5, -3, "soda", "start crateIdle\ncrateIdle OnService crateCounting\ncrateCounting OnTimeout crateRestock\ncrateRestock OnTimeout crateIdle");
+                crate.GetUsableSlotItem().gameObject.AddComponent<BoxCollider2D>();
+                Stocker(crate, 0, 0, shelf);
+            });
+            Assert.False(crate.GetUsableSlotItem().GetComponent<BoxCollider2D>().enabled);
+            Loop.Click(shelf.gameObject);
+            Until(() => Tray.items.Contains("soda"), 3);
+            Assert.Equal("0", shelf.GetComponentInChildren<SpriteCounter>().spriteToChange.sprite.name);
+            Loop.Click(shelf.gameObject);
+            Until(() => Tray.GetComponent<ActionPickStocker>() != null, 3);
+            Until(() => Tray.GetComponent<ActionPickStocker>() == null, 3);
+            Assert.Single(Tray.items);
+
+            Loop.Click(crate.gameObject);
+            Enter<StateRestockerCounting>(crate);
+            Assert.Equal("hidden", Sprite(crate));
+            Until(() => crate.currentState is StateRestockerActivate, 3);
+            Loop.Run(2);
+            Assert.Equal("0 0 1 2", string.Join(" ", counts));
+            Assert.Equal("2", shelf.GetComponentInChildren<SpriteCounter>().spriteToChange.sprite.name);
+            Assert.True(crate.GetUsableSlotItem().spriteRenderer.enabled);
+            AssertNoErrors();
+        }
+        finally { global::Stocker.OnStockerEv -= onStock; }
     }
 }

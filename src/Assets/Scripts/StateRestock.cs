@@ -19,7 +19,7 @@ public class StateRestock : UsableState
             Utils.DelayedCall(GetComponent<Usable>(), i * 0.2f, delegate
             {
                 ImageMover newImage = (UnityEngine.Object.Instantiate(Resources.Load("Prefabs/UsableUI/MovingImage", typeof(GameObject))) as GameObject).GetComponent<ImageMover>();
-                newImage.SetOnReachAction(delegate { target.IncrementVal(); });
+                newImage.SetOnReachAction(delegate { target.IncrementVal(true); });
                 newImage.Launch(thisUsable.gameObject, target.gameObject, target.GetComponent<Usable>().GetUsableSlotItem().itemId);
             });
         }

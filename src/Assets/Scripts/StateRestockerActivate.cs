@@ -9,6 +9,13 @@ public class StateRestockerActivate : UsableState
     SlotItem _slotItem;
     bool _deviceChainInProgress;
 
+    public override void Start()
+    {
+        base.Start();
+        _slotItem = GetComponent<Usable>().GetUsableSlotItem();
+        TMLevel.OnTimelineStart += DisableSlotItemCollider;
+    }
+
     public override void OnMouseUp()
     {
         if (FindObjectsOfType<Controllable>().Where(c => c.HasActionForUsable(GetComponent<Usable>())).FirstOrDefault() == null && !_deviceChainInProgress)
