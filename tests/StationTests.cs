@@ -182,4 +182,39 @@ public class StationTests : WorldTest, System.IDisposable
         }
         finally { global::Stocker.OnStockerEv -= onStock; }
     }
+
+    [Fact]
+    public void ACustomerWhoLeavesDirtiesTheTableAndThePlayerCleansItInTheTimeTheSpeedUpgradeHalves()
+    {
+        Boot();
+        Usable table = null;
+        var dirt = new System.Collections.Generic.List<bool>();
+        StateEvHandler onDirt = (id, clean) => dirt.Add(clean);
+        StateTableRequireCleaning.OnDirtStateChange += onDirt;
+        try
+        {
+            Gameplay("Fa", () =>
+            {
+                table = Station("Table", 3, 2, null, "start tableFree\ntableFree OnService tableBusy\ntableBusy OnTimeout tableDirty\ntableDirty OnService tableFree", "Table");
+                Go("States", table.transform).SetActive(false);
+                table.gameObject.AddComponent<UpgradeBonusSpeed>();
+            });
+            Loop.Prefab("Prefabs/ActionFSM/actionSitFSM", f => f.AddComponent<PlayMakerFSM>().Load("start actionSit\nactionSit onTimeout actionLeave"));
+            Character customer = Singleton<ActionManager>.Instance.CreateAction(Singleton<ActionManager>.Instance["actionSit"]).GetComponent<Character>();
+            Enter<StateTableRequireService>(table, 10);
+            Enter<StateTableRequireCleaning>(table);
+            Until(() => customer == null && GameObject.Find("GroupBubble_Table") != null);
+            Assert.True(table.transform.Find("States").gameObject.activeSelf && table.isBusy);
+
+            Loop.Click(table.gameObject);
+            Until(() => Tray.GetComponent<ActionCleanTable>()?.IsActionFired() == true, 5);
+            float start = Time.time;
+            Enter<StateTableRequireCustomers>(table);
+            Assert.InRange(Time.time - start, 0.9f, 1.2f);
+            Assert.False(table.transform.Find("States").gameObject.activeSelf || table.isBusy);
+            Assert.Equal(new[] { false, true }, dirt);
+            AssertNoErrors();
+        }
+        finally { StateTableRequireCleaning.OnDirtStateChange -= onDirt; }
+    }
 }
