@@ -217,4 +217,35 @@ public class StationTests : WorldTest, System.IDisposable
         }
         finally { StateTableRequireCleaning.OnDirtStateChange -= onDirt; }
     }
+
+    [Fact]
+    public void TheBoardsBarFillsOverItsFillTimeThroughItsStageSpritesThenShowsItsTargetAndIsDone()
+    {
+        Boot();
+        Usable board = null;
+        GameObject poster = null;
+        Gameplay("Gi", () =>
+        {
+            board = Station("Board", 3, -3, null, "start boardActivate\nboardActivate OnService boardWorking\nboardWorking OnComplete boardDone");
+            board.gameObject.AddComponent<BoxCollider2D>();
+            board.gameObject.AddComponent<ProgressBarController>();
+            Go("ProgressBar", board.transform).AddComponent<FillCounter>().fill = Go("Fill", board.transform).transform;
+            for (int n = 1; n <= 3; n++) Go(n.ToString(), Go("Sprites", board.transform).transform.parent.Find("Sprites")).AddComponent<SpriteRenderer>();
+            (poster = Go("Poster", null)).SetActive(false);
+            board.gameObject.AddComponent<TargetObject>().target = poster;
+        });
+        Until(() => GameObject.Find("GroupBubble_Board") != null);
+        Loop.Click(board.gameObject);
+        Enter<StateProgressBarWorking>(board, 5);
+        System.Func<string> stage = () => string.Join("", board.transform.Find("Sprites").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));
+        var stages = new System.Collections.Generic.List<string> { stage() };
+        float start = Time.time;
+        Until(() => { if (stages.Last() != stage()) stages.Add(stage()); return board.currentState is StateProgressBarComplete; }, 6);
+        Assert.InRange(Time.time - start, 4.9f, 5.1f);
+        Assert.Equal(new[] { "1", "2", "3" }, stages.Take(3));
+        Assert.True(poster.activeSelf);
+        Assert.False(board.GetComponent<BoxCollider2D>().enabled || board.transform.Find("ProgressBar").gameObject.activeSelf);
+        Assert.Null(Tray.GetComponent<ActionMakeProgress>());
+        AssertNoErrors();
+    }
 }

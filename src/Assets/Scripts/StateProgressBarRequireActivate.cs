@@ -75,7 +75,7 @@ public class StateProgressBarRequireActivate : UsableState
 		{
 			_usable.imageBubble.CloseBubble (false);
 		}
-		GetComponent<Usable>().SendFSMEvent("onService");
+		GetComponent<Usable>().SendFSMEvent("OnService");
 	}
 
 	void OnDestroy()

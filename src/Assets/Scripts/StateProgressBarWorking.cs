@@ -147,7 +147,7 @@ public class StateProgressBarWorking : UsableState
         {
             GetComponent<BoxCollider2D>().enabled = false;
         }
-        GetComponent<Usable>().SendFSMEvent("onComplete");
+        GetComponent<Usable>().SendFSMEvent("OnComplete");
     }
     /// <summary>
     /// This is an entry point to controlable character, which will make progress bar start

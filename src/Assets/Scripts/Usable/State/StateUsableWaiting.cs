@@ -12,7 +12,7 @@ internal class StateUsableWaiting : UsableState {
 	public override void Start() {
 
 		if (GetComponent<Usable>().isBlocked) {
-			GetComponent<Usable>().SendFSMEvent("onTimeout");
+			GetComponent<Usable>().SendFSMEvent("OnTimeout");
 			Destroy(this);
 			return;
 		}
