@@ -248,4 +248,48 @@ public class StationTests : WorldTest, System.IDisposable
         Assert.Null(Tray.GetComponent<ActionMakeProgress>());
         AssertNoErrors();
     }
+
+    [Fact]
+    public void WaitingStationsCountTheirDurationThenTimeOutAndABlockedPhoneGivesUpAtOnce()
+    {
+        Boot();
+        Usable bowl = null, phone = null;
+        var timeouts = new System.Collections.Generic.List<string>();
+        ActionEvHandler onTimeout = (sender, hash) => timeouts.Add((string)hash["usable"]);
+        UsableState.OnStateTimeoutEv += onTimeout;
+        try
+        {
+            Gameplay("Hu", () =>
+            {
+                bowl = Station("Bowl", 3, 2, null, "start bowlEmpty\nbowlEmpty OnService bowlFeeding\nbowlFeeding OnTimeout bowlEmpty", "Table");
+                bowl.gameObject.AddComponent<BoxCollider2D>().enabled = false;
+                phone = Station("Phone", -3, -3, null, "start phoneIdle\nphoneIdle OnRing phoneRinging\nphoneRinging OnTimeout phoneIdle");
+                Object.DestroyImmediate(phone.nodeNPC.gameObject);
+                phone.gameObject.AddComponent<Animator>();
+            });
+            Loop.Prefab("Prefabs/ActionFSM/actionSitFSM", f => f.AddComponent<PlayMakerFSM>().Load("start actionSit\nactionSit onTimeout actionLeave"));
+            Character dog = Singleton<ActionManager>.Instance.CreateAction(Singleton<ActionManager>.Instance["actionSit"]).GetComponent<Character>();
+            Enter<StateFeedingInProgress>(bowl, 10);
+            Assert.True(bowl.GetComponent<BoxCollider2D>().enabled);
+            float start = Time.time;
+            Enter<StateRequireFeeding>(bowl);
+            Assert.InRange(Time.time - start, 1.4f, 1.7f);
+            Assert.False(bowl.GetComponent<BoxCollider2D>().enabled);
+
+            phone.imageBubble = ActorScene.ImageBubble();
+            phone.SendFSMEvent("OnRing");
+            Loop.Step();
+            Assert.True(phone.animator == null && phone.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("phone_ring"));
+            Enter<StateSimple>(phone);
+            Assert.True(phone.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("phone_shown"));
+            Assert.Equal(new[] { "Phone" }, timeouts);
+
+            phone.isBlocked = true;
+            phone.SendFSMEvent("OnRing");
+            Loop.Step();
+            Assert.Equal("StateSimple phoneIdle", State(phone));
+            AssertNoErrors();
+        }
+        finally { UsableState.OnStateTimeoutEv -= onTimeout; }
+    }
 }
