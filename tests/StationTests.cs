@@ -16,6 +16,45 @@ public class StationTests : WorldTest, System.IDisposable
 
     private static Inventory Tray { get { return GameObject.Find("Meggie").GetComponent<Inventory>(); } }
 
+    [Fact]
+    public void AStationHighlightsOnHoverQueuesItsStatesClickActionBlinkingAndSwapsItsTimedStateOnTimeout()
+    {
+        Boot();
+        Usable sign = null;
+        var started = new System.Collections.Generic.List<string>();
+        ActionEvHandler onStart = (sender, hash) => { if ((string)hash["usable"] == "Sign") started.Add(((UsableState)sender).id); };
+        UsableState.OnStateStartEv += onStart;
+        try
+        {
+            Gameplay("Jo", () =>
+            {
+                sign = Station("Sign", 3, -3, "tea", "start signOn\nsignOn OnTimeout signOff");
+                Go("shadow", sign.transform).AddComponent<SpriteRenderer>().material = new Material(Shader.Find("Sprites/Default")) { name = "Shadow" };
+                Station("Broken", -3, -3, "tea", "start noSuchState");
+            });
+            Until(() => started.Count == 2);
+            Assert.Equal(new[] { "signOn", "signOff" }, started);
+            Assert.Equal("StateSimple signOff", State(sign));
+            Assert.Contains("Warning: Could not create UsableState of type 'noSuchState' (class not found)", Loop.Log);
+
+            SpriteRenderer shadow = sign.transform.Find("shadow").GetComponent<SpriteRenderer>();
+            Loop.Hover(sign.gameObject, true);
+            Assert.Equal("Highlight", sign.GetUsableSlotItem().spriteRenderer.material.name);
+            Loop.Hover(sign.gameObject, false);
+            Assert.Equal("Default", sign.GetUsableSlotItem().spriteRenderer.material.name);
+            Assert.Equal("Shadow", shadow.material.name);
+
+            Loop.Click(sign.gameObject);
+            Assert.Equal("Blinking", sign.GetUsableSlotItem().spriteRenderer.material.name);
+            Controllable.ActionChainElement queued = Tray.GetComponent<Controllable>()._actionChain.Single();
+            Assert.True(queued.targetUsable == sign && queued.actionData.id == "controllableEmpty");
+            Until(() => Tray.GetComponent<ActionEmpty>()?.IsActionFired() == true, 5);
+            Assert.Equal("Default", sign.GetUsableSlotItem().spriteRenderer.material.name);
+            AssertNoErrors();
+        }
+        finally { UsableState.OnStateStartEv -= onStart; }
+    }
+
     private static Usable Stove(float x)
     {
         Usable stove = Station("Stove", x, -3, "steak", "start stoveRaw\nstoveRaw OnService stoveCooking\nstoveCooking OnTimeout stoveReady\n" +

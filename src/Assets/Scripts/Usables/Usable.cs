@@ -328,8 +328,8 @@ public class Usable : MonoBehaviour
             {
                 try
                 {
-                    if (sr && sr.material.shader != Singleton<MaterialManager>.Instance[MaterialManager.Mat.ADDITIVE].shader ||
-                        sr.gameObject.name.ToLower().EndsWith("ignorehighlight") && !sr.gameObject.name.Contains("shadow"))
+                    if (sr && sr.material.shader != Singleton<MaterialManager>.Instance[MaterialManager.Mat.ADDITIVE].shader &&
+                        !sr.gameObject.name.ToLower().EndsWith("ignorehighlight") && !sr.gameObject.name.Contains("shadow"))
                         sr.material = _defaultMaterial;
                 }
                 catch
