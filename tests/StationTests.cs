@@ -331,4 +331,47 @@ public class StationTests : WorldTest, System.IDisposable
         }
         finally { UsableState.OnStateTimeoutEv -= onTimeout; }
     }
+
+    [Fact]
+    public void SpritesSortByHeightAndSlotSpritesFollowTheirParentOrTheirLinkersSpritePlusTheirOffset()
+    {
+        SpriteRenderer high = null, low = null, bg = null, main = null, item = null, extra = null, inherit = null;
+        SlotSortingList list = null;
+        Canvas canvas = null;
+        System.Func<string, Transform, float, string, SpriteRenderer> sr = (name, parent, y, tag) =>
+        {
+            SpriteRenderer r = Go(name, parent, 0, y).AddComponent<SpriteRenderer>();
+            r.tag = tag;
+            return r;
+        };
+        LoadScene("Sorting", () =>
+        {
+            Transform room = new GameObject("Room").transform;
+            new GameObject("Sorter").AddComponent<SortingOrder>();
+            high = sr("High", room, 2, "Untagged");
+            low = sr("Low", room, -1.5f, "Untagged");
+            bg = sr("Bg", room, 5, "Background");
+            Transform fridge = Go("Fridge", room).AddComponent<UpgradableLinker>().transform;
+            main = sr("main", Go("Normal", Go("Sprites", fridge).transform).transform, 1, "Untagged");
+            var slot = Go("Slot", Go("Slots", fridge).transform).AddComponent<SlotSortingOrder>();
+            slot.targetSprite = item = sr("Item", slot.transform, 1, "Slot");
+            slot.additionalSprites = new[] { extra = sr("Extra", slot.transform, 1, "Slot") };
+            slot.sortingLayerOffset = 2;
+            list = Go("List", room).AddComponent<SlotSortingList>();
+            list.parentSprite = high;
+            list.childrenSprites.AddRange(new[] { sr("A", list.transform, 0, "Slot"), sr("B", list.transform, 0, "Slot") });
+            inherit = sr("Inherit", room, 0, "Slot");
+            var inheriter = inherit.gameObject.AddComponent<SortingInheriter>();
+            foreach (var f in new[] { ("_parentSprite", (object)low), ("_difference", 3) })
+                typeof(SortingInheriter).GetField(f.Item1, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(inheriter, f.Item2);
+            canvas = Go("Canvas", room).AddComponent<Canvas>();
+            canvas.gameObject.AddComponent<CanvasOverrideProhibiter>();
+        });
+        Loop.Step();
+        Loop.Step();
+        Assert.Equal(new[] { -200, 150, 0, -100 }, new[] { high, low, bg, main }.Select(r => r.sortingOrder));
+        Assert.Equal(new[] { -97, -97, -200, -199, 153 }, new[] { item, extra, list.childrenSprites[0], list.childrenSprites[1], inherit }.Select(r => r.sortingOrder));
+        Assert.Equal(30000, canvas.sortingOrder);
+        AssertNoErrors();
+    }
 }

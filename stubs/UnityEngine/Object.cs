@@ -303,7 +303,7 @@ namespace UnityEngine
             {
                 string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
                 foreach (GameObject root in Loop.World.ToArray())
-                    if (root.activeInHierarchy && root._transform.parent == null && root.name == parts[0])
+                    if (root.activeInHierarchy && (root._transform.parent == null || !name.StartsWith("/")) && root.name == parts[0])
                     {
                         Transform t = root._transform.Find(parts[1]);
                         if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
