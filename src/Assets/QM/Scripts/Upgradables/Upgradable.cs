@@ -494,11 +494,11 @@ public class Upgradable : MonoBehaviour
 		
 		if (_normalState == null)
 		{
-			_normalState = GameObject.Find(gameObject.name + "Sprites/Normal");
+			_normalState = GameObject.Find(gameObject.name + "/Sprites/Normal");
 		}
 		if (_upgradedState == null)
 		{
-			_upgradedState = GameObject.Find(gameObject.name + "Sprites/Upgraded");
+			_upgradedState = GameObject.Find(gameObject.name + "/Sprites/Upgraded");
 		}
 		
 		_coliders = gameObject.GetComponentsInChildren<BoxCollider2D>();

@@ -20,15 +20,15 @@ public class UpgradableLinker : MonoBehaviour
 	{
 		if (_normalState == null)
 		{
-			_normalState = GameObject.Find(gameObject.name + "Sprites/Normal");
+			_normalState = GameObject.Find(gameObject.name + "/Sprites/Normal");
 		}
 		if (_upgradedState == null)
 		{
-			_upgradedState = GameObject.Find(gameObject.name + "Sprites/Upgraded");
+			_upgradedState = GameObject.Find(gameObject.name + "/Sprites/Upgraded");
 		}
 		if (_persistants == null)
 		{
-			_persistants = GameObject.Find(gameObject.name + "Sprites/Persistant");
+			_persistants = GameObject.Find(gameObject.name + "/Sprites/Persistant");
 		}
 
 		_optionalColider = GetComponent<BoxCollider2D>();
