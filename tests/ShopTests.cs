@@ -44,7 +44,7 @@ public class ShopTests : WorldTest, System.IDisposable
     }
 
     [Fact]
-    public void InTheShopTheStovesUpgradeIsShownAffordableBoughtSavedAndAppliedWithItsBonus()
+    public void InTheShopTheStovesUpgradeIsRefusedUntilAffordableThenBoughtSavedAndAppliedWithItsBonus()
     {
         Boot();
         Usable stove = null;
@@ -52,7 +52,7 @@ public class ShopTests : WorldTest, System.IDisposable
         Gameplay("Ann", () =>
         {
             SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Hud") Menu(); };
-            PlayerProfile.Data.money = 50;
+            PlayerProfile.Data.money = 30;
             stove = Station("Stove", 4, -3, null, "start signOff");
             States(stove.transform);
             stove.gameObject.AddComponent<UpgradableLinker>();
@@ -69,10 +69,20 @@ public class ShopTests : WorldTest, System.IDisposable
         HUD.Instance.ChangeShopState(true);
         TMLevel.OnUpgradeMode -= onMode;
         Assert.Equal(1, modes);
-        Assert.True(upgradable.labelOn.activeSelf && !upgradable.labelOff.activeSelf);
-
+        Assert.True(upgradable.labelOff.activeSelf && !upgradable.labelOn.activeSelf);
         Loop.Click(upgradable.gameObject);
         UpgradeMenu menu = TMLevel.Instance.upgradeMenu;
+        Loop.Click(menu.transform.Find("UpgradeBtn").gameObject);
+        Loop.Click(menu.transform.Find("UpgradeExit").gameObject);
+        Loop.Run(0.5f);
+        Assert.False(upgradable.isUpgraded || menu.gameObject.activeSelf);
+        Assert.Equal(30, PlayerProfile.Data.money);
+
+        PlayerProfile.Data.money = 50;
+        HUD.Instance.ChangeShopState(false);
+        HUD.Instance.ChangeShopState(true);
+        Assert.True(upgradable.labelOn.activeSelf && !upgradable.labelOff.activeSelf);
+        Loop.Click(upgradable.gameObject);
         Assert.True(menu.isVisible && menu.gameObject.activeSelf);
         Assert.Equal(new[] { "Big stove", "Cooks twice as fast", "40" }, menu.GetComponentsInChildren<Text>().Select(t => t.text));
         Loop.Click(menu.transform.Find("UpgradeBtn").gameObject);
