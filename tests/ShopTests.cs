@@ -3,6 +3,7 @@ using System.Linq;
 using Engine.TM.UI;
 using StandIn;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -95,6 +96,84 @@ public class ShopTests : WorldTest, System.IDisposable
         TMLevel.Instance.ApplyUpgrades();
         Assert.True(stove.transform.Find("Sprites/Upgraded").gameObject.activeSelf && !stove.transform.Find("Sprites/Normal").gameObject.activeSelf);
         Assert.Equal(0.5f, stove.GetUpgradeBonusValue());
+        AssertNoErrors();
+    }
+
+    private static Animator Animator(GameObject go, params string[] clips)
+    {
+        var animator = go.AddComponent<Animator>();
+        animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = clips.Select(c => new AnimationClip { name = c, length = 0.3f }).ToArray() };
+        return animator;
+    }
+
+    // the choice menu: header, bonus legend, info bubble, and six choices with icon, marks, bonus grid, progress bar and name
+    private static void ChoiceMenu()
+    {
+        Loop.Prefab("Prefabs/Particles/UnlockSparkles", p => p.AddComponent<ParticleSystem>());
+        Loop.Prefab("Prefabs/Other/ChoiceMenuLeft", m =>
+        {
+            var menu = m.AddComponent<RectTransform>().gameObject.AddComponent<MenuChoiceMenu>();
+            Transform t = m.transform;
+            menu.animator = Animator(m, "MenuShow", "InfoHide", "MenuHide");
+            menu.headerText = Ui<Text>("Header", t);
+            menu.legendHeader = Ui<Text>("Legend", t);
+            menu.bubble = Animator(Go("Bubble", t), "BubbleShow").gameObject;
+            menu.bubbleTitle = Ui<Text>("Bubble/Title", t);
+            menu.bubbleDesc = Ui<Text>("Bubble/Desc", t);
+            menu.bonusList = Enumerable.Range(0, 4).Select(i => Ui<Text>("Bonus" + i + "/Text", t).transform.parent.gameObject).ToList();
+            for (int i = 1; i <= 6; i++)
+            {
+                Transform c = Ui<Button>("Choice" + i, t).transform;
+                menu.choiceButtons.Add(c.gameObject);
+                menu.choiceImages.Add(Ui<Image>("Icon", c));
+                menu.selectedImages.Add(Ui<Image>("Selected", c));
+                menu.lockedImages.Add(Ui<Image>("Locked", c));
+                menu.unlockedImages.Add(Ui<Image>("Unlocked", c));
+                menu.grids.Add(Ui<RectTransform>("Grid", c).gameObject);
+                foreach (string bonus in new[] { "Burn", "Spill", "Tip", "Quick" }) Ui<Image>("Grid/" + bonus, c);
+                menu.bars.Add(Ui<Image>("Bar/Progress", c).transform.parent.gameObject);
+                menu.nameLabels.Add(Ui<Text>("Name", c));
+            }
+        });
+    }
+
+    [Fact]
+    public void TheSlotsChoiceListsItsDrinksLockedUntilServedAndTheChosenTeaIsSavedAndSetsTheLevelsOrdersAndTip()
+    {
+        Boot();
+        ChoiceMenu();
+        Gameplay("Bo", () =>
+        {
+            GameObject.Find("CoffeeSlot").AddComponent<BoxCollider2D>();
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == "Hud") Object.FindObjectOfType<HUD>().camera = GameObject.Find("HudCamera").GetComponent<Camera>(); };
+        }, true);
+        SlotItem slot = GameObject.Find("CoffeeSlot").GetComponent<SlotItem>();
+        Assert.Equal("coffee", slot.itemId);
+        Loop.Click(slot.gameObject);
+        MenuChoiceMenu menu = TMLevel.Instance.menuMenuManager.menuChoiceMenu;
+        Assert.Equal("Drinks", menu.headerText.text);
+        Assert.Equal(new[] { "Coffee", "Tea" }, menu.nameLabels.Take(2).Select(t => t.text));
+        Assert.Equal(new[] { true, false, true, false }, new[] { menu.selectedImages[0].enabled, menu.selectedImages[1].enabled, menu.unlockedImages[1].gameObject.activeSelf, menu.choiceButtons[2].activeSelf });
+        Assert.Equal("Blinking", slot.spriteRenderer.material.name);
+        menu.ChoiceHandler(menu.choiceButtons[1]);
+        Assert.Equal("Serve 3 drinks", menu.bubbleTitle.text);
+        Assert.Equal("coffee", slot.itemId);
+
+        ((TMPlayerData)PlayerProfile.Data)[1].SetServeCount("drink", 3);
+        Loop.Click(slot.gameObject);
+        menu = TMLevel.Instance.menuMenuManager.menuChoiceMenu;
+        Assert.False(menu.unlockedImages[1].gameObject.activeSelf || menu.lockedImages[1].gameObject.activeSelf);
+        menu.ChoiceHandler(menu.choiceButtons[1]);
+        Loop.Run(1f);
+        Assert.Equal("tea Default", slot.spriteRenderer.sprite.name + " " + slot.spriteRenderer.material.name);
+        Assert.True(menu == null);
+
+        TMLevel.Instance.SetNextTimeline();
+        Loop.Run(1f);
+        Assert.Equal(new[] { "tea" }, TMLevel.Instance.GetPossibilities()["drink"]);
+        Assert.Contains("<content>tea</content>", PlayerPrefs.GetString("PlayerProfile_Bo"));
+        Assert.True(TMLevel.Instance.GetTip("tea"));
         AssertNoErrors();
     }
 }
