@@ -19,22 +19,15 @@ public class ShopTests : WorldTest, System.IDisposable
         base.Dispose();
     }
 
-    private static T Ui<T>(string path, Transform root) where T : Component
-    {
-        Transform t = root;
-        foreach (string name in path.Split('/')) t = t.Find(name) ?? Go(name, t).AddComponent<RectTransform>().transform;
-        return t.GetComponent<T>() ?? t.gameObject.AddComponent<T>();
-    }
-
     // Sprites/Normal and Sprites/Upgraded under a station or its upgradable
-    private static void States(Transform t) { foreach (string s in new[] { "Normal", "Upgraded" }) Go("main", Go(s, Go("Sprites", t).transform.parent.Find("Sprites")).transform).AddComponent<SpriteRenderer>(); }
+    private static void States(Transform t) { foreach (string s in new[] { "Normal", "Upgraded" }) Ui<SpriteRenderer>("Sprites/" + s + "/main", t); }
 
     private static UpgradeMenu Menu()
     {
         var menu = Ui<UpgradeMenu>("UpgradeMenu", GameObject.Find("Canvas").transform);
         Transform t = menu.transform;
         menu.hud = Object.FindObjectOfType<HUD>();
-        menu.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "WindowPopOut", length = 0.3f } } };
+        Animator(menu.gameObject, "WindowPopOut");
         Ui<Outline>("UpgradeBtn/Text", t);
         Ui<Button>("UpgradeBtn", t).onClick.AddListener(menu.UpgradeBtnHandler);
         Ui<Button>("UpgradeExit", t).onClick.AddListener(menu.ExitBtnHandler);
@@ -45,7 +38,7 @@ public class ShopTests : WorldTest, System.IDisposable
     }
 
     [Fact]
-    public void InTheShopTheStovesUpgradeIsRefusedUntilAffordableThenBoughtSavedAndAppliedWithItsBonus()
+    public void UpgradeRefusedUntilAffordableThenBoughtSavedAndAppliedWithItsBonus()
     {
         Boot();
         Usable stove = null;
@@ -73,6 +66,7 @@ public class ShopTests : WorldTest, System.IDisposable
         Assert.True(upgradable.labelOff.activeSelf && !upgradable.labelOn.activeSelf);
         Loop.Click(upgradable.gameObject);
         UpgradeMenu menu = TMLevel.Instance.upgradeMenu;
+        Assert.False(menu.transform.Find("UpgradeBtn").GetComponent<Button>().interactable);
         Loop.Click(menu.transform.Find("UpgradeBtn").gameObject);
         Loop.Click(menu.transform.Find("UpgradeExit").gameObject);
         Loop.Run(0.5f);
@@ -97,13 +91,6 @@ public class ShopTests : WorldTest, System.IDisposable
         Assert.True(stove.transform.Find("Sprites/Upgraded").gameObject.activeSelf && !stove.transform.Find("Sprites/Normal").gameObject.activeSelf);
         Assert.Equal(0.5f, stove.GetUpgradeBonusValue());
         AssertNoErrors();
-    }
-
-    private static Animator Animator(GameObject go, params string[] clips)
-    {
-        var animator = go.AddComponent<Animator>();
-        animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = clips.Select(c => new AnimationClip { name = c, length = 0.3f }).ToArray() };
-        return animator;
     }
 
     // the choice menu: header, bonus legend, info bubble, and six choices with icon, marks, bonus grid, progress bar and name
@@ -138,7 +125,7 @@ public class ShopTests : WorldTest, System.IDisposable
     }
 
     [Fact]
-    public void TheSlotsChoiceListsItsDrinksLockedUntilServedAndTheChosenTeaIsSavedAndSetsTheLevelsOrdersAndTip()
+    public void SlotChoiceListsDrinksLockedUntilServedAndTheChosenTeaSetsOrdersAndTip()
     {
         Boot();
         ChoiceMenu();

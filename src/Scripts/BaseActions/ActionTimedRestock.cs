@@ -42,7 +42,7 @@ public class ActionTimedRestock : ActionPickStocker
             SlotItem slot = targetUsable.GetUsableSlotItem();
             slot.spriteRenderer.enabled = true;
             replaced = slot.itemId;
-            Singleton<IconManager>.Instance.LoadSprite(slot.spriteRenderer, slotToServe.itemId.Replace("stock", "iron"));
+            Singleton<IconManager>.Instance.LoadSprite(slot.spriteRenderer, slot.itemId.Replace("stock", "iron"));
         }
     }
 
