@@ -39,6 +39,7 @@ public class StationTests : WorldTest, System.IDisposable
             sign = Station("Sign", 3, -3, "tea", "start signOn;signOn OnTimeout signOff");
             Go("shadow", sign.transform).AddComponent<SpriteRenderer>().material = new Material(Shader.Find("Sprites/Default")) { name = "Shadow" };
             Station("Broken", -3, -3, "tea", "start noSuchState");
+            Go("Handle", sign.transform, 3, -3).AddComponent<MouseEventToTarget>().target = sign.gameObject;
         });
         Until(() => _events.Contains("Sign signOff"));
         Assert.Equal(new[] { "Sign signOn", "Sign signOff" }, _events.Where(e => e.StartsWith("Sign")));
@@ -50,7 +51,7 @@ public class StationTests : WorldTest, System.IDisposable
         Loop.Hover(sign.gameObject, false);
         Assert.Equal("Default Shadow", Mat(sign) + " " + sign.transform.Find("shadow").GetComponent<SpriteRenderer>().material.name);
 
-        Loop.Click(sign.gameObject);
+        Loop.Click(sign.transform.Find("Handle").gameObject);
         Assert.Equal("Blinking", Mat(sign));
         Controllable.ActionChainElement queued = Tray.GetComponent<Controllable>()._actionChain.Single();
         Assert.True(queued.targetUsable == sign && queued.actionData.id == "controllableEmpty");
