@@ -184,9 +184,12 @@ public class iTween : MonoBehaviour
             if (m == null) continue;
             ParameterInfo[] ps = m.GetParameters();
             object value = arg;
-            // A number goes to a method that takes another kind of number (ValueTo runs floats).
-            if (ps.Length == 1 && value is IConvertible && ps[0].ParameterType.IsPrimitive && !ps[0].ParameterType.IsInstanceOfType(value))
-                value = Convert.ChangeType(value, ps[0].ParameterType);
+            // As SendMessage: a value the parameter cannot take is not converted, the call fails (ValueTo sends floats).
+            if (ps.Length == 1 && value != null && !ps[0].ParameterType.IsInstanceOfType(value))
+            {
+                Debug.LogError("Failed to call function " + method + " of class " + mb.GetType().Name + ": it takes " + ps[0].ParameterType.Name + ", not " + value.GetType().Name);
+                continue;
+            }
             Messages.Invoke(mb, method, value);
         }
     }

@@ -135,7 +135,7 @@ public class LevelComplete : TMBaseMenu
         {
             SoundManager.Instance.TryPlayLoopingSound("LevelCompleteProgressBar", out _progressBarSoundId);
             activeProgressBar.SetValue(TMLevel.Instance.Score, false);
-        });
+        }, true);
     }
 
     public override void OnHideStart()
@@ -426,7 +426,7 @@ public class LevelComplete : TMBaseMenu
                 TMLevel.Instance.GetScoreRange(0),
                 TMLevel.Instance.GetScoreRange(1),
                 TMLevel.Instance.GetScoreRange(2),
-                (TMLevel.Instance.GetScoreRange(2) + TMLevel.Instance.GetScoreRange(2)) > 1200 ? TMLevel.Instance.GetScoreRange(2) + 100 : TMLevel.Instance.GetScoreRange(2) + 50
+                TMLevel.Instance.GetScoreRange(2) > 1200 ? TMLevel.Instance.GetScoreRange(2) + 100 : TMLevel.Instance.GetScoreRange(2) + 50
             });
         }
 
@@ -437,7 +437,7 @@ public class LevelComplete : TMBaseMenu
     public void StarAcquiredHandler(int starNoumber)
     {
         SoundManager.Instance.TryPlaySound("LevelCompleteStarAchieved" + starNoumber);
-        if (starNoumber + 1 > _starsAlreadyEarned)
+        if (starNoumber > _starsAlreadyEarned)
         {
             tokensAmount.text = (starNoumber * 100).ToString();
             if (!tokensIcon.CompleteState)

@@ -59,16 +59,16 @@ public class AlphaPresenter : ValuePresenter
 	public void IncNumber(int v)
 	{
 		this.AnimStart();
-		this._number += v;
 		this.SetValue(this._number);
+		this._number += v;
 		this.IncreaseValue(v);
 	}
 	
 	public void DecNumber(int v)
 	{
 		this.AnimStart();
-		this._number -= v;
 		this.SetValue(this._number);
+		this._number -= v;
 		this.DecreaseValue(v);
 	}
 	
@@ -79,11 +79,11 @@ public class AlphaPresenter : ValuePresenter
 	
 		if (v < this._number)
 		{
-			this.DecNumber(v);
+			this.DecNumber(this._number - v);
 		}
 		else
 		{
-			this.IncNumber(v);
+			this.IncNumber(v - this._number);
 		}
 	}
 	

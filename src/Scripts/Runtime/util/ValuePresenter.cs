@@ -62,9 +62,9 @@ public class ValuePresenter : MonoBehaviour
 			"onComplete", "UpdateComplete",
 			"onStart", "UpdateStart"));
 	}
-	private void AnimationUpdate(int val)
+	private void AnimationUpdate(float val)
 	{
-		dummyValue = val;
+		dummyValue = (int)val;
 		UpdateValue ();
 	}
 }

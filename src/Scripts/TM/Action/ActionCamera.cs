@@ -24,7 +24,8 @@ public class ActionCamera : ActionStory
 			"position", obj.transform.position,
 			"time", Utils.ToFloat(aData.duration),
 			"easetype" ,"easeInOutQuad",
-			"oncomplete", "Service"));
+			"oncomplete", "Service",
+			"oncompletetarget", gameObject));
 
 		// Automatically proceed after the set duration as there will be no point for us to click on this one.
 		if(aData.duration == "0")

@@ -94,8 +94,12 @@ public class TMTimeline
                     }
                 }
                 var time = (val[0]*60) + val[1] + .01f*val[2];
-                _timeline.Add(new KeyValuePair<float, string>(time, id));
                 var aData = GetActionData(item);
+                if (aData == null)
+                {
+                    continue;
+                }
+                _timeline.Add(new KeyValuePair<float, string>(time, id));
                 _timelineActions.Add(id, aData);
                 
                 if(aData.id == "actionChangeLocation")
@@ -126,7 +130,7 @@ public class TMTimeline
             }
         }
 
-        if (_timelineType == TMLevel.TimelineType.Intro && _timelineActions["TL_00"].type == "ActionChangeLocation")
+        if (_timelineType == TMLevel.TimelineType.Intro && _timelineActions.ContainsKey("TL_00") && _timelineActions["TL_00"].type == "ActionChangeLocation")
         {
             _startingLocation = _timelineActions["TL_00"].target;
         }
@@ -196,7 +200,7 @@ public class TMTimeline
     {
         var actionData = new ActionData(row, false);
         var actionSheet = BalanceSheet.Instance.actionSheet[row["#action"]];
-        if(actionSheet == null)
+        if(actionSheet == null || actionSheet["#id"] == string.Empty)
         {
             Debug.LogWarning("Action " + row["#id"] + " starting at " + row["#start"] + " was not created (no #action)");
             return null;

@@ -89,6 +89,7 @@ namespace Engine.TM.UI
 
                 _currentHUD.timerAnimator.Play("HudClockHidden");
                 _currentHUD.hideClockAnimation = "HudClockHide";
+                TMLevel.OnDayEnd -= HideClock;
                 TMLevel.OnDayEnd += HideClock;
 
                 Animator moneyPanelAnimator = moneyPanel.GetComponent<Animator>();

@@ -145,6 +145,7 @@ public class ActionStory : Action
 	{
 		if(_tempNode)
 		{ Destroy(_tempNode);}
+		base.OnDestroy();
     }
 
 	private void ClickHandler()

@@ -47,5 +47,6 @@ public class ActionStoryBackground : Action
 
     public override void OnDestroy()
     {
+        base.OnDestroy();
     }
 }

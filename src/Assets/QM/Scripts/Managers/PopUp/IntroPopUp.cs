@@ -35,11 +35,17 @@ public class IntroPopUp : BasePopUp
                 _isNumberLoaded = true;
                 AfterLoad(animationName, param);
         });
+
+      Singleton<IconManager>.Instance.LoadSprite(_chapterImage, _CHAPTERNAME, () => {
+                _chapterImage.SetNativeSize();
+                _isChapterLoaded = true;
+                AfterLoad(animationName, param);
+        });
     }
 
     private void AfterLoad(string animationName, int param)
     {
-        if (!_isNumberLoaded || !_isTitleLoaded)
+        if (!_isNumberLoaded || !_isTitleLoaded || !_isChapterLoaded)
         {
             return;
         }

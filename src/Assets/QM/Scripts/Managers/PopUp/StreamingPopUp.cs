@@ -46,8 +46,8 @@ public class StreamingPopUp : BasePopUp
                 animator.SetInteger(animator.parameters[0].name, _param);
             }
 
-            animator.Play("StreamingPop");
-            Utils.DelayedCall(this, Utils.GetAnimationClipDuration(animator, "StreamingPop") + _duration, () =>
+            animator.Play(_animationName);
+            Utils.DelayedCall(this, Utils.GetAnimationClipDuration(animator, _animationName) + _duration, () =>
             {
                 animator.Play("StreamingHide");
                 Utils.DelayedCall(this, Utils.GetAnimationClipDuration(animator, "StreamingHide"), () =>
