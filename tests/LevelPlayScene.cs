@@ -1,5 +1,6 @@
-// Test helper: what levels show beyond level 1_1's scenes (LevelScene): a second location scene, the camera container and a
-// lamp in the level, the HUD's challenge bar, icons and pop-ups, the level complete screen's content, the text bubble prefab.
+// Test helper: a level started from the in-game state with a new profile, and what levels show beyond level 1_1's scenes
+// (LevelScene): a second location, the camera container and a lamp; the HUD's challenge bar, icons, clock and pop-ups; the
+// level complete screen's content; the text bubble prefab.
 using System.Linq;
 using System.Reflection;
 using Engine.Base.UI;
@@ -13,9 +14,11 @@ public static class LevelPlayScene
 {
     public const string Street = "01_louisiana_street";
 
-    public static void Add()
+    /// <summary>Starts the level after the boot; with the menus, "try again" leads through the overlay back into the level.</summary>
+    public static TMUIManager Play(string level, bool menus = false)
     {
         LevelScene.Add();
+        if (menus) MenuScene.Add();
         SceneManager.sceneLoaded += (scene, mode) =>
         {
             if (scene.name == Street) Go(Street).AddComponent<Location>();
@@ -25,14 +28,25 @@ public static class LevelPlayScene
         };
         Loop.Prefab("Prefabs/BubbleSpeech/BubbleSpeechText", b =>
         {
-            b.AddComponent<BubbleSpeechPrefab>().text = Ui<Text>("Text", b.transform);
+            b.AddComponent<RectTransform>().gameObject.AddComponent<BubbleSpeechPrefab>().text = Ui<Text>("Text", b.transform);
             Ui<RectTransform>("Tip", b.transform);
         });
+        PlayerProfile.Instance.CreateProfile("Ann");
+        PlayerProfile.Instance.SelectProfile("Ann");
+        AchievementManager.Instance.UpdateProfileAchievementData(PlayerProfile.Data);
+        PlayerProfile.Data.introWatched = true;
+        TMInitManager.currentLevel = level;
+        TMInitManager.choosenTimeline = TMLevel.TimelineType.Intro;
+        if (!menus) return LevelScene.UIManager();
+        TMUIManager ui = MenuScene.Managers("StateInGame");
+        ui.GetComponent<PlayMakerFSM>().AddTransition("StateInGame", "OnComplete", "LevelComplete").AddTransition("LevelComplete", "OnTryAgainNoShop", "Overlay");
+        ui.dictionary.Add(new TMUIManager.MenuSceneIndexer { menuName = "LevelComplete", sceneName = "GameUI" });
+        return ui;
     }
 
-    public static void Set(object o, string field, object value)
+    private static void Set(object o, string field, object value)
     {
-        o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.FlattenHierarchy).SetValue(o, value);
+        o.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(o, value);
     }
 
     private static GameObject Go(string name, Transform parent = null)
@@ -57,8 +71,7 @@ public static class LevelPlayScene
         var camera = GameObject.Find("Main Camera");
         camera.transform.SetParent(Go("CameraContainer").transform);
         Set(camera.AddComponent<CameraScaller>(), "_targetSize", 3f);
-        var lamp = Go("Lamp", GameObject.Find(LevelScene.Name).transform).AddComponent<Togglable>();
-        lamp.objectToToggle = Go("Light", lamp.transform);
+        Go("Lamp", GameObject.Find(LevelScene.Name).transform).AddComponent<Togglable>().objectToToggle = Go("Light", GameObject.Find("Lamp").transform);
     }
 
     private static ProgressBar Bar(string name, Transform parent)
@@ -69,30 +82,33 @@ public static class LevelPlayScene
         return bar;
     }
 
+    private static T Pop<T>(PopUp pop, string field, string name, params (string, float)[] clips) where T : BasePopUp
+    {
+        var p = Go(name, pop.transform).AddComponent<T>();
+        Set(p, "animator", Anim(p.gameObject, clips));
+        Set(pop, field, p);
+        return p;
+    }
+
     private static void Hud(HUD hud)
     {
         HUD.HudElements h = hud.horizontal;
+        h.root.AddComponent<CanvasGroup>();
         h.challengeBar = Bar("ChallengeBar", h.root.transform);
         h.mouse = Anim(Go("Mouse", h.root.transform)).gameObject;
         h.diamond = Anim(Ui<Image>("Diamond", h.root.transform).gameObject).gameObject;
-        Ui<Image>("Icon", h.diamond.transform);
         var clock = Ui<ClockCounter>("ClockCounter", h.root.transform);
         Set(clock, "_hand", Go("Hand", clock.transform).transform);
         Set(clock, "_fill", clock.gameObject.AddComponent<Image>());
         Set(h, "_clock", clock);
         var pop = Go("PopUp", hud.transform).AddComponent<PopUp>();
-        var day = Go("DayEnd", pop.transform).AddComponent<BasePopUp>();
-        Set(day, "animator", Anim(day.gameObject, ("DayEndAnim", 2f)));
-        var star = Ui<Text>("Star", pop.transform).gameObject.AddComponent<TextPopUp>();
-        Set(star, "_text", star.GetComponent<Text>());
-        Set(star, "animator", Anim(star.gameObject, ("ShowTextPopUp", 1f)));
-        var intro = Go("ChapterIntro", pop.transform).AddComponent<IntroPopUp>();
-        Set(intro, "animator", Anim(intro.gameObject, ("ChapterIntroAnim", 1f)));
+        Pop<BasePopUp>(pop, "_dayEndPopUp", "DayEnd", ("DayEndAnim", 2f));
+        var star = Pop<TextPopUp>(pop, "_starReachedPopUp", "Star", ("ShowTextPopUp", 1f));
+        Set(star, "_text", star.gameObject.AddComponent<Text>());
+        var intro = Pop<IntroPopUp>(pop, "_chapterIntroPopUp", "ChapterIntro", ("ChapterIntroAnim", 1f));
         foreach (string image in new[] { "_tergetNameImage", "_tergetNoumberImage", "_chapterImage" }) Set(intro, image, Ui<Image>(image, intro.transform));
-        var stream = Ui<Image>("Streaming", pop.transform).gameObject.AddComponent<StreamingPopUp>();
-        Set(stream, "_image", stream.GetComponent<Image>());
-        Set(stream, "animator", Anim(stream.gameObject, ("Pop", 1f), ("StreamingHide", 0.5f)));
-        foreach (var (field, p) in new (string, BasePopUp)[] { ("_dayEndPopUp", day), ("_chapterIntroPopUp", intro), ("_starReachedPopUp", star), ("_streamingPopUp", stream) }) Set(pop, field, p);
+        var stream = Pop<StreamingPopUp>(pop, "_streamingPopUp", "Streaming", ("Pop", 1f), ("StreamingHide", 0.5f));
+        Set(stream, "_image", stream.gameObject.AddComponent<Image>());
     }
 
     private static ProgressBarIcon Icon(string name, Transform parent)
@@ -100,7 +116,6 @@ public static class LevelPlayScene
         var icon = Ui<ProgressBarIcon>(name, parent);
         icon.completedImage = icon.gameObject.AddComponent<Image>();
         icon.animator = icon.gameObject.AddComponent<Animator>();
-        (icon.inAnimation, icon.outAnimation, icon.popAnimation) = ("in", "out", "pop");
         return icon;
     }
 
@@ -108,30 +123,15 @@ public static class LevelPlayScene
     {
         Transform t = menu.transform;
         menu.gameObject.AddComponent<CanvasGroup>();
-        Set(menu, "_mouseInputBlocker", Go("Blocker", t));
-        menu.normalButtonSet = Go("Buttons", t);
-        menu.failedButtonSet = Go("FailedButtons", t);
-        menu.coinsContainer = Go("Coins", t);
-        menu.newProductContainer = Go("NewProducts", t);
+        foreach (string go in new[] { "_mouseInputBlocker", "normalButtonSet", "failedButtonSet", "coinsContainer", "newProductContainer" }) Set(menu, go, Go(go, t));
+        foreach (string icon in new[] { "defaultPhoto", "photo1", "photo2", "photo3", "challengeIcon", "tokensIcon", "mouseIcon" }) Set(menu, icon, Icon(icon, t));
         menu.tokensAmount = Ui<Text>("Tokens", t);
-        menu.newProductIcon = Go("NewProduct", t).AddComponent<PopIcon>();
-        menu.newProductIcon._animtionController = menu.newProductIcon.gameObject.AddComponent<Animator>();
-        Set(menu.newProductIcon, "_image", menu.newProductIcon.gameObject.AddComponent<Image>());
-        menu.defaultPhoto = Icon("Photo", t);
-        menu.photo1 = Icon("Photo1", t);
-        menu.photo2 = Icon("Photo2", t);
-        menu.photo3 = Icon("Photo3", t);
-        menu.challengeIcon = Icon("Diamond", t);
-        menu.tokensIcon = Icon("TokensIcon", t);
-        menu.mouseIcon = Icon("MouseIcon", t);
         foreach (ProgressBar bar in new[] { menu.progressBar = Bar("ScoreBar", t), menu.challengeProgressBar = Bar("ChallengeBar", t) })
         {
             bar.Points = new ProgressBarPoint[] { Icon("Star1", bar.transform), Icon("Star2", bar.transform), Icon("Star3", bar.transform) };
             bar.UpdateDelay = 1f;
-            bar.pointReachedCallback = new Utils.IntEvent();
-            bar.pointReachedCallback.AddListener(menu.StarAcquiredHandler);
-            bar.barFilledCallback = new Utils.IntEvent();
-            bar.barFilledCallback.AddListener(menu.BarFilledHandler);
+            (bar.pointReachedCallback = new Utils.IntEvent()).AddListener(menu.StarAcquiredHandler);
+            (bar.barFilledCallback = new Utils.IntEvent()).AddListener(menu.BarFilledHandler);
         }
     }
 }

@@ -437,7 +437,7 @@ public class LevelComplete : TMBaseMenu
     public void StarAcquiredHandler(int starNoumber)
     {
         SoundManager.Instance.TryPlaySound("LevelCompleteStarAchieved" + starNoumber);
-        if (starNoumber > _starsAlreadyEarned)
+        if (starNoumber + 1 > _starsAlreadyEarned)
         {
             tokensAmount.text = (starNoumber * 100).ToString();
             if (!tokensIcon.CompleteState)
@@ -462,7 +462,7 @@ public class LevelComplete : TMBaseMenu
                 {
                     challengeIcon.ShowComplete();
                     SoundManager.Instance.TryPlaySound("LevelComplete_DiamondShow");
-                });
+                }, true);
                 delay += 0.3f;
             }
         }
@@ -473,7 +473,7 @@ public class LevelComplete : TMBaseMenu
             {
                 mouseIcon.ShowComplete();
                 SoundManager.Instance.TryPlaySound("LevelComplete_MouseShow");
-            });
+            }, true);
             delay += 0.3f;
         }
 

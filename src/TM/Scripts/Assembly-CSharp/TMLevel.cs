@@ -409,14 +409,9 @@ public class TMLevel : BaseSheetManager<TMLevel>
         hasLevelEnded = true;
         if (_timelineType == TimelineType.Gameplay && !_isNextTimelineSet && OnGameplayEnd != null) OnGameplayEnd();
 
-        TMPlayerData profile = (TMPlayerData)PlayerProfile.Data;
-        profile.wasLastLevelAnimated = false;
-        profile.lastLevel = sceneNo + "_" + levelNo;
-
         LevelComplete levelComplete = TMUIManager.Instance.GetMenu<LevelComplete>();
         levelComplete.ProcessProfileData();
         levelComplete.UpdateAchievements();
-        Singleton<PlayerProfile>.Instance.SaveProfile();
         TMUIManager.Instance.ChangeFSMState("OnComplete");
     }
 
