@@ -172,6 +172,7 @@ public class LevelPlayTests : WorldTest, System.IDisposable
         int score = TMLevel.Instance.Score;
         Assert.True(score >= 240 && Time.timeScale == 0f && menu.tokensAmount.text == "0");
         Assert.True(menu.completeTitle.activeSelf && !menu.failedTitle.activeSelf && menu.normalButtonSet.activeSelf);
+        Assert.True(HUD.Instance.CurrentHUD.diamond.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("icon_PopIn_hud"));
 
         Loop.Run(4f);
         Assert.NotNull(menu.completeTitle.GetComponent<Image>().sprite);

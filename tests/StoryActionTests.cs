@@ -114,6 +114,10 @@ public class StoryActionTests : WorldTest, System.IDisposable
         Assert.Equal(3f, camera.GetComponent<Camera>().orthographicSize, 2);
         Assert.Equal(0f, HUD.Instance.CurrentHUD.root.GetComponent<CanvasGroup>().alpha);
         Assert.Equal(2, Loop.Log.Count(l => l == "Log: Now playing menu_theme"));
+        Create("actionCameraUnzoom", camera);
+        Create("actionMecanim", meggie);
+        Loop.Run(0.6f);
+        Assert.True(camera.GetComponent<Camera>().orthographicSize > 6 && meggie.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("wave"));
         Assert.True(Loop.RunUntil(() => spawn.IsActionFired()));
         AssertNoErrors();
     }
