@@ -135,7 +135,7 @@ public class LevelComplete : TMBaseMenu
         {
             SoundManager.Instance.TryPlayLoopingSound("LevelCompleteProgressBar", out _progressBarSoundId);
             activeProgressBar.SetValue(TMLevel.Instance.Score, false);
-        });
+        }, true);
     }
 
     public override void OnHideStart()
@@ -426,7 +426,7 @@ public class LevelComplete : TMBaseMenu
                 TMLevel.Instance.GetScoreRange(0),
                 TMLevel.Instance.GetScoreRange(1),
                 TMLevel.Instance.GetScoreRange(2),
-                (TMLevel.Instance.GetScoreRange(2) + TMLevel.Instance.GetScoreRange(2)) > 1200 ? TMLevel.Instance.GetScoreRange(2) + 100 : TMLevel.Instance.GetScoreRange(2) + 50
+                TMLevel.Instance.GetScoreRange(2) > 1200 ? TMLevel.Instance.GetScoreRange(2) + 100 : TMLevel.Instance.GetScoreRange(2) + 50
             });
         }
 
@@ -462,7 +462,7 @@ public class LevelComplete : TMBaseMenu
                 {
                     challengeIcon.ShowComplete();
                     SoundManager.Instance.TryPlaySound("LevelComplete_DiamondShow");
-                });
+                }, true);
                 delay += 0.3f;
             }
         }
@@ -473,7 +473,7 @@ public class LevelComplete : TMBaseMenu
             {
                 mouseIcon.ShowComplete();
                 SoundManager.Instance.TryPlaySound("LevelComplete_MouseShow");
-            });
+            }, true);
             delay += 0.3f;
         }
 
