@@ -62,7 +62,7 @@ public static class LevelScene
     }
 
     // A station: its node container with the player's node (and the customers' node), its state FSM asset.
-    private static Usable Station(string name, string tag, string state, float x, float y, Transform parent)
+    internal static Usable Station(string name, string tag, string state, float x, float y, Transform parent)
     {
         var go = Go(name, parent, x, y, tag);
         var usable = go.AddComponent<Usable>();

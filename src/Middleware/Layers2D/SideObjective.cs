@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using System.Linq;
 
 public class SideObjectiveService : SideObjective
 {
@@ -21,7 +22,7 @@ public class SideObjectiveService : SideObjective
 		if(sideObjectiveInfo.sheetParam != string.Empty && args.ContainsKey(sideObjectiveInfo.sheetParam) == false){
 			return;
 		}				
-		if(sender.GetType().FullName == sideObjectiveInfo.action && (sideObjectiveInfo.param == string.Empty || args[sideObjectiveInfo.sheetParam].ToString() == sideObjectiveInfo.param))
+		if(sender.GetType().FullName == sideObjectiveInfo.action && (sideObjectiveInfo.param == string.Empty || sideObjectiveInfo.param.Split().Contains(args[sideObjectiveInfo.sheetParam].ToString())))
 			{
 				timeQueue.Enqueue(Time.time);
 			}
@@ -89,7 +90,7 @@ public class SideObjectiveServiceInRow	: SideObjective
 		if(!args.ContainsKey(sideObjectiveInfo.sheetParam))
 			return;
 		
-		string tmpGroup = args["group"].ToString();
+		string tmpGroup = args[sideObjectiveInfo.sheetParam].ToString();
 
 		if(sender.GetType().FullName == sideObjectiveInfo.action)
 		{
@@ -164,7 +165,7 @@ public class SideObjectiveServiceItem : SideObjective
 			OnSideObjectiveActionComplete();
 			sideObjectiveInfo.counter += delta;
 			UpdateMeter();
-			if(sideObjectiveInfo.counter == sideObjectiveInfo.timesToService)
+			if(sideObjectiveInfo.counter >= sideObjectiveInfo.timesToService)
 				OnComplete();
 		}
 	}
@@ -281,7 +282,7 @@ public class SideObjectiveSimple : SideObjective
 		if(!args.ContainsKey(sideObjectiveInfo.sheetParam))
 			return;
 		
-		if(sender.GetType().FullName == sideObjectiveInfo.action && args[sideObjectiveInfo.sheetParam].ToString() == sideObjectiveInfo.param)
+		if(sender.GetType().FullName == sideObjectiveInfo.action && sideObjectiveInfo.param.Split().Contains(args[sideObjectiveInfo.sheetParam].ToString()))
 		{
 			timeQueue.Enqueue(Time.time);
 		}
@@ -517,7 +518,7 @@ public class SideObjectiveTimeout : SideObjective
 			return;
 		string a = sender.GetType().FullName;
 		string b = args[sideObjectiveInfo.sheetParam].ToString();
-		string[] s = args[sideObjectiveInfo.action].ToString().Split(new char[]{' '}, System.StringSplitOptions.RemoveEmptyEntries);
+		string[] s = sideObjectiveInfo.action.Split(new char[]{' '}, System.StringSplitOptions.RemoveEmptyEntries);
 		if((a == s[0] || a == s[1])
 		   && b == sideObjectiveInfo.param)
 		{

@@ -56,7 +56,7 @@ public class SideObjectiveComplete : SideObjective
                 {
 
                     if (string.IsNullOrEmpty(sideObjectiveInfo.sheetParam) ||
-                        args[sideObjectiveInfo.sheetParam].ToString() == sideObjectiveInfo.param)
+                        sideObjectiveInfo.param.Split().Contains(args[sideObjectiveInfo.sheetParam].ToString()))
                         timeQueue.Enqueue(Time.time);
 
                 }

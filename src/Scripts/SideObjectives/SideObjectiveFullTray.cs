@@ -26,6 +26,8 @@ public class SideObjectiveFullTray : SideObjective {
 			sideObjectiveInfo.counter++;
 			UpdateMeter();
 			Action.OnActionCompleteEv-=CheckForDeliverItem;		
+			if (sideObjectiveInfo.counter == sideObjectiveInfo.timesToService)
+				OnComplete();
 		}
 	}
 	

@@ -29,6 +29,7 @@ public class SideObjectiveMakeXOf : SideObjective
     {
         if (_isInit)
             return;
+        base.Init();
 
         SlotItem[] slotItems = GameObject.FindObjectsOfType<SlotItem>();
         foreach (SlotItem i in slotItems)

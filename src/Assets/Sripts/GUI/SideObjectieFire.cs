@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 public class SideObjectieFire : SideObjective
 {
@@ -16,7 +17,7 @@ public class SideObjectieFire : SideObjective
 		{
 			if(!args.ContainsKey(sideObjectiveInfo.sheetParam)) return;
 			if (sender.GetType ().FullName == sideObjectiveInfo.action 
-				&& args [sideObjectiveInfo.sheetParam].ToString () == sideObjectiveInfo.param) 
+				&& sideObjectiveInfo.param.Split().Contains(args [sideObjectiveInfo.sheetParam].ToString ())) 
 			{
 				timeQueue.Enqueue(Time.time);
 			}

@@ -287,8 +287,8 @@ public class SideObjective : MonoBehaviour {
 
 	IEnumerator DelayedHidePanel()
 	{
-		_sideObjectiveTaskButton.onClick.RemoveAllListeners();
-		_sideObjectiveAlternativeTaskButton.onClick.RemoveAllListeners();
+		_sideObjectiveTaskButton.GetComponent<EventTrigger>().triggers.Clear();
+		_sideObjectiveAlternativeTaskButton.GetComponent<EventTrigger>().triggers.Clear();
 		yield return new WaitForSeconds (2f);
 		if(!_sideObjectivePanelHidden)
 		{

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 public class SideObjectiveBonus : SideObjective 
 {
@@ -17,7 +18,7 @@ public class SideObjectiveBonus : SideObjective
 		{
 			if(!args.ContainsKey(sideObjectiveInfo.sheetParam)) return;
 			if (sender.GetType ().FullName == sideObjectiveInfo.action 
-				&& args [sideObjectiveInfo.sheetParam].ToString () == sideObjectiveInfo.param) 
+				&& sideObjectiveInfo.param.Split().Contains(args [sideObjectiveInfo.sheetParam].ToString ())) 
 			{
 				timeQueue.Enqueue(Time.time);
 			}

@@ -143,9 +143,9 @@ public class Action : MonoBehaviour
             }
         }
 
+        OnServiceEvent();         
         if (OnActionServiceEv != null)
         {
-            OnServiceEvent();         
             OnActionServiceEv(this, _hash);
         }
 
