@@ -30,8 +30,8 @@ public class SideObjectiveAllItems : SideObjective
 		{
 			foreach(string i in h)
 			{
-				_items.Add(i);
-				count ++;
+				if(_items.Add(i))
+					count ++;
 			}
 				
 		}
