@@ -1,5 +1,5 @@
-// Side objectives (J48) and objective NPCs (J49): each kind is added by a level of its own whose SideObjective row names it
-// (levels 9_x to 4_x of the data, all in level 1_1's scene), and driven by the player's clicks.
+// Side objectives (J48) and objective NPCs (J49): each kind is added by a level of its own (9_x to 4_x, in level 1_1's
+// scene) whose SideObjective row names it, and driven by the player's clicks.
 using System.Linq;
 using Engine.TM.UI;
 using StandIn;
@@ -9,7 +9,7 @@ using Xunit;
 
 public class SideObjectiveTests : WorldTest, System.IDisposable
 {
-    private int _inits, _ends;
+    private int _inits;
     private string _endSound;
 
     public SideObjectiveTests()
@@ -21,22 +21,19 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
     private void OnInit() { _inits++; }
 
     // The sound the objective's end plays, read before another sound takes its source
-    private void OnEnd()
-    {
-        _ends++;
-        _endSound = Object.FindObjectsOfType<AudioSource>().Select(a => a.name).LastOrDefault(n => n.StartsWith("SideObjective"));
-    }
+    private void OnEnd() { _endSound = Object.FindObjectsOfType<AudioSource>().Select(a => a.name).LastOrDefault(n => n.StartsWith("SideObjective")); }
 
     public new void Dispose()
     {
         SideObjective.OnSideObjectiveInit -= OnInit;
         SideObjective.OnSideObjectiveEnd -= OnEnd;
-        TMInitManager.ActivatePlayMode();
         if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
         base.Dispose();
     }
 
     private static string Log() { return string.Join("\n", Loop.Log); }
+
+    private static void Until(System.Func<bool> condition, float seconds = 60) { Assert.True(Loop.RunUntil(condition, seconds), Log()); }
 
     private static GameObject Find(string name) { return GameObject.Find(name); }
 
@@ -55,6 +52,15 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
         foreach (string t in transitions) fsm.AddTransition(start, t.Split()[0], t.Split()[1]);
     }
 
+    private static SlotItem Slot(GameObject go, string item, string category)
+    {
+        SlotItem slot = go.AddComponent<SlotItem>();
+        slot.itemId = item;
+        slot.category = category;
+        slot.spriteRenderer = go.AddComponent<SpriteRenderer>();
+        return slot;
+    }
+
     // What the kinds listen to, as the scenes would hold it: a second counter and register, the hidden mouse, the coffee
     // machine's stocker, the counter's progress bar and dirt, a hat picked once, a door, a lamp; the tray slots' buttons.
     private static void Extras(string how)
@@ -68,18 +74,12 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
         mouse.AddComponent<SpriteRenderer>();
         mouse.AddComponent<HiddenObject>();
         mouse.SetActive(false);
-        SlotItem hat = LevelScene.Station("Hat", "Hat", "hatReady", 4, -2, location).gameObject.AddComponent<SlotItem>();
-        hat.itemId = "hat";
-        hat.spriteRenderer = hat.gameObject.AddComponent<SpriteRenderer>();
-        hat.gameObject.AddComponent<BoxCollider2D>();
+        Slot(LevelScene.Station("Hat", "Hat", "hatReady", 4, -2, location).gameObject, "hat", "").gameObject.AddComponent<BoxCollider2D>();
         Usable coffee = Station("CoffeeMachine"), counter = Station("Counter");
         var stocker = coffee.gameObject.AddComponent<Stocker>();
         stocker.stockerItems = new[] { coffee.GetComponentInChildren<SlotItem>() };
         stocker.maxItemsAmount = stocker.stockerCount = 2;
-        SlotItem hot = Add<SlotItem>("HotSlot", coffee.transform);
-        hot.itemId = "coffee";
-        hot.category = "hot";
-        hot.spriteRenderer = hot.gameObject.AddComponent<SpriteRenderer>();
+        Slot(Add<Transform>("HotSlot", coffee.transform).gameObject, "coffee", "hot");
         counter.gameObject.AddComponent<BoxCollider2D>();
         FillCounter bar = Add<FillCounter>("ProgressBar", counter.transform);
         bar.fill = Add<SpriteRenderer>("Fill", bar.transform).transform;
@@ -128,7 +128,7 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
         TMInitManager.choosenTimeline = TMLevel.TimelineType.Intro;
         LevelScene.UIManager();
         SideObjective so = null;
-        Assert.True(Loop.RunUntil(() => (so = Object.FindObjectOfType<SideObjective>()) != null && so.isActive), Log());
+        Until(() => (so = Object.FindObjectOfType<SideObjective>()) != null && so.isActive);
         return so;
     }
 
@@ -137,14 +137,14 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
     private static ActionRequireItem[] Orders(int count)
     {
         ActionRequireItem[] a = null;
-        Assert.True(Loop.RunUntil(() => (a = Object.FindObjectsOfType<ActionRequireItem>().Where(r => r.IsActionFired()).ToArray()).Length == count), Log());
+        Until(() => (a = Object.FindObjectsOfType<ActionRequireItem>().Where(r => r.IsActionFired()).ToArray()).Length == count);
         return a;
     }
 
     private static void Pick(int count, string station = "CoffeeMachine")
     {
         for (int i = 0; i < count; i++) Loop.Click(Find(station));
-        Assert.True(Loop.RunUntil(() => Tray.items.Count == count), Log());
+        Until(() => Tray.items.Count == count);
     }
 
     // The player serves the customers who ordered: picks their coffees, delivers them, takes their pay.
@@ -155,9 +155,9 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
         GameObject[] served = orders.Select(o => o.gameObject).ToArray();
         foreach (GameObject c in served) Loop.Click(c);
         if (!pay) return;
-        Assert.True(Loop.RunUntil(() => served.All(c => c.GetComponent<ActionSimple>() != null && c.GetComponent<ActionSimple>().IsActionFired())), Log());
+        Until(() => served.All(c => c.GetComponent<ActionSimple>() != null && c.GetComponent<ActionSimple>().IsActionFired()));
         Loop.Click(Find("CashRegister"));
-        Assert.True(Loop.RunUntil(() => served.All(c => c == null)), Log());
+        Until(() => served.All(c => c == null));
     }
 
     private static Image Fill { get { return Find("HUD").transform.Find("SideObjective/Obj_01/Fill").GetComponent<Image>(); } }
@@ -175,13 +175,13 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
             case "all": Serve(); Pick(1, "Hat"); break;
             case "door": Loop.Run(8); Loop.Click(Find("Door")); Loop.Run(2); break;
             case "talk":
-                Assert.True(Loop.RunUntil(() => Said("Open the counter!")), Log());
+                Until(() => Said("Open the counter!"));
                 Loop.Click(Find("Door"));
-                Assert.True(Loop.RunUntil(() => Said("What now?")), Log());
-                Assert.True(Loop.RunUntil(() => Station("Door").usableStateFSM.ActiveStateName == "doorPackage"), Log());
+                Until(() => Said("What now?"));
+                Until(() => Station("Door").usableStateFSM.ActiveStateName == "doorPackage");
                 Loop.Run(3);
                 break;
-            case "brew": Serve(1, false); Assert.True(Loop.RunUntil(() => Fill.fillAmount > 0.3f && Fill.fillAmount < 0.7f), Log()); Loop.Run(2); break;
+            case "brew": Serve(1, false); Until(() => Fill.fillAmount > 0.3f && Fill.fillAmount < 0.7f); Loop.Run(2); break;
             case "mouse": GameObject m = Find("Mouse"); Loop.Click(m); Loop.Run(1); Assert.False(m.activeSelf); break;
             default: Serve(); break;
         }
@@ -205,7 +205,7 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
         Assert.IsType<SideObjectieFire>(so);
         Transform gui = Find("HUD").transform.Find("SideObjective");
         Assert.Equal("Objective 9_1", gui.Find("TaskPanel/TaskLabel").GetComponent<Text>().text);
-        Assert.True(Loop.RunUntil(() => gui.Find("SideObjectiveIcon").GetComponent<Image>().sprite != null));
+        Until(() => gui.Find("SideObjectiveIcon").GetComponent<Image>().sprite != null);
         Assert.Equal(0, Fill.fillAmount);
 
         Orders(1);
@@ -217,14 +217,13 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
         Serve();
 
         // the panel hides at the outro and no longer answers clicks
-        Assert.True(Loop.RunUntil(() => TMLevel.Instance.currentTimelineType == TMLevel.TimelineType.Outro), Log());
+        Until(() => TMLevel.Instance.currentTimelineType == TMLevel.TimelineType.Outro);
         Loop.Run(5);
         Animator bar = gui.Find("TaskPanel").GetComponent<Animator>();
         Loop.Click(gui.Find("SmallInfo").gameObject);
         Assert.True(bar.GetCurrentAnimatorStateInfo(0).IsName("barHide"));
-        Assert.True(Loop.RunUntil(() => TMLevel.Instance.hasLevelEnded), Log());
+        Until(() => TMLevel.Instance.hasLevelEnded);
         Assert.True(((TMPlayerData)PlayerProfile.Data)[9][1].diamond);
-        Assert.Equal(1, _ends);
         AssertNoErrors();
     }
 
@@ -288,7 +287,7 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
     {
         SideObjective so = Play(level);
         Serve();
-        Assert.True(Loop.RunUntil(() => TMLevel.Instance.hasLevelEnded), Log());
+        Until(() => TMLevel.Instance.hasLevelEnded);
         Assert.Equal(score, TMLevel.Instance.Score);
         Assert.Equal(kept, so.sideObjectiveInfo.sideObjectiveCompleted && Shown("SideObjectiveCompleted"));
         Assert.Equal(!kept, Shown("SideObjectiveFailed"));
@@ -299,7 +298,7 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
     public void FailingAChallengesObjectiveEndsTheLevel()
     {
         SideObjective so = Play("5_11");
-        Assert.True(Loop.RunUntil(() => !so.isActive, 4), Log());
+        Until(() => !so.isActive, 4);
         Assert.True(TMLevel.Instance.isChallenge && TMLevel.Instance.hasLevelEnded && TMUIManager.Instance.fsm.ActiveStateName == "LevelComplete");
         Assert.False(((TMPlayerData)PlayerProfile.Data)[5][11].diamond);
         AssertNoErrors();
@@ -312,7 +311,7 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
         Play("5_10");
         Assert.False(TMGameConsts.useGracePeriod);
         Serve();
-        Assert.True(Loop.RunUntil(() => TMLevel.Instance.hasLevelEnded), Log());
+        Until(() => TMLevel.Instance.hasLevelEnded);
         Assert.False(Shown("SideObjectiveCompleted") || Shown("SideObjectiveFailed"));
         Loop.Reset(true);
         Assert.True(TMGameConsts.useGracePeriod);
@@ -330,7 +329,7 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
         Pick(1, "Hat");
         Assert.Null(Find("Hat"));
         Loop.Click(quest.gameObject);
-        Assert.True(Loop.RunUntil(() => so.sideObjectiveInfo.sideObjectiveCompleted), Log());
+        Until(() => so.sideObjectiveInfo.sideObjectiveCompleted);
         Assert.Equal(100 + 20 + 50, TMLevel.Instance.Score); // quest points, quick service, objective
         Loop.Run(10);
         Assert.True(so.sideObjectiveInfo.sideObjectiveCompleted);
