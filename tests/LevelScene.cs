@@ -14,11 +14,11 @@ public static class LevelScene
     public const string Name = "01_louisiana_studio";
 
     /// <summary>Builds each scene when the game loads it and registers the prefabs.</summary>
-    public static void Add()
+    public static void Add(string name = Name, Action<Transform> more = null)
     {
         SceneManager.sceneLoaded += (scene, mode) =>
         {
-            if (scene.name == Name) Level();
+            if (scene.name == name) more?.Invoke(Level(name));
             if (scene.name == "Hud") Hud();
             if (scene.name == "GameUI") GameUI();
         };
@@ -37,7 +37,7 @@ public static class LevelScene
         return ui;
     }
 
-    private static GameObject Go(string name, Transform parent = null, float x = 0, float y = 0, string tag = null)
+    internal static GameObject Go(string name, Transform parent = null, float x = 0, float y = 0, string tag = null)
     {
         var go = new GameObject(name);
         go.transform.SetParent(parent, false);
@@ -46,11 +46,11 @@ public static class LevelScene
         return go;
     }
 
-    private static T Ui<T>(string name, Transform parent) where T : Component { return Go(name, parent).AddComponent<T>(); }
+    internal static T Ui<T>(string name, Transform parent) where T : Component { return Go(name, parent).AddComponent<T>(); }
 
-    private static Sprite Sprite(int w, int h) { return UnityEngine.Sprite.Create(new Texture2D(w, h), new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f)); }
+    internal static Sprite Sprite(int w, int h) { return UnityEngine.Sprite.Create(new Texture2D(w, h), new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f)); }
 
-    private static Character Actor(GameObject go, Character.CharacterType type)
+    internal static Character Actor(GameObject go, Character.CharacterType type)
     {
         var ch = go.AddComponent<Character>();
         ch.characterType = type;
@@ -62,7 +62,7 @@ public static class LevelScene
     }
 
     // A station: its node container with the player's node (and the customers' node), its state FSM asset.
-    private static Usable Station(string name, string tag, string state, float x, float y, Transform parent)
+    internal static Usable Station(string name, string tag, string state, float x, float y, Transform parent)
     {
         var go = Go(name, parent, x, y, tag);
         var usable = go.AddComponent<Usable>();
@@ -73,11 +73,11 @@ public static class LevelScene
         return usable;
     }
 
-    private static void Level()
+    private static Transform Level(string name)
     {
         new GameObject("TMLevel").AddComponent<TMLevel>();
         Go("Main Camera", null, 0, 0, "MainCamera").AddComponent<Camera>().orthographicSize = 6;
-        Transform location = Go(Name).AddComponent<Location>().transform;
+        Transform location = Go(name).AddComponent<Location>().transform;
         var floor = Go("Floor", location);
         floor.AddComponent<SpriteRenderer>().sprite = Sprite(2000, 1200);
         floor.AddComponent<PathRoom>();
@@ -89,6 +89,7 @@ public static class LevelScene
         Station("CashRegister", "CashQueue", "registerOpen", -4, 2, location);
         Station("Exit", "Exit", null, -8, -4, location);
         Actor(Go("Meggie", location), Character.CharacterType.playable).gameObject.AddComponent<Controllable>();
+        return location;
     }
 
     private static void Hud()

@@ -180,7 +180,7 @@ public class ActionRequireItem : Action
 			Inventory component = UnityEngine.Object.FindObjectsOfType<Character>().Where((c) => c.characterType == Character.CharacterType.playable).FirstOrDefault()
 				.GetComponent<Inventory>();
 			Dictionary<string, int> dictionary = new Dictionary<string, int>();
-			foreach (string originalRequireItem in originalRequireItemList)
+			foreach (string originalRequireItem in OriginalRequireItemList)
 			{
 				if (dictionary.ContainsKey(originalRequireItem))
 				{

@@ -231,7 +231,7 @@ public class ActionRequireItemBrawl : ActionRequireItem
     public override void OnServiceEvent()
     {
         base.OnServiceEvent();
-        var newParams = _hash["itemID"] as List<string>;
+        var newParams = new List<string>(_hash["itemID"] as List<string>);
         newParams.AddRange(OriginalRequireItemList);
         _hash["itemID"] = newParams;
     }

@@ -47,12 +47,12 @@ public class BrawlAnim : MonoBehaviour
         }
         var newCurrent = _current;
         _objects.Remove(newCurrent);
-        _current = _objects[_random.Next(_objects.Count - 1)];
-        _current.SetActive(true);
         if (newCurrent)
         {
             _objects.Add(newCurrent);
         }
+        _current = _objects[_random.Next(_objects.Count - 1)];
+        _current.SetActive(true);
         iTween.ScaleFrom(_current, Vector3.zero, .3f);
     }
 

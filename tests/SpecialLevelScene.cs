@@ -1,0 +1,109 @@
+// Test helper: the special levels' scene content, added to level 1_1's scene pieces (LevelScene) as their scenes hold it.
+using System;
+using StandIn;
+using TM.Tavern;
+using UnityEngine;
+using UnityEngine.UI;
+using static LevelScene;
+
+public static class SpecialLevelScene
+{
+    public const string Tavern = "04_tavern";
+
+    /// <summary>What every level scene here holds besides level 1_1's: the in-game tutorial manager, the pop-up frame
+    /// (with the icons of the achievements these levels count).</summary>
+    public static void Common(Transform location)
+    {
+        Go("TMInGameTutorialManager", location).AddComponent<TMInGameTutorialManager>();
+        var popup = Go("PopupFrame", location).AddComponent<PopupFrame>();
+        popup.animator = popup.gameObject.AddComponent<Animator>();
+        popup.title = Ui<Text>("Title", popup.transform);
+        popup.descriptoion = Ui<Text>("Description", popup.transform);
+        popup.icon = Ui<Image>("Icon", popup.transform);
+        foreach (string id in new[] { "achi_mind_reader", "achi_movie_scenes", "achi_movie_screenings" })
+            Loop.Register("Prefabs/Achievements/" + id, Sprite(10, 10));
+    }
+
+    /// <summary>Actors' prefabs (and their animation clips) built as level 1_1's customer.</summary>
+    public static void Actors(params string[] names)
+    {
+        foreach (string name in names)
+        {
+            foreach (string clip in new[] { "idle", "walk_n", "walk_e", "walk_s", "walk_w", "order_n", "order_e", "order_s", "order_w" })
+                Loop.Register("Prefabs/Actors/Animator/" + name + "/" + clip, new AnimationClip { name = clip });
+            Loop.Prefab("Prefabs/Actors/" + name, c =>
+            {
+                c.transform.position = new Vector3(-8, -4, 0);
+                Actor(c, Character.CharacterType.generic).collider = c.AddComponent<BoxCollider2D>();
+            });
+        }
+    }
+
+    /// <summary>An action FSM prefab from its text ("start STATE" and "FROM EVENT TO" lines).</summary>
+    public static void ActionFsm(string name, string text)
+    {
+        Loop.Prefab("Prefabs/ActionFSM/" + name, f => f.AddComponent<PlayMakerFSM>().Load(text));
+    }
+
+    /// <summary>A usable's bubble (named as Usable.Start looks it up): item image, tips, a meter of five hearts.</summary>
+    public static ImageBubble Bubble<TMeter>(Usable usable) where TMeter : SatisfactionMetter
+    {
+        GameObject go = Go("Bubble_" + usable.name, usable.transform);
+        go.AddComponent<RectTransform>();
+        go.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController
+        { animationClips = new[] { new AnimationClip { name = "BubbleShow", length = 0.2f }, new AnimationClip { name = "BubbleHide", length = 0.2f } } };
+        var bubble = go.AddComponent<ImageBubble>();
+        bubble.background = Ui<Image>("Background", go.transform).rectTransform;
+        bubble.images.Add(Ui<Image>("Item", bubble.background));
+        bubble.tip = Ui<Image>("Tip", go.transform).rectTransform;
+        bubble.thinking = Ui<Image>("Thinking", go.transform).rectTransform;
+        GameObject meter = Go("Meter", go.transform);
+        meter.AddComponent<RectTransform>();
+        bubble.satisfactionMeter = meter.AddComponent<TMeter>();
+        for (int i = 0; i < 5; i++) Ui<Image>("Heart", meter.transform);
+        return usable.imageBubble = bubble;
+    }
+
+    /// <summary>The tavern: a group table (a queue node before it, a seat, its bubble with the tavern meter, brawl bar,
+    /// particles and a star, its broken look) whose brawl state is <paramref name="brawl"/>; the brawl manager, the camera's shaker.</summary>
+    public static Usable BuildTavern(Transform location, string brawl)
+    {
+        Common(location);
+        Camera.main.gameObject.AddComponent<CameraShaker>();
+        Usable table = Station("Table1", "TableGroup", "tableFree", 2, -2, location);
+        table.usableStateFSM.AddTransition("tableFree", "OnBrawl", brawl).AddTransition(brawl, "OnService", "tableFree").AddTransition(brawl, "OnDestroy", "tableDestroyed");
+        table.nodeNPC.previousNode = Go("NodeQueue", table.nodeContainer.transform, 2, 1).AddComponent<NodeQueue>();
+        table.nodeNPC.followerNodes = new[] { Go("Seat", table.nodeContainer.transform, 3, -1).AddComponent<NodeFollower>() };
+        table.gameObject.AddComponent<UpgradableLinker>();
+        Go("Sprite", table.transform).AddComponent<SpriteRenderer>();
+        GameObject broken = Go("Destroyed", table.transform);
+        broken.AddComponent<SpriteRenderer>().enabled = false;
+        broken.SetActive(false);
+        Bubble<SatisfactionMeterTavern>(table);
+        var bar = Go("ProgressBar", table.transform).AddComponent<FillCounter>();
+        bar.fill = Go("Fill", bar.transform).transform;
+        bar.gameObject.SetActive(false);
+        Go("BrawlParticles", table.transform).AddComponent<ParticleSystem>().gameObject.SetActive(false);
+        GameObject ultimate = Go("BrawlParticlesUltimate", table.transform);
+        ultimate.AddComponent<ParticleSystem>();
+        ultimate.AddComponent<Animator>();
+        ultimate.SetActive(false);
+        GameObject stars = Go("BrawlAnim", table.transform);
+        stars.AddComponent<BrawlAnim>();
+        Go("Star", stars.transform);
+        var manager = Go("BrawlManager", location).AddComponent<BrawlManager>();
+        manager.brawlCalmIncrementSpeed = 4;
+        manager.brawlCalmMaxIncrement = 2;
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject fx = Go("Smash", location);
+            fx.AddComponent<Animator>();
+            fx.SetActive(false);
+            manager.objectsToAnimate.Add(fx);
+        }
+        Actors("Brawler");
+        ActionFsm("actionThinkAboutSitFSM", "start actionThinkAboutSit\nactionThinkAboutSit onTimeout actionOrderBrawl\n" +
+            "actionOrderBrawl onBrawl actionBrawl\nactionOrderBrawl onService actionDrink\n* onService actionLeave\n* onTimeout actionLeave");
+        return table;
+    }
+}

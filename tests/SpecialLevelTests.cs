@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using Xunit;
+using static SpecialLevelScene;
+
+public class SpecialLevelTests : WorldTest, System.IDisposable
+{
+    public new void Dispose()
+    {
+        Satisfaction.globalSatisfactionSpeedModifier = 1f;
+        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
+        base.Dispose();
+    }
+
+    private static string Log() { return string.Join("\n", Loop.Log); }
+
+    /// <summary>Boots, builds the level's scene when it loads, and starts the level's gameplay from the in-game menu.</summary>
+    private static TMUIManager Play(string level, string scene, System.Action<Transform> build)
+    {
+        Boot();
+        LevelScene.Add(scene, build);
+        PlayerProfile.Instance.CreateProfile("Sam");
+        PlayerProfile.Instance.SelectProfile("Sam");
+        AchievementManager.Instance.UpdateProfileAchievementData(PlayerProfile.Data);
+        PlayerProfile.Data.introWatched = true;
+        TMInitManager.currentLevel = level;
+        TMInitManager.choosenTimeline = TMLevel.TimelineType.Gameplay;
+        return LevelScene.UIManager();
+    }
+
+    private static T Find<T>(string name) where T : Component { GameObject go = GameObject.Find(name); return go == null ? null : go.GetComponent<T>(); }
+
+    // ---- J52 tavern brawls: a group thinks at its table and orders; at its brawl threshold (2 hearts) it brawls
+
+    private TMUIManager _ui;
+    private Usable _table;
+
+    private Character TavernBrawl(string brawlState, bool upgraded = false)
+    {
+        _ui = Play("4_1", Tavern, l => { _table = BuildTavern(l, brawlState); _table.GetComponent<UpgradableLinker>().isUpgraded = upgraded; });
+        Assert.True(Loop.RunUntil(() => _table != null && _table.GetComponent<StateTableBrawl>() != null), Log());
+        return _table.nodeNPC.Character;
+    }
+
+    [Fact]
+    public void AGroupLowOnHeartsBrawlsHoldingCalmsItAndTheTableIsBroken()
+    {
+        Character brawler = TavernBrawl("tableBrawl");
+        Assert.True(brawler.GetComponent<Satisfaction>().SatisfactionLevel <= 40);
+        Assert.NotNull(brawler.GetComponent<ActionBrawl>());
+        FillCounter bar = _table.transform.Find("ProgressBar").GetComponent<FillCounter>();
+        Loop.Run(1);
+        Assert.InRange(bar.Value, 0.4f, 0.6f);
+
+        Loop.Click(_table.gameObject);
+        Assert.True(Loop.RunUntil(() => GameObject.Find("Meggie").GetComponent<ActionCalmDown>()?.IsActionFired() == true), Log());
+        float before = bar.Value;
+        Loop.Run(2);
+        Assert.True(bar.Value > before + 0.2f && _table.GetComponent<StateTableBrawl>() != null);
+        Assert.True(Loop.RunUntil(() => _table.transform.Find("Destroyed").gameObject.activeSelf, 6), Log());
+        Assert.Equal("tableDestroyed", _table.usableStateFSM.ActiveStateName);
+        Assert.False(_table.transform.Find("Sprite").GetComponent<SpriteRenderer>().enabled);
+        Assert.True(Loop.RunUntil(() => brawler == null, 20), Log());
+        Assert.True(Loop.RunUntil(() => _ui.fsm.ActiveStateName == "LevelComplete"), Log());
+        Assert.True(!Loop.Errors.Any(), Log());
+    }
+
+    [Fact]
+    public void BurstsCalmABrawlAndAnUpgradedTableStaysWhole()
+    {
+        TavernBrawl("tableBrawlBurst", true);
+        for (int i = 0; i < 20 && _table.GetComponent<StateTableBrawl>() != null; i++)
+        {
+            Loop.Click(_table.gameObject);
+            Loop.Run(0.5f);
+        }
+        Assert.Equal("tableFree", _table.usableStateFSM.ActiveStateName);
+        Assert.NotNull(_table.GetComponent<StateSimple>());
+        Assert.True(!Loop.Errors.Any(), Log());
+    }
+
+    [Fact]
+    public void ABrawlLeftAloneEndsTheLevel()
+    {
+        TavernBrawl("tableBrawl");
+        Assert.True(Loop.RunUntil(() => _ui.fsm.ActiveStateName == "LevelComplete", 15), Log());
+        Assert.Null(GameObject.Find("Meggie").GetComponent<Controllable>());
+        Transform ultimate = _table.transform.Find("BrawlParticlesUltimate");
+        Assert.True(ultimate.GetComponent<ParticleSystem>().isPlaying && ultimate.GetComponent<Animator>().triggers.Contains("Start"));
+        Assert.True(!Loop.Errors.Any(), Log());
+    }
+
+    [Fact]
+    public void AnOrderServedInTimeCountsTheMindReaderAndLeavesTheCustomersTrayAsItWas()
+    {
+        List<string> served = null, tray = null;
+        ActionEvHandler onService = (sender, hash) =>
+        {
+            if (!(sender is ActionRequireItemBrawl)) return;
+            served = (List<string>)hash["itemID"];
+            tray = ((Action)sender).GetComponent<Inventory>().items;
+        };
+        Action.OnActionServiceEv += onService;
+        try
+        {
+            _ui = Play("4_1", Tavern, l => _table = BuildTavern(l, "tableBrawl"));
+            Assert.True(Loop.RunUntil(() => TMLevel.Instance != null && TMLevel.Instance.currentTimelineType == TMLevel.TimelineType.Gameplay), Log());
+            Loop.Click(GameObject.Find("CoffeeMachine"));
+            Assert.True(Loop.RunUntil(() => GameObject.Find("Brawler")?.GetComponent<ActionRequireItemBrawl>()?.IsActionFired() == true), Log());
+            Assert.True(PlayerProfile.Data.Achievements.First(a => a.id == "achi_mind_reader").completed);
+
+            Loop.Click(_table.gameObject);
+            Assert.True(Loop.RunUntil(() => served != null), Log());
+            Assert.Equal(new[] { "coffee" }, served);
+            Assert.Empty(tray);
+            Assert.True(!Loop.Errors.Any(), Log());
+        }
+        finally
+        {
+            Action.OnActionServiceEv -= onService;
+        }
+    }
+}
