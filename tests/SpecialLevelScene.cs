@@ -22,6 +22,12 @@ public static class SpecialLevelScene
         popup.icon = Ui<Image>("Icon", popup.transform);
         foreach (string id in new[] { "achi_mind_reader", "achi_movie_scenes", "achi_movie_screenings" })
             Loop.Register("Prefabs/Achievements/" + id, Sprite(10, 10));
+        Loop.Prefab("Prefabs/BubbleSpeech/BubbleSpeechText", b =>
+        {
+            b.AddComponent<RectTransform>();
+            b.AddComponent<BubbleSpeechPrefab>().text = Ui<Text>("Text", b.transform);
+            Ui<Image>("Tip", b.transform);
+        });
     }
 
     /// <summary>Actors' prefabs (and their animation clips) built as level 1_1's customer.</summary>
@@ -29,12 +35,14 @@ public static class SpecialLevelScene
     {
         foreach (string name in names)
         {
-            foreach (string clip in new[] { "idle", "walk_n", "walk_e", "walk_s", "walk_w", "order_n", "order_e", "order_s", "order_w" })
-                Loop.Register("Prefabs/Actors/Animator/" + name + "/" + clip, new AnimationClip { name = clip });
+            foreach (string emot in new[] { "idle", "walk", "order", "talk", "sit", "showbelly", "sniffair", "bark_idle" })
+                foreach (string clip in new[] { emot, emot + "_n", emot + "_e", emot + "_s", emot + "_w" })
+                    Loop.Register("Prefabs/Actors/Animator/" + name + "/" + clip, new AnimationClip { name = clip });
             Loop.Prefab("Prefabs/Actors/" + name, c =>
             {
                 c.transform.position = new Vector3(-8, -4, 0);
                 Actor(c, Character.CharacterType.generic).collider = c.AddComponent<BoxCollider2D>();
+                c.AddComponent<Bubble>();
             });
         }
     }
@@ -105,5 +113,39 @@ public static class SpecialLevelScene
         ActionFsm("actionThinkAboutSitFSM", "start actionThinkAboutSit\nactionThinkAboutSit onTimeout actionOrderBrawl\n" +
             "actionOrderBrawl onBrawl actionBrawl\nactionOrderBrawl onService actionDrink\n* onService actionLeave\n* onTimeout actionLeave");
         return table;
+    }
+
+    public const string MovieSetScene = "05_movie_set";
+
+    /// <summary>The movie set: the set (the director's chair its node, its bubble, an FSM from break to calling actors,
+    /// setting up and playing a scene), two actors' spots, the lights the director may ask for.</summary>
+    public static Usable BuildMovieSet(Transform location)
+    {
+        Common(location);
+        Usable set = Station("MovieSet", "MovieSet", "setBreak", 0, 4, location);
+        set.usableStateFSM.Load("setBreak OnTimeout setRequireActors\nsetRequireActors OnService setRequireSetUp\nsetRequireActors OnTimeout setBreak\n" +
+            "setRequireSetUp OnService setPlaying\nsetRequireSetUp OnTimeout setBreak\nsetPlaying OnTimeout setBreak");
+        set.gameObject.AddComponent<BoxCollider2D>();
+        Go("Backstage", location, 8, 4).AddComponent<Node>();
+        Bubble<SatisfactionMetter>(set);
+        var controller = set.gameObject.AddComponent<MovieSetController>();
+        for (int i = 1; i <= 2; i++) Station("ActorSpot" + i, "ActorSpot", null, -4 + 8 * (i - 1), 2, location).initState = "actorSpot";
+        GameObject lights = Go("lights", location, -6, 0);
+        lights.AddComponent<SpriteRenderer>();
+        lights.AddComponent<BoxCollider2D>();
+        var helper = lights.AddComponent<MovieSetHelperUsable>();
+        helper.initState = "lightsHelper";
+        helper.directorsChairUsable = set;
+        helper.nodeContainer = Go("Nodes", lights.transform, -6, 0);
+        Go("NodePlayer", helper.nodeContainer.transform, -6, -1, "NodePlayable").AddComponent<Node>();
+        typeof(MovieSetController).GetField("helpers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+            .SetValue(controller, new System.Collections.Generic.List<MovieSetHelperUsable> { helper });
+        Actors("Oskar", "ActorA", "ActorB");
+        ActionFsm("actionDirectorWaitFSM", "start actionDirectorWait\nactionDirectorWait onTimeout actionDirectorCall\nactionDirectorCall onTimeout actionDirector\n" +
+            "actionDirectorCall onService actionDirectorWait\nactionDirector onService actionDirectorWatch\nactionDirector onTimeout actionDirectorWait\n" +
+            "actionDirectorWatch onTimeout actionDirectorCash\nactionDirectorCash onTimeout actionDirectorQuote\nactionDirectorQuote onTimeout actionDirectorWait\n* onService actionLeave");
+        ActionFsm("actionActorCoffeeFSM", "start actionActorCoffee\nactionActorCoffee onService actionAct\n* onTimeout actionLeave");
+        ActionFsm("actionActFSM", "start actionAct\n* onTimeout actionLeave\n* onService actionLeave");
+        return set;
     }
 }

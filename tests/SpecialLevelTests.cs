@@ -122,4 +122,40 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
             Action.OnActionServiceEv -= onService;
         }
     }
+
+    // ---- J53 movie set: after its break the director calls the scene's actors (one wants a coffee first), asks for the
+    // lights, the scene plays its lines, the director pays the actors and cuts; one scene to play in level 5_1
+
+    private static string Said(string actor) { return Find<BubbleSpeechPrefab>("TextBubble_" + actor)?.text.text; }
+
+    [Fact]
+    public void TheDirectorCallsActorsAsksForPropsThenTheScenePlaysItsLinesAndActorsArePaidWithTips()
+    {
+        Usable set = null;
+        _ui = Play("5_1", MovieSetScene, l => set = BuildMovieSet(l));
+        Assert.True(Loop.RunUntil(() => set != null && set.GetComponent<StateSetRequireActors>() != null, 30), Log());
+        Assert.True(Loop.RunUntil(() => Find<ActionActorRequireItem>("ActorA")?.IsActionFired() == true && Find<ActionAct>("ActorB") != null), Log());
+        Loop.Click(GameObject.Find("CoffeeMachine"));
+        Loop.Click(GameObject.Find("ActorSpot1"));
+        Assert.True(Loop.RunUntil(() => set.GetComponent<StateRequireSetUp>() != null), Log());
+        ActionDirector director = null;
+        Assert.True(Loop.RunUntil(() => (director = Find<ActionDirector>("Oskar"))?.IsActionFired() == true), Log());
+        Assert.Equal(new[] { "lights" }, director.recentRequireItemList);
+
+        Loop.Click(GameObject.Find("lights"));
+        Assert.True(Loop.RunUntil(() => set.GetComponent<StatePlayingScene>() != null), Log());
+        Assert.True(Loop.RunUntil(() => Said("ActorA") == "Frankly, my dear..."), Log());
+        Assert.True(Loop.RunUntil(() => Said("ActorB") == "...I don't give a damn."), Log());
+        int score = TMLevel.Instance.Score;
+        Assert.True(Loop.RunUntil(() => Said("Oskar") == "Cut!", 15), Log());
+        Assert.Equal(score + 10 + 2 * 250 + 10, TMLevel.Instance.Score);
+        Assert.True(Loop.RunUntil(() => set.GetComponent<StateBreak>() != null && GameObject.Find("ActorA") == null), Log());
+        Assert.Equal(1, TMLevel.Instance.scenesPlayed);
+        Assert.Equal(1, PlayerProfile.Data.Achievements.First(a => a.id == "achi_movie_scenes").progress);
+
+        Assert.True(Loop.RunUntil(() => GameObject.Find("Oskar") == null, 10), Log());
+        Assert.True(Loop.RunUntil(() => _ui.fsm.ActiveStateName == "LevelComplete", 40), Log());
+        Assert.False(set.GetComponent<Collider2D>().enabled);
+        Assert.True(!Loop.Errors.Any(), Log());
+    }
 }

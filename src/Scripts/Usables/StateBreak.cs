@@ -79,7 +79,7 @@ public class StateBreak : UsableState
 
 	private void Update()
 	{
-		if (_isGameFinished && Singleton<TMLevel>.Instance.hasDayEnded)
+		if (!_isGameFinished && Singleton<TMLevel>.Instance.hasDayEnded)
 		{
 			_isGameFinished = true;
 			Usable usable = GetComponent<Usable>();

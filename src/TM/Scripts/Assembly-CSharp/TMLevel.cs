@@ -107,6 +107,7 @@ public class TMLevel : BaseSheetManager<TMLevel>
         {
             if (_movieSet == null)
             {
+                Init();
                 Sheet movieSetSheet = this["MovieSet"];
                 if (movieSetSheet != null) _movieSet = new MovieSet(movieSetSheet);
             }
