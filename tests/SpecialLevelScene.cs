@@ -1,5 +1,6 @@
 // Test helper: the special levels' scene content, added to level 1_1's scene pieces (LevelScene) as their scenes hold it.
 using System;
+using Object = UnityEngine.Object;
 using StandIn;
 using TM.Tavern;
 using UnityEngine;
@@ -53,10 +54,10 @@ public static class SpecialLevelScene
         Loop.Prefab("Prefabs/ActionFSM/" + name, f => f.AddComponent<PlayMakerFSM>().Load(text));
     }
 
-    /// <summary>A usable's bubble (named as Usable.Start looks it up): item image, tips, a meter of five hearts.</summary>
-    public static ImageBubble Bubble<TMeter>(Usable usable) where TMeter : SatisfactionMetter
+    /// <summary>A bubble (named as Usable.Start looks one up): item image, tips, a meter of five hearts.</summary>
+    public static ImageBubble Bubble<TMeter>(Transform parent, string name) where TMeter : SatisfactionMetter
     {
-        GameObject go = Go("Bubble_" + usable.name, usable.transform);
+        GameObject go = Go(name, parent);
         go.AddComponent<RectTransform>();
         go.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController
         { animationClips = new[] { new AnimationClip { name = "BubbleShow", length = 0.2f }, new AnimationClip { name = "BubbleHide", length = 0.2f } } };
@@ -69,7 +70,16 @@ public static class SpecialLevelScene
         meter.AddComponent<RectTransform>();
         bubble.satisfactionMeter = meter.AddComponent<TMeter>();
         for (int i = 0; i < 5; i++) Ui<Image>("Heart", meter.transform);
-        return usable.imageBubble = bubble;
+        return bubble;
+    }
+
+    private static ImageBubble Bubble<TMeter>(Usable usable) where TMeter : SatisfactionMetter { return usable.imageBubble = Bubble<TMeter>(usable.transform, "Bubble_" + usable.name); }
+
+    /// <summary>Sets private serialized fields as the inspector would.</summary>
+    public static void Set(object target, params object[] fieldsAndValues)
+    {
+        for (int i = 0; i < fieldsAndValues.Length; i += 2)
+            target.GetType().GetField((string)fieldsAndValues[i], System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(target, fieldsAndValues[i + 1]);
     }
 
     /// <summary>The tavern: a group table (a queue node before it, a seat, its bubble with the tavern meter, brawl bar,
@@ -138,8 +148,7 @@ public static class SpecialLevelScene
         helper.directorsChairUsable = set;
         helper.nodeContainer = Go("Nodes", lights.transform, -6, 0);
         Go("NodePlayer", helper.nodeContainer.transform, -6, -1, "NodePlayable").AddComponent<Node>();
-        typeof(MovieSetController).GetField("helpers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-            .SetValue(controller, new System.Collections.Generic.List<MovieSetHelperUsable> { helper });
+        Set(controller, "helpers", new System.Collections.Generic.List<MovieSetHelperUsable> { helper });
         Actors("Oskar", "ActorA", "ActorB");
         ActionFsm("actionDirectorWaitFSM", "start actionDirectorWait\nactionDirectorWait onTimeout actionDirectorCall\nactionDirectorCall onTimeout actionDirector\n" +
             "actionDirectorCall onService actionDirectorWait\nactionDirector onService actionDirectorWatch\nactionDirector onTimeout actionDirectorWait\n" +
@@ -147,5 +156,33 @@ public static class SpecialLevelScene
         ActionFsm("actionActorCoffeeFSM", "start actionActorCoffee\nactionActorCoffee onService actionAct\n* onTimeout actionLeave");
         ActionFsm("actionActFSM", "start actionAct\n* onTimeout actionLeave\n* onService actionLeave");
         return set;
+    }
+
+    public const string TheaterScene = "05_theater";
+
+    /// <summary>The theater: its door (animator, ticket control, movie timer, exit room) with a queue node before it, and
+    /// the hall inside with two seats; movies of 6 s.</summary>
+    public static Usable BuildTheater(Transform location)
+    {
+        Common(location);
+        Set(Object.FindObjectOfType<TMLevel>(), "_movieDuration", 6f);
+        Usable theater = Station("Theater", "Theater", "theaterEmpty", 0, 4, location);
+        theater.usableStateFSM.Load("theaterEmpty OnService theaterEntering\ntheaterEntering OnTimeout theaterWait\ntheaterWait OnTimeout theaterLeaving\ntheaterLeaving OnTimeout theaterEmpty");
+        theater.animator = theater.gameObject.AddComponent<Animator>();
+        Go("ticketControl", theater.transform).AddComponent<SpriteRenderer>();
+        Go("ExitRoom", theater.transform).SetActive(false);
+        GameObject timer = Go("Timer", theater.transform);
+        Set(timer.AddComponent<CutoutCounter>(), "_rendererToCut", timer.AddComponent<SpriteRenderer>(), "_arrow", Go("Arrow", timer.transform).transform);
+        timer.SetActive(false);
+        Bubble<SatisfactionMetter>(theater);
+        var queue = Go("NodeQueue", theater.nodeContainer.transform, 2, 5).AddComponent<NodeQueueTheater>();
+        queue.imageBubble = Bubble<SatisfactionMetter>(queue.transform, "Bubble");
+        theater.nodeNPC.previousNode = queue;
+        Usable hall = Station("TheaterInside", "TheaterInside", null, 0, 8, location);
+        hall.initState = "theaterInside";
+        hall.nodeNPC.previousNode = Go("Seat", hall.nodeContainer.transform, 1, 9).AddComponent<NodeQueue>();
+        Actors("Viewer");
+        ActionFsm("actionTheaterArriveFSM", "start actionTheaterArrive\nactionTheaterArrive onTimeout actionTheaterLine\nactionTheaterLine onService actionTheaterInside\n* onTimeout actionLeave");
+        return theater;
     }
 }

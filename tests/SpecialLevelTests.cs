@@ -30,6 +30,8 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         return LevelScene.UIManager();
     }
 
+    private static bool Gameplay() { return Object.FindObjectOfType<TMLevel>()?.currentTimelineType == TMLevel.TimelineType.Gameplay; }
+
     private static T Find<T>(string name) where T : Component { GameObject go = GameObject.Find(name); return go == null ? null : go.GetComponent<T>(); }
 
     // ---- J52 tavern brawls: a group thinks at its table and orders; at its brawl threshold (2 hearts) it brawls
@@ -106,7 +108,7 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         try
         {
             _ui = Play("4_1", Tavern, l => _table = BuildTavern(l, "tableBrawl"));
-            Assert.True(Loop.RunUntil(() => TMLevel.Instance != null && TMLevel.Instance.currentTimelineType == TMLevel.TimelineType.Gameplay), Log());
+            Assert.True(Loop.RunUntil(Gameplay), Log());
             Loop.Click(GameObject.Find("CoffeeMachine"));
             Assert.True(Loop.RunUntil(() => GameObject.Find("Brawler")?.GetComponent<ActionRequireItemBrawl>()?.IsActionFired() == true), Log());
             Assert.True(PlayerProfile.Data.Achievements.First(a => a.id == "achi_mind_reader").completed);
@@ -156,6 +158,34 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         Assert.True(Loop.RunUntil(() => GameObject.Find("Oskar") == null, 10), Log());
         Assert.True(Loop.RunUntil(() => _ui.fsm.ActiveStateName == "LevelComplete", 40), Log());
         Assert.False(set.GetComponent<Collider2D>().enabled);
+        Assert.True(!Loop.Errors.Any(), Log());
+    }
+
+    // ---- J54 theater: two viewers queue at the door; checked tickets let them in for points, the movie runs, they leave
+
+    [Fact]
+    public void CheckedTicketsLetTheAudienceInForPointsThenTheMovieRunsAndTheAudienceLeaves()
+    {
+        Usable theater = null;
+        _ui = Play("5_2", TheaterScene, l => theater = BuildTheater(l));
+        Assert.True(Loop.RunUntil(Gameplay), Log());
+        Loop.Click(theater.gameObject);
+        Loop.Run(2);
+        Assert.Equal("theaterEmpty", theater.usableStateFSM.ActiveStateName);
+        Assert.True(Loop.RunUntil(() => theater.nodeNPC.previousNode.Character?.GetComponent<ActionSimple>() != null && Find<ActionTheaterLine>("Viewer")?.IsActionFired() == true), Log());
+
+        Loop.Click(theater.gameObject);
+        Assert.True(Loop.RunUntil(() => theater.GetComponent<StateTheaterWait>() != null, 20), Log());
+        Assert.Equal(20 + 25, TMLevel.Instance.Score);
+        Usable hall = Find<Usable>("TheaterInside");
+        Assert.True(Loop.RunUntil(() => hall.nodeNPC.Character != null && hall.nodeNPC.previousNode.Character != null), Log());
+        CutoutCounter timer = theater.transform.Find("Timer").GetComponent<CutoutCounter>();
+        Loop.Run(3);
+        Assert.InRange(timer.Value, 0.4f, 0.6f);
+        Assert.True(Loop.RunUntil(() => theater.GetComponent<StateTheaterEmpty>() != null, 10), Log());
+        Assert.InRange(timer.Value, -0.012f, 0.012f);
+        Assert.True(Loop.RunUntil(() => GameObject.Find("Viewer") == null, 20), Log());
+        Assert.Equal(1, PlayerProfile.Data.Achievements.First(a => a.id == "achi_movie_screenings").progress);
         Assert.True(!Loop.Errors.Any(), Log());
     }
 }

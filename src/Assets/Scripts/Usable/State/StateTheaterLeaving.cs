@@ -63,7 +63,7 @@ public class StateTheaterLeaving : UsableState {
     private IEnumerator ResetMeter() {
 		var _counter = Utils.FindChildIncludingDeactivated(transform, "Timer").GetComponent<CutoutCounter>();
 		float value = _counter.Value;
-		while (value != 0) {
+		while (value > 0) {
 			value -= Time.deltaTime / 3f;
 			_counter.Value = value;
 			yield return null;
