@@ -82,7 +82,7 @@ public static class SpecialLevelScene
             target.GetType().GetField((string)fieldsAndValues[i], System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(target, fieldsAndValues[i + 1]);
     }
 
-    /// <summary>The tavern: a group table (a queue node before it, a seat, its bubble with the tavern meter, brawl bar,
+    /// <summary>The tavern: a group table (a queue node before it, two seats, its bubble with the tavern meter, brawl bar,
     /// particles and a star, its broken look) whose brawl state is <paramref name="brawl"/>; the brawl manager, the camera's shaker.</summary>
     public static Usable BuildTavern(Transform location, string brawl)
     {
@@ -91,7 +91,7 @@ public static class SpecialLevelScene
         Usable table = Station("Table1", "TableGroup", "tableFree", 2, -2, location);
         table.usableStateFSM.AddTransition("tableFree", "OnBrawl", brawl).AddTransition(brawl, "OnService", "tableFree").AddTransition(brawl, "OnDestroy", "tableDestroyed");
         table.nodeNPC.previousNode = Go("NodeQueue", table.nodeContainer.transform, 2, 1).AddComponent<NodeQueue>();
-        table.nodeNPC.followerNodes = new[] { Go("Seat", table.nodeContainer.transform, 3, -1).AddComponent<NodeFollower>() };
+        table.nodeNPC.followerNodes = new[] { Go("Seat", table.nodeContainer.transform, 3, -1).AddComponent<NodeFollower>(), Go("Seat", table.nodeContainer.transform, 1, -1).AddComponent<NodeFollower>() };
         table.gameObject.AddComponent<UpgradableLinker>();
         Go("Sprite", table.transform).AddComponent<SpriteRenderer>();
         GameObject broken = Go("Destroyed", table.transform);
@@ -184,5 +184,39 @@ public static class SpecialLevelScene
         Actors("Viewer");
         ActionFsm("actionTheaterArriveFSM", "start actionTheaterArrive\nactionTheaterArrive onTimeout actionTheaterLine\nactionTheaterLine onService actionTheaterInside\n* onTimeout actionLeave");
         return theater;
+    }
+
+    /// <summary>The tavern's decor: the dog's place (its bed beside it), the fireplace (fire, embers or ashes shown by its
+    /// state), the entertainer's stage (his home seat in it).</summary>
+    public static Usable BuildDecor(Transform location)
+    {
+        BuildTavern(location, "tableBrawl");
+        Usable place = Station("DogPlace", "DogPlace", "dogRequireFeeding", -5, -2, location);
+        place.usableStateFSM.Load("dogRequireFeeding OnService dogFeedingInProgress\ndogFeedingInProgress OnTimeout dogFed\ndogFeedingInProgress OnService dogRequireFeeding");
+        place.gameObject.AddComponent<BoxCollider2D>();
+        Bubble<SatisfactionMetter>(place);
+        Go("DogBed", location, -6, -3).AddComponent<Node>();
+        Usable fire = Station("Fireplace", "Fireplace", "fireplaceUnlit", 6, -2, location);
+        fire.usableStateFSM.Load("fireplaceUnlit OnService fireplaceReady\nfireplaceReady OnTimeout fireplaceWeak\nfireplaceWeak OnTimeout fireplaceUnlit\n* OnService fireplaceReady");
+        Bubble<SatisfactionMetter>(fire);
+        var changer = fire.gameObject.AddComponent<GameObjectChanger>();
+        Type linker = typeof(GameObjectChanger).GetNestedType("Linker", System.Reflection.BindingFlags.NonPublic);
+        var linkers = (System.Collections.IList)typeof(GameObjectChanger).GetField("_linkers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(changer);
+        foreach (string[] look in new[] { new[] { "fireplaceReady", "Fire" }, new[] { "fireplaceWeak", "Embers" }, new[] { "fireplaceUnlit", "Ashes" } })
+        {
+            object link = Activator.CreateInstance(linker);
+            linker.GetField("id").SetValue(link, look[0]);
+            linker.GetField("go").SetValue(link, Go(look[1], fire.transform));
+            linkers.Add(link);
+        }
+        Usable stage = Station("Stage", "Stage", null, -3, 4, location);
+        stage.initState = "stage";
+        Bubble<SatisfactionMetter>(stage);
+        Go("Node", Go("Slots", stage.transform, -2, 5).transform, -2, 5).AddComponent<Node>();
+        Actors("Dog", "Kid", "Guest", "Bard");
+        ActionFsm("actionFeedingFSM", "start actionFeeding\n* onService actionLeave\n* onTimeout actionLeave");
+        ActionFsm("actionEntertainerFSM", "start actionEntertainer\nactionEntertainer onService actionEntertainerRequireItem\n" +
+            "actionEntertainerRequireItem onService actionEntertaining\n* onTimeout actionEntertainer");
+        return fire;
     }
 }

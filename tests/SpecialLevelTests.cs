@@ -188,4 +188,38 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         Assert.Equal(1, PlayerProfile.Data.Achievements.First(a => a.id == "achi_movie_screenings").progress);
         Assert.True(!Loop.Errors.Any(), Log());
     }
+
+    // ---- J55 decor NPCs (level 4_2): the dog by its place, a kid who feeds it, the bard who joins the seated group,
+    // the fireplace
+
+    [Fact]
+    public void TheDogEmotesByItsPlaceTheBardJoinsAGroupForACoffeeAndTheFireBurnsDown()
+    {
+        Usable fire = null;
+        _ui = Play("4_2", Tavern, l => fire = BuildDecor(l));
+        PlayerProfile.Data.Hints.Add("Wood");
+        ActionDogFeeding dog = null;
+        Assert.True(Loop.RunUntil(() => (dog = Find<ActionDogFeeding>("Dog"))?.IsActionFired() == true), Log());
+        Assert.True(Loop.RunUntil(() => dog.aData.emot == "bark_idle", 8), Log());
+        Assert.True(Loop.RunUntil(() => Find<ActionRequireItem>("Bard")?.IsActionFired() == true), Log());
+        Loop.Click(GameObject.Find("CoffeeMachine"));
+        Loop.Click(GameObject.Find("Stage"));
+        int score = TMLevel.Instance.Score;
+        NodeFollower seat = Find<Usable>("Table1").nodeNPC.followerNodes[1];
+        Assert.True(Loop.RunUntil(() => seat.Character?.name == "Bard" && TMLevel.Instance.Score == score + 30), Log());
+
+        Assert.True(Loop.RunUntil(() => dog.aData.emot == "sniffair"), Log());
+        Loop.Click(GameObject.Find("DogPlace"));
+        Assert.True(Loop.RunUntil(() => Said("Meggie") == "Stop!"), Log());
+        Assert.True(Loop.RunUntil(() => GameObject.Find("Kid") == null), Log());
+        Assert.NotNull(GameObject.Find("DogPlace").GetComponent<StateRequireFeeding>());
+
+        Assert.True(fire.transform.Find("Ashes").gameObject.activeSelf);
+        Loop.Click(fire.gameObject);
+        Assert.True(Loop.RunUntil(() => fire.transform.Find("Fire").gameObject.activeSelf, 8), Log());
+        Assert.False(fire.transform.Find("Ashes").gameObject.activeSelf);
+        Assert.True(Loop.RunUntil(() => fire.transform.Find("Embers").gameObject.activeSelf, 5), Log());
+        Assert.True(Loop.RunUntil(() => fire.transform.Find("Ashes").gameObject.activeSelf, 5), Log());
+        Assert.True(!Loop.Errors.Any(), Log());
+    }
 }
