@@ -219,4 +219,38 @@ public static class SpecialLevelScene
             "actionEntertainerRequireItem onService actionEntertaining\n* onTimeout actionEntertainer");
         return fire;
     }
+
+    /// <summary>Hidden objects for level 1_1's scene: a ring and a key spawned by their manager (after 2 s, then every 1-2 s),
+    /// a cat that peeks out (every 2-3 s for 1 s), a mouse to catch within 5 s (its collider off in the shop) and one that
+    /// runs off after 1 s.</summary>
+    public static void BuildHidden(Transform location)
+    {
+        Common(location);
+        Set(Go("HiddenObjects", location).AddComponent<HiddenObjectsManager>(), "_startDelay", 2f, "_minTime", 1f, "_maxTime", 2f);
+        foreach (string name in new[] { "Ring", "Key" }) Thing<HiddenObject>(name, GameObject.Find("HiddenObjects").transform);
+        var seek = Go("HideNSeek", location).AddComponent<HideNSeekManager>();
+        seek.showTime = 1;
+        seek.minInterval = 2;
+        seek.maxInterval = 3;
+        Thing<HidingObject>("Cat", seek.transform).animationS = "cat";
+        foreach (string name in new[] { "Mouse", "Mouse2" })
+        {
+            var mouse = Thing<Collectible>(name, location);
+            mouse.animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "MouseHide", length = 0.5f } } };
+            mouse.livingTime = name == "Mouse" ? 5 : 1;
+        }
+        GameObject.Find("Mouse").AddComponent(typeof(Collectible).Assembly.GetType("DisableColliderInShop"));
+    }
+
+    private static T Thing<T>(string name, Transform parent) where T : MonoBehaviour
+    {
+        GameObject go = Go(name, parent, 3, 0);
+        go.AddComponent<SpriteRenderer>();
+        go.AddComponent<BoxCollider2D>();
+        go.AddComponent<Node>();
+        go.AddComponent<Animator>();
+        T thing = go.AddComponent<T>();
+        if (thing is Collectible) (thing as Collectible).animator = go.GetComponent<Animator>();
+        return thing;
+    }
 }

@@ -222,4 +222,56 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         Assert.True(Loop.RunUntil(() => fire.transform.Find("Ashes").gameObject.activeSelf, 5), Log());
         Assert.True(!Loop.Errors.Any(), Log());
     }
+
+    // ---- J56 hidden objects and collectibles, in level 1_1
+
+    private class Entered : StateMachineBehaviour
+    {
+        public int count;
+        public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { if (stateInfo.IsName("MouseHide")) count++; }
+    }
+
+    [Fact]
+    public void HiddenThingsAppearAndAreCaughtByClicksAndTheMouseGivesPointsAndIsRecorded()
+    {
+        int picked = 0;
+        ActionEvHandler onPicked = (sender, hash) => picked += (string)hash["hidden_object"] == "yes" ? 1 : 0;
+        Action.OnActionHiddenPicked += onPicked;
+        try
+        {
+            _ui = Play("1_1", LevelScene.Name, BuildHidden);
+            var runaway = new Entered();
+            OnSceneLoaded(LevelScene.Name, () => GameObject.Find("Mouse2").GetComponent<Animator>().behaviours.Add(runaway));
+            Assert.True(Loop.RunUntil(Gameplay), Log());
+            GameObject mouse = GameObject.Find("Mouse");
+            Assert.True(mouse.GetComponent<Collider2D>().enabled);
+            Loop.Click(mouse);
+            Assert.True(TMLevel.Instance.isMouseCollected && TMLevel.Instance.Score == 100);
+
+            HiddenObject found = null;
+            Assert.True(Loop.RunUntil(() => (found = Object.FindObjectsOfType<HiddenObject>().FirstOrDefault(h => !(h is HidingObject))) != null, 5), Log());
+            Loop.Step();
+            Loop.Click(found.gameObject);
+            Assert.Equal(1, picked);
+            Assert.True(Loop.RunUntil(() => !found.gameObject.activeSelf, 1), Log());
+
+            HidingObject cat = null;
+            Assert.True(Loop.RunUntil(() => (cat = Object.FindObjectOfType<HidingObject>()) != null && cat.isHiding, 6), Log());
+            Loop.Click(cat.gameObject);
+            Assert.Equal(1, picked);
+            Assert.True(Loop.RunUntil(() => Object.FindObjectOfType<HidingObject>()?.isHiding == false, 4), Log());
+            Loop.Step();
+            Loop.Click(Object.FindObjectOfType<HidingObject>().gameObject);
+            Assert.Equal(2, picked);
+            Assert.Equal(1, runaway.count);
+
+            Assert.True(Loop.RunUntil(() => _ui.fsm.ActiveStateName == "LevelComplete", 90), Log());
+            Assert.Contains("<mouse>True</mouse>", PlayerPrefs.GetString("PlayerProfile_Sam"));
+            Assert.True(!Loop.Errors.Any(), Log());
+        }
+        finally
+        {
+            Action.OnActionHiddenPicked -= onPicked;
+        }
+    }
 }

@@ -65,8 +65,8 @@ public class HidingObject : HiddenObject {
 
 	public override void OnMouseUp()
 	{
-		base.OnMouseUp();
 		if(isHiding) return;
+		base.OnMouseUp();
 		isHiding = true;
 		if(!String.IsNullOrEmpty(_catchSound))
 		{

@@ -17,7 +17,7 @@ public class Collectible : MonoBehaviour
 
     private void Update()
     {
-        if (this._collected)
+        if (this._collected || this.livingTime < 0f)
         {
             return;
         }
