@@ -18,7 +18,7 @@ public static class LevelScene
     {
         SceneManager.sceneLoaded += (scene, mode) =>
         {
-            if (scene.name == name) more?.Invoke(Level(name));
+            if (scene.name == name) (more ?? (l => { }))(Level(name));
             if (scene.name == "Hud") Hud();
             if (scene.name == "GameUI") GameUI();
         };
