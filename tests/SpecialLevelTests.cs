@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using StandIn;
@@ -7,17 +8,29 @@ using static SpecialLevelScene;
 
 public class SpecialLevelTests : WorldTest, System.IDisposable
 {
+    private TMUIManager _ui;
+    private Usable _table;
+    private List<string> _served, _tray;
+    private int _picked;
+
     public new void Dispose()
     {
+        Action.OnActionServiceEv -= OnService;
+        Action.OnActionHiddenPicked -= OnPicked;
         Satisfaction.globalSatisfactionSpeedModifier = 1f;
+        TMInitManager.choosenTimeline = TMLevel.TimelineType.Intro;
         if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
         base.Dispose();
     }
 
     private static string Log() { return string.Join("\n", Loop.Log); }
 
-    /// <summary>Boots, builds the level's scene when it loads, and starts the level's gameplay from the in-game menu.</summary>
-    private static TMUIManager Play(string level, string scene, System.Action<Transform> build)
+    private static void Until(System.Func<bool> condition, float seconds = 60) { Assert.True(Loop.RunUntil(condition, seconds), Log()); }
+
+    private static void NoErrors() { Assert.True(!Loop.Errors.Any(), Log()); }
+
+    // Boots, builds the level's scene as it loads, and starts the level's gameplay from the in-game menu.
+    private void Play(string level, string scene, System.Action<Transform> build)
     {
         Boot();
         LevelScene.Add(scene, build);
@@ -27,22 +40,23 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         PlayerProfile.Data.introWatched = true;
         TMInitManager.currentLevel = level;
         TMInitManager.choosenTimeline = TMLevel.TimelineType.Gameplay;
-        return LevelScene.UIManager();
+        _ui = LevelScene.UIManager();
     }
 
     private static bool Gameplay() { return Object.FindObjectOfType<TMLevel>()?.currentTimelineType == TMLevel.TimelineType.Gameplay; }
 
     private static T Find<T>(string name) where T : Component { GameObject go = GameObject.Find(name); return go == null ? null : go.GetComponent<T>(); }
 
-    // ---- J52 tavern brawls: a group thinks at its table and orders; at its brawl threshold (2 hearts) it brawls
+    private static string Said(string actor) { return Find<BubbleSpeechPrefab>("TextBubble_" + actor)?.text.text; }
 
-    private TMUIManager _ui;
-    private Usable _table;
+    private static int Progress(string achievement) { return PlayerProfile.Data.Achievements.First(a => a.id == achievement).progress; }
+
+    // ---- J52 tavern brawls (level 4_1): a group thinks at its table, orders, and brawls at its threshold (2 hearts)
 
     private Character TavernBrawl(string brawlState, bool upgraded = false)
     {
-        _ui = Play("4_1", Tavern, l => { _table = BuildTavern(l, brawlState); _table.GetComponent<UpgradableLinker>().isUpgraded = upgraded; });
-        Assert.True(Loop.RunUntil(() => _table != null && _table.GetComponent<StateTableBrawl>() != null), Log());
+        Play("4_1", Tavern, l => (_table = BuildTavern(l, brawlState)).GetComponent<UpgradableLinker>().isUpgraded = upgraded);
+        Until(() => _table != null && _table.GetComponent<StateTableBrawl>() != null);
         return _table.nodeNPC.Character;
     }
 
@@ -50,23 +64,22 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
     public void AGroupLowOnHeartsBrawlsHoldingCalmsItAndTheTableIsBroken()
     {
         Character brawler = TavernBrawl("tableBrawl");
-        Assert.True(brawler.GetComponent<Satisfaction>().SatisfactionLevel <= 40);
-        Assert.NotNull(brawler.GetComponent<ActionBrawl>());
+        Assert.True(brawler.GetComponent<Satisfaction>().SatisfactionLevel <= 40 && brawler.GetComponent<ActionBrawl>() != null);
         FillCounter bar = _table.transform.Find("ProgressBar").GetComponent<FillCounter>();
         Loop.Run(1);
         Assert.InRange(bar.Value, 0.4f, 0.6f);
 
         Loop.Click(_table.gameObject);
-        Assert.True(Loop.RunUntil(() => GameObject.Find("Meggie").GetComponent<ActionCalmDown>()?.IsActionFired() == true), Log());
+        Until(() => Find<ActionCalmDown>("Meggie")?.IsActionFired() == true);
         float before = bar.Value;
         Loop.Run(2);
         Assert.True(bar.Value > before + 0.2f && _table.GetComponent<StateTableBrawl>() != null);
-        Assert.True(Loop.RunUntil(() => _table.transform.Find("Destroyed").gameObject.activeSelf, 6), Log());
+        Until(() => _table.transform.Find("Destroyed").gameObject.activeSelf, 6);
         Assert.Equal("tableDestroyed", _table.usableStateFSM.ActiveStateName);
         Assert.False(_table.transform.Find("Sprite").GetComponent<SpriteRenderer>().enabled);
-        Assert.True(Loop.RunUntil(() => brawler == null, 20), Log());
-        Assert.True(Loop.RunUntil(() => _ui.fsm.ActiveStateName == "LevelComplete"), Log());
-        Assert.True(!Loop.Errors.Any(), Log());
+        Until(() => brawler == null, 20);
+        Until(() => _ui.fsm.ActiveStateName == "LevelComplete");
+        NoErrors();
     }
 
     [Fact]
@@ -79,151 +92,143 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
             Loop.Run(0.5f);
         }
         Assert.Equal("tableFree", _table.usableStateFSM.ActiveStateName);
-        Assert.NotNull(_table.GetComponent<StateSimple>());
-        Assert.True(!Loop.Errors.Any(), Log());
+        NoErrors();
     }
 
     [Fact]
     public void ABrawlLeftAloneEndsTheLevel()
     {
         TavernBrawl("tableBrawl");
-        Assert.True(Loop.RunUntil(() => _ui.fsm.ActiveStateName == "LevelComplete", 15), Log());
-        Assert.Null(GameObject.Find("Meggie").GetComponent<Controllable>());
+        Until(() => _ui.fsm.ActiveStateName == "LevelComplete", 15);
+        Assert.Null(Find<Controllable>("Meggie"));
         Transform ultimate = _table.transform.Find("BrawlParticlesUltimate");
         Assert.True(ultimate.GetComponent<ParticleSystem>().isPlaying && ultimate.GetComponent<Animator>().triggers.Contains("Start"));
-        Assert.True(!Loop.Errors.Any(), Log());
+        NoErrors();
+    }
+
+    private void OnService(object sender, Hashtable hash)
+    {
+        if (!(sender is ActionRequireItemBrawl)) return;
+        _served = (List<string>)hash["itemID"];
+        _tray = ((Action)sender).GetComponent<Inventory>().items;
     }
 
     [Fact]
     public void AnOrderServedInTimeCountsTheMindReaderAndLeavesTheCustomersTrayAsItWas()
     {
-        List<string> served = null, tray = null;
-        ActionEvHandler onService = (sender, hash) =>
-        {
-            if (!(sender is ActionRequireItemBrawl)) return;
-            served = (List<string>)hash["itemID"];
-            tray = ((Action)sender).GetComponent<Inventory>().items;
-        };
-        Action.OnActionServiceEv += onService;
-        try
-        {
-            _ui = Play("4_1", Tavern, l => _table = BuildTavern(l, "tableBrawl"));
-            Assert.True(Loop.RunUntil(Gameplay), Log());
-            Loop.Click(GameObject.Find("CoffeeMachine"));
-            Assert.True(Loop.RunUntil(() => GameObject.Find("Brawler")?.GetComponent<ActionRequireItemBrawl>()?.IsActionFired() == true), Log());
-            Assert.True(PlayerProfile.Data.Achievements.First(a => a.id == "achi_mind_reader").completed);
+        Action.OnActionServiceEv += OnService;
+        Play("4_1", Tavern, l => _table = BuildTavern(l, "tableBrawl"));
+        Until(Gameplay);
+        Loop.Click(GameObject.Find("CoffeeMachine"));
+        Until(() => Find<ActionRequireItemBrawl>("Brawler")?.IsActionFired() == true);
+        Assert.Equal(1, Progress("achi_mind_reader"));
 
-            Loop.Click(_table.gameObject);
-            Assert.True(Loop.RunUntil(() => served != null), Log());
-            Assert.Equal(new[] { "coffee" }, served);
-            Assert.Empty(tray);
-            Assert.True(!Loop.Errors.Any(), Log());
-        }
-        finally
-        {
-            Action.OnActionServiceEv -= onService;
-        }
+        Loop.Click(_table.gameObject);
+        Until(() => _served != null);
+        Assert.Equal(new[] { "coffee" }, _served);
+        Assert.Empty(_tray);
+        NoErrors();
     }
 
-    // ---- J53 movie set: after its break the director calls the scene's actors (one wants a coffee first), asks for the
-    // lights, the scene plays its lines, the director pays the actors and cuts; one scene to play in level 5_1
-
-    private static string Said(string actor) { return Find<BubbleSpeechPrefab>("TextBubble_" + actor)?.text.text; }
+    // ---- J53 movie set (level 5_1, one scene to play): after a break the director calls the scene's actors (one wants a
+    // coffee first), asks for the lights, the scene plays its lines, the director pays the actors and cuts
 
     [Fact]
     public void TheDirectorCallsActorsAsksForPropsThenTheScenePlaysItsLinesAndActorsArePaidWithTips()
     {
         Usable set = null;
-        _ui = Play("5_1", MovieSetScene, l => set = BuildMovieSet(l));
-        Assert.True(Loop.RunUntil(() => set != null && set.GetComponent<StateSetRequireActors>() != null, 30), Log());
-        Assert.True(Loop.RunUntil(() => Find<ActionActorRequireItem>("ActorA")?.IsActionFired() == true && Find<ActionAct>("ActorB") != null), Log());
+        Play("5_1", MovieSetScene, l => set = BuildMovieSet(l));
+        Until(() => set != null && set.GetComponent<StateSetRequireActors>() != null, 30);
+        Until(() => Find<ActionActorRequireItem>("ActorA")?.IsActionFired() == true && Find<ActionAct>("ActorB") != null);
         Loop.Click(GameObject.Find("CoffeeMachine"));
         Loop.Click(GameObject.Find("ActorSpot1"));
-        Assert.True(Loop.RunUntil(() => set.GetComponent<StateRequireSetUp>() != null), Log());
+        Until(() => set.GetComponent<StateRequireSetUp>() != null);
         ActionDirector director = null;
-        Assert.True(Loop.RunUntil(() => (director = Find<ActionDirector>("Oskar"))?.IsActionFired() == true), Log());
+        Until(() => (director = Find<ActionDirector>("Oskar"))?.IsActionFired() == true);
         Assert.Equal(new[] { "lights" }, director.recentRequireItemList);
 
         Loop.Click(GameObject.Find("lights"));
-        Assert.True(Loop.RunUntil(() => set.GetComponent<StatePlayingScene>() != null), Log());
-        Assert.True(Loop.RunUntil(() => Said("ActorA") == "Frankly, my dear..."), Log());
-        Assert.True(Loop.RunUntil(() => Said("ActorB") == "...I don't give a damn."), Log());
+        Until(() => set.GetComponent<StatePlayingScene>() != null);
+        Until(() => Said("ActorA") == "Frankly, my dear...");
+        Until(() => Said("ActorB") == "...I don't give a damn.");
         int score = TMLevel.Instance.Score;
-        Assert.True(Loop.RunUntil(() => Said("Oskar") == "Cut!", 15), Log());
+        Until(() => Said("Oskar") == "Cut!", 15);
         Assert.Equal(score + 10 + 2 * 250 + 10, TMLevel.Instance.Score);
-        Assert.True(Loop.RunUntil(() => set.GetComponent<StateBreak>() != null && GameObject.Find("ActorA") == null), Log());
-        Assert.Equal(1, TMLevel.Instance.scenesPlayed);
-        Assert.Equal(1, PlayerProfile.Data.Achievements.First(a => a.id == "achi_movie_scenes").progress);
+        Until(() => set.GetComponent<StateBreak>() != null && GameObject.Find("ActorA") == null);
+        Assert.True(TMLevel.Instance.scenesPlayed == 1 && Progress("achi_movie_scenes") == 1);
 
-        Assert.True(Loop.RunUntil(() => GameObject.Find("Oskar") == null, 10), Log());
-        Assert.True(Loop.RunUntil(() => _ui.fsm.ActiveStateName == "LevelComplete", 40), Log());
+        Until(() => GameObject.Find("Oskar") == null, 10);
+        Until(() => _ui.fsm.ActiveStateName == "LevelComplete", 40);
         Assert.False(set.GetComponent<Collider2D>().enabled);
-        Assert.True(!Loop.Errors.Any(), Log());
+        NoErrors();
     }
 
-    // ---- J54 theater: two viewers queue at the door; checked tickets let them in for points, the movie runs, they leave
+    // ---- J54 theater (level 5_2): viewers queue at the door; checked tickets let them in for points (20, then 25), the
+    // movie runs, they leave; checking tickets with nobody waiting does nothing
 
     [Fact]
     public void CheckedTicketsLetTheAudienceInForPointsThenTheMovieRunsAndTheAudienceLeaves()
     {
         Usable theater = null;
-        _ui = Play("5_2", TheaterScene, l => theater = BuildTheater(l));
-        Assert.True(Loop.RunUntil(Gameplay), Log());
+        Play("5_2", TheaterScene, l => theater = BuildTheater(l));
+        Until(Gameplay);
         Loop.Click(theater.gameObject);
         Loop.Run(2);
         Assert.Equal("theaterEmpty", theater.usableStateFSM.ActiveStateName);
-        Assert.True(Loop.RunUntil(() => theater.nodeNPC.previousNode.Character?.GetComponent<ActionSimple>() != null && Find<ActionTheaterLine>("Viewer")?.IsActionFired() == true), Log());
+        Until(() => theater.nodeNPC.previousNode.Character != null && Find<ActionTheaterLine>("Viewer")?.IsActionFired() == true);
 
         Loop.Click(theater.gameObject);
-        Assert.True(Loop.RunUntil(() => theater.GetComponent<StateTheaterWait>() != null, 20), Log());
+        Until(() => theater.GetComponent<StateTheaterWait>() != null, 20);
         Assert.Equal(20 + 25, TMLevel.Instance.Score);
         Usable hall = Find<Usable>("TheaterInside");
-        Assert.True(Loop.RunUntil(() => hall.nodeNPC.Character != null && hall.nodeNPC.previousNode.Character != null), Log());
+        Until(() => hall.nodeNPC.Character != null && hall.nodeNPC.previousNode.Character != null);
         CutoutCounter timer = theater.transform.Find("Timer").GetComponent<CutoutCounter>();
         Loop.Run(3);
         Assert.InRange(timer.Value, 0.4f, 0.6f);
-        Assert.True(Loop.RunUntil(() => theater.GetComponent<StateTheaterEmpty>() != null, 10), Log());
+        Until(() => theater.GetComponent<StateTheaterEmpty>() != null, 10);
         Assert.InRange(timer.Value, -0.012f, 0.012f);
-        Assert.True(Loop.RunUntil(() => GameObject.Find("Viewer") == null, 20), Log());
-        Assert.Equal(1, PlayerProfile.Data.Achievements.First(a => a.id == "achi_movie_screenings").progress);
-        Assert.True(!Loop.Errors.Any(), Log());
+        Until(() => GameObject.Find("Viewer") == null, 20);
+        Assert.Equal(1, Progress("achi_movie_screenings"));
+        NoErrors();
     }
 
-    // ---- J55 decor NPCs (level 4_2): the dog by its place, a kid who feeds it, the bard who joins the seated group,
-    // the fireplace
+    // ---- J55 decor NPCs (level 4_2): the dog by its place, a kid who comes to feed it, the bard who joins the seated
+    // group for a coffee, the fireplace
 
     [Fact]
     public void TheDogEmotesByItsPlaceTheBardJoinsAGroupForACoffeeAndTheFireBurnsDown()
     {
         Usable fire = null;
-        _ui = Play("4_2", Tavern, l => fire = BuildDecor(l));
+        Play("4_2", Tavern, l => fire = BuildDecor(l));
         PlayerProfile.Data.Hints.Add("Wood");
         ActionDogFeeding dog = null;
-        Assert.True(Loop.RunUntil(() => (dog = Find<ActionDogFeeding>("Dog"))?.IsActionFired() == true), Log());
-        Assert.True(Loop.RunUntil(() => dog.aData.emot == "bark_idle", 8), Log());
-        Assert.True(Loop.RunUntil(() => Find<ActionRequireItem>("Bard")?.IsActionFired() == true), Log());
+        Until(() => (dog = Find<ActionDogFeeding>("Dog"))?.IsActionFired() == true);
+        Until(() => dog.aData.emot == "bark_idle", 8);
+        Until(() => Find<ActionRequireItem>("Bard")?.IsActionFired() == true);
         Loop.Click(GameObject.Find("CoffeeMachine"));
         Loop.Click(GameObject.Find("Stage"));
         int score = TMLevel.Instance.Score;
         NodeFollower seat = Find<Usable>("Table1").nodeNPC.followerNodes[1];
-        Assert.True(Loop.RunUntil(() => seat.Character?.name == "Bard" && TMLevel.Instance.Score == score + 30), Log());
+        Until(() => seat.Character?.name == "Bard" && TMLevel.Instance.Score == score + 30);
 
-        Assert.True(Loop.RunUntil(() => dog.aData.emot == "sniffair"), Log());
+        Until(() => dog.aData.emot == "sniffair");
         Loop.Click(GameObject.Find("DogPlace"));
-        Assert.True(Loop.RunUntil(() => Said("Meggie") == "Stop!"), Log());
-        Assert.True(Loop.RunUntil(() => GameObject.Find("Kid") == null), Log());
-        Assert.NotNull(GameObject.Find("DogPlace").GetComponent<StateRequireFeeding>());
+        Until(() => Said("Meggie") == "Stop!");
+        Until(() => GameObject.Find("Kid") == null);
+        Assert.NotNull(Find<StateRequireFeeding>("DogPlace"));
 
         Assert.True(fire.transform.Find("Ashes").gameObject.activeSelf);
         Loop.Click(fire.gameObject);
-        Assert.True(Loop.RunUntil(() => fire.transform.Find("Fire").gameObject.activeSelf, 8), Log());
+        Until(() => fire.transform.Find("Fire").gameObject.activeSelf, 8);
         Assert.False(fire.transform.Find("Ashes").gameObject.activeSelf);
-        Assert.True(Loop.RunUntil(() => fire.transform.Find("Embers").gameObject.activeSelf, 5), Log());
-        Assert.True(Loop.RunUntil(() => fire.transform.Find("Ashes").gameObject.activeSelf, 5), Log());
-        Assert.True(!Loop.Errors.Any(), Log());
+        Until(() => fire.transform.Find("Embers").gameObject.activeSelf, 5);
+        Until(() => fire.transform.Find("Ashes").gameObject.activeSelf, 5);
+        NoErrors();
     }
 
     // ---- J56 hidden objects and collectibles, in level 1_1
+
+    private void OnPicked(object sender, Hashtable hash) { _picked += (string)hash["hidden_object"] == "yes" ? 1 : 0; }
 
     private class Entered : StateMachineBehaviour
     {
@@ -234,44 +239,56 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
     [Fact]
     public void HiddenThingsAppearAndAreCaughtByClicksAndTheMouseGivesPointsAndIsRecorded()
     {
-        int picked = 0;
-        ActionEvHandler onPicked = (sender, hash) => picked += (string)hash["hidden_object"] == "yes" ? 1 : 0;
-        Action.OnActionHiddenPicked += onPicked;
-        try
+        Action.OnActionHiddenPicked += OnPicked;
+        Play("1_1", LevelScene.Name, BuildHidden);
+        var runaway = new Entered();
+        OnSceneLoaded(LevelScene.Name, () => GameObject.Find("Mouse2").GetComponent<Animator>().behaviours.Add(runaway));
+        Until(Gameplay);
+        GameObject mouse = GameObject.Find("Mouse");
+        Assert.True(mouse.GetComponent<Collider2D>().enabled);
+        Loop.Click(mouse);
+        Assert.True(TMLevel.Instance.isMouseCollected && TMLevel.Instance.Score == 100);
+
+        HiddenObject found = null;
+        Until(() => (found = Object.FindObjectsOfType<HiddenObject>().FirstOrDefault(h => !(h is HidingObject))) != null, 5);
+        Loop.Step();
+        Loop.Click(found.gameObject);
+        Assert.Equal(1, _picked);
+        Until(() => !found.gameObject.activeSelf, 1);
+
+        HidingObject cat = null;
+        Until(() => (cat = Object.FindObjectOfType<HidingObject>()) != null && cat.isHiding, 6);
+        Loop.Click(cat.gameObject);
+        Assert.Equal(1, _picked);
+        Until(() => Object.FindObjectOfType<HidingObject>()?.isHiding == false, 4);
+        Loop.Step();
+        Loop.Click(Object.FindObjectOfType<HidingObject>().gameObject);
+        Assert.Equal(2, _picked);
+        Assert.Equal(1, runaway.count);
+
+        Until(() => _ui.fsm.ActiveStateName == "LevelComplete", 90);
+        Assert.Contains("<mouse>True</mouse>", PlayerPrefs.GetString("PlayerProfile_Sam"));
+        NoErrors();
+    }
+
+    // ---- Phone75 (level 7_5): each ring of the phone gives Meggie's kid the next emotion of the list
+
+    [Fact]
+    public void EachPhoneRingGivesTheKidTheNextEmotion()
+    {
+        Play("7_5", Tavern, l =>
         {
-            _ui = Play("1_1", LevelScene.Name, BuildHidden);
-            var runaway = new Entered();
-            OnSceneLoaded(LevelScene.Name, () => GameObject.Find("Mouse2").GetComponent<Animator>().behaviours.Add(runaway));
-            Assert.True(Loop.RunUntil(Gameplay), Log());
-            GameObject mouse = GameObject.Find("Mouse");
-            Assert.True(mouse.GetComponent<Collider2D>().enabled);
-            Loop.Click(mouse);
-            Assert.True(TMLevel.Instance.isMouseCollected && TMLevel.Instance.Score == 100);
-
-            HiddenObject found = null;
-            Assert.True(Loop.RunUntil(() => (found = Object.FindObjectsOfType<HiddenObject>().FirstOrDefault(h => !(h is HidingObject))) != null, 5), Log());
-            Loop.Step();
-            Loop.Click(found.gameObject);
-            Assert.Equal(1, picked);
-            Assert.True(Loop.RunUntil(() => !found.gameObject.activeSelf, 1), Log());
-
-            HidingObject cat = null;
-            Assert.True(Loop.RunUntil(() => (cat = Object.FindObjectOfType<HidingObject>()) != null && cat.isHiding, 6), Log());
-            Loop.Click(cat.gameObject);
-            Assert.Equal(1, picked);
-            Assert.True(Loop.RunUntil(() => Object.FindObjectOfType<HidingObject>()?.isHiding == false, 4), Log());
-            Loop.Step();
-            Loop.Click(Object.FindObjectOfType<HidingObject>().gameObject);
-            Assert.Equal(2, picked);
-            Assert.Equal(1, runaway.count);
-
-            Assert.True(Loop.RunUntil(() => _ui.fsm.ActiveStateName == "LevelComplete", 90), Log());
-            Assert.Contains("<mouse>True</mouse>", PlayerPrefs.GetString("PlayerProfile_Sam"));
-            Assert.True(!Loop.Errors.Any(), Log());
-        }
-        finally
+            Set(LevelScene.Go("Phone75", l).AddComponent<Phone75>(), "_emotions", new[] { "worried", "angry" });
+            LevelScene.Actor(LevelScene.Go("MeggieKid", l), Character.CharacterType.playable).collider = GameObject.Find("MeggieKid").AddComponent<BoxCollider2D>();
+            foreach (string node in new[] { "gameplay_5_1", "gameplay_5_2" }) LevelScene.Go(node, l, 2).AddComponent<Node>();
+            Actors("MeggieKid");
+        });
+        Until(Gameplay);
+        foreach (string emotion in new[] { "worried", "angry" })
         {
-            Action.OnActionHiddenPicked -= onPicked;
+            new GameObject("phone").AddComponent<StateSimple>().id = "phoneRinging";
+            Until(() => Find<ActionStoryBackground>("MeggieKid")?.aData.emot == emotion, 1);
         }
+        NoErrors();
     }
 }

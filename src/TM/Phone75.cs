@@ -138,7 +138,7 @@ public class Phone75 : MonoBehaviour
         data2.type = "ActionStoryBackground";
         data2.target = "gameplay_5_2";
         data2.duration = "1000";
-        data2.emot = _emotions[_counter];
+        data2.emot = _emotions[_counter - 1];
 
         Utils.WaitFrame(this, () =>
         {
