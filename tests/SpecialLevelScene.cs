@@ -10,7 +10,7 @@ using static LevelScene;
 
 public static class SpecialLevelScene
 {
-    public const string Tavern = "04_tavern", MovieSetScene = "05_movie_set", TheaterScene = "05_theater";
+    public const string Tavern = "03_tavern", MovieSetScene = "03_movie_set", TheaterScene = "03_theater";
     private const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
 
     // What each of these scenes holds besides level 1_1's: the tutorial manager, the pop-up frame, the text bubble prefab.
@@ -90,8 +90,8 @@ public static class SpecialLevelScene
     {
         Common(location);
         Camera.main.gameObject.AddComponent<CameraShaker>();
-        Usable table = LevelScene.Station("Table1", "TableGroup", "tableFree", 2, -2, location);
-        table.usableStateFSM.Load("tableFree OnBrawl X\nX OnService tableFree\nX OnDestroy tableDestroyed".Replace("X", brawl));
+        Usable table = LevelScene.Station("Table1", "TableGroup", "tavernTable", 2, -2, location);
+        table.usableStateFSM.Load("tavernTable OnBrawl X\nX OnService tavernTable\nX OnDestroy tableDestroyed".Replace("X", brawl));
         table.nodeNPC.previousNode = Go("NodeQueue", table.nodeContainer.transform, 2, 1).AddComponent<NodeQueue>();
         table.nodeNPC.followerNodes = new[] { Go("Seat", table.nodeContainer.transform, 3, -1).AddComponent<NodeFollower>(), Go("Seat", table.nodeContainer.transform, 1, -1).AddComponent<NodeFollower>() };
         table.gameObject.AddComponent<UpgradableLinker>();
@@ -187,9 +187,9 @@ public static class SpecialLevelScene
             linker.GetField("go").SetValue(link, Go(look.Split(' ')[1], fire.transform));
             ((IList)typeof(GameObjectChanger).GetField("_linkers", Private).GetValue(changer)).Add(link);
         }
-        Usable stage = Bubbled(Station("Stage", "stage", -3, 4, location));
+        Usable stage = Bubbled(Station("Stage", "bardStage", -3, 4, location));
         Go("Node", Go("Slots", stage.transform, -2, 5).transform, -2, 5).AddComponent<Node>();
-        Actors("Dog", "Kid", "Guest", "Bard");
+        Actors("Dog", "Lad", "Patron", "Bard");
         Fsm("actionFeedingFSM", "start actionFeeding\n* onService actionLeave\n* onTimeout actionLeave");
         Fsm("actionEntertainerFSM", "start actionEntertainer\nactionEntertainer onService actionEntertainerRequireItem\n" +
             "actionEntertainerRequireItem onService actionEntertaining\n* onTimeout actionEntertainer");

@@ -51,11 +51,11 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
 
     private static int Progress(string achievement) { return PlayerProfile.Data.Achievements.First(a => a.id == achievement).progress; }
 
-    // ---- J52 tavern brawls (level 4_1): a group thinks at its table, orders, and brawls at its threshold (2 hearts)
+    // ---- J52 tavern brawls (level 3_2): a group thinks at its table, orders, and brawls at its threshold (2 hearts)
 
     private Character TavernBrawl(string brawlState, bool upgraded = false)
     {
-        Play("4_1", Tavern, l => (_table = BuildTavern(l, brawlState)).GetComponent<UpgradableLinker>().isUpgraded = upgraded);
+        Play("3_2", Tavern, l => (_table = BuildTavern(l, brawlState)).GetComponent<UpgradableLinker>().isUpgraded = upgraded);
         Until(() => _table != null && _table.GetComponent<StateTableBrawl>() != null);
         return _table.nodeNPC.Character;
     }
@@ -91,7 +91,7 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
             Loop.Click(_table.gameObject);
             Loop.Run(0.5f);
         }
-        Assert.Equal("tableFree", _table.usableStateFSM.ActiveStateName);
+        Assert.Equal("tavernTable", _table.usableStateFSM.ActiveStateName);
         NoErrors();
     }
 
@@ -117,7 +117,7 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
     public void AnOrderServedInTimeCountsTheMindReaderAndLeavesTheCustomersTrayAsItWas()
     {
         Action.OnActionServiceEv += OnService;
-        Play("4_1", Tavern, l => _table = BuildTavern(l, "tableBrawl"));
+        Play("3_2", Tavern, l => _table = BuildTavern(l, "tableBrawl"));
         Until(Gameplay);
         Loop.Click(GameObject.Find("CoffeeMachine"));
         Until(() => Find<ActionRequireItemBrawl>("Brawler")?.IsActionFired() == true);
@@ -130,14 +130,14 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         NoErrors();
     }
 
-    // ---- J53 movie set (level 5_1, one scene to play): after a break the director calls the scene's actors (one wants a
+    // ---- J53 movie set (level 3_4, one scene to play): after a break the director calls the scene's actors (one wants a
     // coffee first), asks for the lights, the scene plays its lines, the director pays the actors and cuts
 
     [Fact]
     public void TheDirectorCallsActorsAsksForPropsThenTheScenePlaysItsLinesAndActorsArePaidWithTips()
     {
         Usable set = null;
-        Play("5_1", MovieSetScene, l => set = BuildMovieSet(l));
+        Play("3_4", MovieSetScene, l => set = BuildMovieSet(l));
         Until(() => set != null && set.GetComponent<StateSetRequireActors>() != null, 30);
         Until(() => Find<ActionActorRequireItem>("ActorA")?.IsActionFired() == true && Find<ActionAct>("ActorB") != null);
         Loop.Click(GameObject.Find("CoffeeMachine"));
@@ -163,14 +163,14 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         NoErrors();
     }
 
-    // ---- J54 theater (level 5_2): viewers queue at the door; checked tickets let them in for points (20, then 25), the
+    // ---- J54 theater (level 3_5): viewers queue at the door; checked tickets let them in for points (20, then 25), the
     // movie runs, they leave; checking tickets with nobody waiting does nothing
 
     [Fact]
     public void CheckedTicketsLetTheAudienceInForPointsThenTheMovieRunsAndTheAudienceLeaves()
     {
         Usable theater = null;
-        Play("5_2", TheaterScene, l => theater = BuildTheater(l));
+        Play("3_5", TheaterScene, l => theater = BuildTheater(l));
         Until(Gameplay);
         Loop.Click(theater.gameObject);
         Loop.Run(2);
@@ -192,14 +192,14 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         NoErrors();
     }
 
-    // ---- J55 decor NPCs (level 4_2): the dog by its place, a kid who comes to feed it, the bard who joins the seated
+    // ---- J55 decor NPCs (level 3_3): the dog by its place, a kid who comes to feed it, the bard who joins the seated
     // group for a coffee, the fireplace
 
     [Fact]
     public void TheDogEmotesByItsPlaceTheBardJoinsAGroupForACoffeeAndTheFireBurnsDown()
     {
         Usable fire = null;
-        Play("4_2", Tavern, l => fire = BuildDecor(l));
+        Play("3_3", Tavern, l => fire = BuildDecor(l));
         PlayerProfile.Data.Hints.Add("Wood");
         ActionDogFeeding dog = null;
         Until(() => (dog = Find<ActionDogFeeding>("Dog"))?.IsActionFired() == true);
@@ -214,7 +214,7 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         Until(() => dog.aData.emot == "sniffair");
         Loop.Click(GameObject.Find("DogPlace"));
         Until(() => Said("Meggie") == "Stop!");
-        Until(() => GameObject.Find("Kid") == null);
+        Until(() => GameObject.Find("Lad") == null);
         Assert.NotNull(Find<StateRequireFeeding>("DogPlace"));
 
         Assert.True(fire.transform.Find("Ashes").gameObject.activeSelf);
