@@ -9,8 +9,8 @@ using UnityEngine.UI;
 
 public static class ActorScene
 {
-    /// <summary>After the boot: starts level 1_1's Gameplay with profile <paramref name="profile"/> and runs until its customer orders at the counter.</summary>
-    public static Character Gameplay(string profile, int difficulty)
+    /// <summary>After the boot: starts level 1_1's (or <paramref name="level"/>'s) Gameplay with profile <paramref name="profile"/> and runs until its customer orders at the counter.</summary>
+    public static Character Gameplay(string profile, int difficulty, string level = "1_1")
     {
         LevelScene.Add();
         SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == LevelScene.Name) Level(); if (scene.name == "Hud") Hud(); };
@@ -20,7 +20,7 @@ public static class ActorScene
         AchievementManager.Instance.UpdateProfileAchievementData(PlayerProfile.Data);
         PlayerProfile.Data.introWatched = true;
         PlayerProfile.Data.difficulty = difficulty;
-        TMInitManager.currentLevel = "1_1";
+        TMInitManager.currentLevel = level;
         TMInitManager.choosenTimeline = TMLevel.TimelineType.Gameplay;
         LevelScene.UIManager();
         GameObject customer = null;

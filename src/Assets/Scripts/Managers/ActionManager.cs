@@ -124,7 +124,7 @@ public class ActionManager : BaseManager<ActionManager>
             MonoBehaviour[] monos = _actor.GetComponents<MonoBehaviour>();
             for (int i = monos.Length - 1; i > 0; --i)
             {
-                if (monos[i].GetComponent<Action>() != null)
+                if (monos[i] as Action != null)
                 {
                     DestroyImmediate(monos[i]);
                 }

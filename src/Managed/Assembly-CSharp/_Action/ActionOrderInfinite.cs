@@ -9,7 +9,7 @@ public class ActionOrderInfinite : ActionRequireItem
 		aData.usessatisfaction = string.Empty;
 		if (!GetComponent<Character>())
 		{
-			Character character = GameObject.FindGameObjectWithTag("Infinite").GetComponent<Character>();
+			Character character = Array.Find(UnityEngine.Object.FindObjectsOfType<Character>(), (Character c) => c.tag == "Infinite");
 			if ((bool)character.GetComponent<ActionOrderInfinite>())
 			{
 				UnityEngine.Object.Destroy(this);

@@ -2,8 +2,8 @@ public class ActionRequirePhoto : Action
 {
 	public override void Fire()
 	{
-		GetComponent<Character>()._satisfactionMetter.IsEnabled = true;
 		base.Fire();
+		GetComponent<Character>()._satisfactionMetter.IsEnabled = true;
 		OnActionFire();
 	}
 

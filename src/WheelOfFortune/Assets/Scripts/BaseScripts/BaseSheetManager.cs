@@ -92,6 +92,7 @@ public class BaseSheetManager<T> : BaseManager<T>
         }
 
         private void Resolve(DataRow row) {
+            if (resolved.Contains(row)) return;
             if (resolving.Contains(row)) {
                 Debug.LogWarning("Couldn't resolve inheritance; #id '" + row["#id"] + "' created a cycle in '" + table.TableName + "'");
                 return;

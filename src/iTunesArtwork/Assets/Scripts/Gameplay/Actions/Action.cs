@@ -220,6 +220,7 @@ public class Action : MonoBehaviour
 
         if (OnActionTimeoutEv != null)
         {
+            OnTimeoutEvent();
             OnActionTimeoutEv(this, _hash);
         }
             
