@@ -21,11 +21,12 @@ public class MainMenuTests : WorldTest, IDisposable
         foreach (string f in new[] { "storeController", "storeExtensions" }) typeof(IAPManager).GetField(f, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         typeof(BaseMenu).GetField("_changingState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         ((HashSet<BaseMenu>)typeof(BaseMenu).GetField("AnimatingMenus", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-        CEManager.inCEContent = TMStatics.debug = LevelButton.isLevelButtonBlocked = PauseMenu.fromLevelMenu = false;
+        CEManager.inCEContent = TMStatics.debug = LevelButton.isLevelButtonBlocked = PauseMenu.fromLevelMenu = TMInitManager.showShopHUD = false;
         TMStatics.scene = string.Empty;
         TMInitManager.GUI_SCENE_NAME = "GUI";
         TMInitManager.codeRev = 0;
         TMInitManager.ActivatePlayMode();
+        TMInitManager.isShopInMenuMode = true;
         if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
         base.Dispose();
     }

@@ -78,7 +78,7 @@ public abstract class ServiceLoopWorld : WorldTest, System.IDisposable
         Station("HelperHome", null, -8, 4, null, "HelperHome");
         Station("Poster", "posterUp", -6, 5);
         Usable stage = Station("Stage", "repairNeeded", 9, 1);
-        stage.usableStateFSM.AddTransition("repairNeeded", "onService", "repairing").AddTransition("repairing", "onComplete", "repaired");
+        stage.usableStateFSM.AddTransition("repairNeeded", "OnService", "repairing").AddTransition("repairing", "OnComplete", "repaired");
         stage.gameObject.AddComponent<BoxCollider2D>();
         var bar = Go("ProgressBar", stage.transform, 9, 2).AddComponent<FillCounter>();
         bar.fill = Go("Fill", bar.transform, 9, 2).transform;

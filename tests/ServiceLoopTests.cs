@@ -77,13 +77,14 @@ public class ServiceLoopTests : ServiceLoopWorld
         Assert.Equal(order, customer.GetComponent<Bubble>().GetCurrentBubble().GetComponentsInChildren<UnityEngine.UI.Image>().Select(i => i.sprite.name));
 
         int score = TMLevel.Instance.Score;
+        var scene = (PlayerProfile.Data as TMPlayerData)[1];
+        scene.SetServeCount("drink", 2); // the scene's tea unlocks at the third drink served
         Loop.Click(customer.gameObject);
         Until(() => Fired<ActionSimple>(customer));
         Assert.Empty(tray.items);
         Assert.Equal(30 + 20 + 50, TMLevel.Instance.Score - score); // full order, quick, the level's side objective (serve one)
-        var scene = (PlayerProfile.Data as TMPlayerData)[1];
-        Assert.Equal(1, scene.GetServeCount("drink"));
-        Assert.Contains("latte", scene.UnlockedProducts);
+        Assert.Equal(3, scene.GetServeCount("drink"));
+        Assert.Contains("tea", scene.UnlockedProducts);
         AssertNoErrors();
     }
 
