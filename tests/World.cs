@@ -13,6 +13,12 @@ public abstract class WorldTest : IDisposable
     protected WorldTest()
     {
         Loop.Reset();
+        // The game's statics as a new process starts them
+        TMInitManager.currentLevel = TMInitManager.currentScene = string.Empty;
+        TMInitManager.choosenTimeline = TMLevel.TimelineType.Intro;
+        TMInitManager.isShopModeActivated = TMInitManager.showShopHUD = TMStatics.debug = false;
+        TMInitManager.isShopInMenuMode = true;
+        typeof(PlayerProfile).GetField("data", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
     }
 
     public void Dispose()
