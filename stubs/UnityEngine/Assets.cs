@@ -20,11 +20,9 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        private readonly Dictionary<(int, int), Color> _pixels = new Dictionary<(int, int), Color>();
         public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public void SetPixel(int x, int y, Color color) { _pixels[(x, y)] = color; }
-        public Color GetPixel(int x, int y) { return _pixels.TryGetValue((x, y), out Color c) ? c : Color.clear; }
-        public void Apply() { }
+        /// <summary>No pixels are kept: there is no renderer.</summary>
+        public void SetPixel(int x, int y, Color color) { }
 
         /// <summary>A texture of the PNG's size (the pixels themselves are not decoded: there is no renderer).</summary>
         internal static Texture2D FromPng(byte[] data, string name)
@@ -169,7 +167,6 @@ namespace UnityEngine
     {
         public TextAsset(string text) { this.text = text; }
         public string text { get; }
-        public byte[] bytes { get { return Encoding.UTF8.GetBytes(text); } }
     }
 
     public class AssetBundle : Object

@@ -48,7 +48,6 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX, flipY;
 
         public override Bounds bounds
         {
@@ -139,7 +138,6 @@ namespace UnityEngine
     {
         public float alpha = 1f;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
     }
 
     public class Collider2D : Behaviour
@@ -237,11 +235,9 @@ namespace UnityEngine
         }
 
         public void SetTrigger(string name) { triggers.Add(name); }
-        public void ResetTrigger(string name) { triggers.Remove(name); }
         public void SetBool(string name, bool value) { _values[name] = value; }
         public bool GetBool(string name) { return _values.TryGetValue(name, out object v) && v is bool b && b; }
         public void SetInteger(string name, int value) { _values[name] = value; }
-        public int GetInteger(string name) { return _values.TryGetValue(name, out object v) && v is int i ? i : 0; }
         public void SetFloat(string name, float value) { _values[name] = value; }
         public void SetLayerWeight(int layerIndex, float weight) { _weights[layerIndex] = weight; }
         public float GetLayerWeight(int layerIndex) { return _weights.TryGetValue(layerIndex, out float w) ? w : layerIndex == 0 ? 1f : 0f; }
@@ -262,8 +258,6 @@ namespace UnityEngine
         public float pitch = 1f;
         public float panStereo;
         public float spatialBlend;
-        public bool playOnAwake = true;
-        public bool mute;
         private bool _playing;
         private float _start;
 
@@ -291,8 +285,6 @@ namespace UnityEngine
             _playing = true;
             _start = Time.realtimeSinceStartup + delay;
         }
-
-        public void PlayOneShot(AudioClip c) { }
 
         public void Stop() { _playing = false; }
     }

@@ -257,11 +257,6 @@ namespace StandIn
             _invokes.RemoveAll(i => i.Target == mb && (method == null || i.Method == method));
         }
 
-        internal static bool IsInvoking(MonoBehaviour mb, string method)
-        {
-            return _invokes.Any(i => i.Target == mb && i.Method == method);
-        }
-
         private static void RunInvokes()
         {
             foreach (Invocation inv in _invokes.ToArray())

@@ -320,11 +320,6 @@ namespace UnityEngine
             return Loop.World.FirstOrDefault(g => !IsNull(g) && g.activeInHierarchy && g.tag == tag);
         }
 
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            return Loop.World.Where(g => !IsNull(g) && g.activeInHierarchy && g.tag == tag).ToArray();
-        }
-
         internal override void DestroyNow()
         {
             if (_destroyed || _destroying) return;
@@ -436,13 +431,9 @@ namespace UnityEngine
 
         public void InvokeRepeating(string methodName, float time, float repeatRate) { Loop.AddInvoke(this, methodName, time, repeatRate); }
 
-        public void Invoke(string methodName, float time) { Loop.AddInvoke(this, methodName, time, -1f); }
-
         public void CancelInvoke() { Loop.CancelInvoke(this, null); }
 
         public void CancelInvoke(string methodName) { Loop.CancelInvoke(this, methodName); }
-
-        public bool IsInvoking(string methodName) { return Loop.IsInvoking(this, methodName); }
     }
 
     public class ScriptableObject : Object

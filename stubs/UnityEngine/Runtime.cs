@@ -16,10 +16,8 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float realtimeSinceStartup { get; private set; }
         public static float timeSinceLevelLoad { get { return time - _levelLoadTime; } }
-        public static int frameCount { get { return Loop.FrameCount; } }
         public static float timeScale = 1f;
         private static float _levelLoadTime;
 
@@ -28,7 +26,6 @@ namespace UnityEngine
             unscaledDeltaTime = dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
-            unscaledTime += dt;
             realtimeSinceStartup += dt;
         }
 
@@ -36,7 +33,7 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            time = deltaTime = unscaledDeltaTime = unscaledTime = realtimeSinceStartup = _levelLoadTime = 0;
+            time = deltaTime = unscaledDeltaTime = realtimeSinceStartup = _levelLoadTime = 0;
             timeScale = 1f;
         }
     }
@@ -103,8 +100,6 @@ namespace UnityEngine
         public static void LogError(object message) { Loop.Write("Error", message?.ToString()); }
         public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception e) { Loop.Write("Exception", e.ToString()); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
     }
 
     public class YieldInstruction { }
@@ -132,18 +127,9 @@ namespace UnityEngine
         public override bool keepWaiting { get { return Time.realtimeSinceStartup < _until; } }
     }
 
-    public class WaitUntil : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitUntil(Func<bool> predicate) { _predicate = predicate; }
-        public override bool keepWaiting { get { return !_predicate(); } }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
     }
 
     /// <summary>A running coroutine: a stack of enumerators and what the top one waits for.</summary>
@@ -236,12 +222,10 @@ namespace UnityEngine
     {
         public static string streamingAssetsPath { get { return Path.Combine(AppContext.BaseDirectory, "StreamingAssets"); } }
         public static string persistentDataPath { get { return Path.Combine(AppContext.BaseDirectory, "PersistentData"); } }
-        public static string dataPath { get { return AppContext.BaseDirectory; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static string identifier { get { return "com.standin.game"; } }
         public static string version { get { return "1.0"; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool isPlaying { get { return true; } }
         public static void OpenURL(string url) { Loop.OpenedUrls.Add(url); Loop.Write("Log", "OpenURL " + url); }
         /// <summary>Asks to quit (as closing the window does): every behaviour gets OnApplicationQuit, where CancelQuit may refuse.</summary>
         public static void Quit()
@@ -283,7 +267,6 @@ namespace UnityEngine
         internal static void Reload() { _values = null; }
 
         public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
         public static void DeleteAll() { Values.Clear(); if (File.Exists(FilePath)) File.Delete(FilePath); }
         public static void SetInt(string key, int value) { Values[key] = value; }
         public static void SetFloat(string key, float value) { Values[key] = value; }

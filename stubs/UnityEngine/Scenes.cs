@@ -13,7 +13,6 @@ namespace UnityEngine.SceneManagement
     public struct Scene
     {
         public string name { get; internal set; }
-        public bool isLoaded { get { return SceneManager.Loaded.Contains(name); } }
     }
 
     public static class SceneManager
@@ -23,14 +22,9 @@ namespace UnityEngine.SceneManagement
 
         /// <summary>Raised once a scene's objects are to be made: the host builds them here.</summary>
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
 
         /// <summary>Names of the loaded scenes, in load order (stand-in only).</summary>
         public static IReadOnlyList<string> LoadedScenes { get { return Loaded; } }
-
-        public static int sceneCount { get { return Loaded.Count; } }
-
-        public static Scene GetActiveScene() { return new Scene { name = Loop.CurrentScene }; }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
 
@@ -50,7 +44,6 @@ namespace UnityEngine.SceneManagement
             if (!Loaded.Remove(sceneName)) return false;
             foreach (GameObject go in Loop.World.ToArray())
                 if (go.scene == sceneName && go.transform.parent == null) Object.DestroyImmediate(go);
-            sceneUnloaded?.Invoke(new Scene { name = sceneName });
             return true;
         }
 
@@ -83,7 +76,6 @@ namespace UnityEngine.SceneManagement
             Loaded.Clear();
             _pending.Clear();
             sceneLoaded = null;
-            sceneUnloaded = null;
         }
     }
 }
@@ -99,11 +91,6 @@ namespace UnityEngine.Events
     {
         internal readonly List<Delegate> Listeners = new List<Delegate>();
         public void RemoveAllListeners() { Listeners.Clear(); }
-        public int GetPersistentEventCount() { return 0; }
-        protected void Call(params object[] args)
-        {
-            foreach (Delegate d in Listeners.ToArray()) d.DynamicInvoke(args);
-        }
     }
 
     [Serializable]

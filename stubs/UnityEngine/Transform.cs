@@ -34,13 +34,6 @@ namespace UnityEngine
             _parent._children.Add(this);
         }
 
-        public void SetAsFirstSibling()
-        {
-            if (_parent == null) return;
-            _parent._children.Remove(this);
-            _parent._children.Insert(0, this);
-        }
-
         public void SetParent(Transform p) { SetParent(p, true); }
 
         public void SetParent(Transform p, bool worldPositionStays)
@@ -83,14 +76,6 @@ namespace UnityEngine
             return t;
         }
 
-        public Transform FindChild(string n) { return Find(n); }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t._parent) if (t == p) return true;
-            return false;
-        }
-
         public IEnumerator GetEnumerator() { return _children.ToArray().GetEnumerator(); }
 
         public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
@@ -110,22 +95,13 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get { return TransformPoint(Vector3.zero, false); }
+            get { return _parent == null ? _localPosition : _parent.TransformPoint(_localPosition); }
             set { _localPosition = _parent == null ? value : _parent.InverseTransformPoint(value); }
         }
 
-        public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { _localRotation = Quaternion.Euler(value); } }
-
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 forward { get { return rotation * new Vector3(0, 0, 1); } }
-
-        public Vector3 TransformPoint(Vector3 p) { return TransformPoint(p, true); }
-
-        private Vector3 TransformPoint(Vector3 p, bool self)
+        private Vector3 TransformPoint(Vector3 p)
         {
-            Vector3 local = self ? _localRotation * Vector3.Scale(_localScale, p) + _localPosition : _localPosition;
+            Vector3 local = _localRotation * Vector3.Scale(_localScale, p) + _localPosition;
             return _parent == null ? local : _parent.TransformPoint(local);
         }
 
@@ -136,11 +112,7 @@ namespace UnityEngine
             return new Vector3(Div(v.x, _localScale.x), Div(v.y, _localScale.y), Div(v.z, _localScale.z));
         }
 
-        public void Translate(Vector3 translation) { position = position + rotation * translation; }
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
-
-        public void Rotate(Vector3 euler) { _localRotation = _localRotation * Quaternion.Euler(euler); }
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
+        public void Translate(float x, float y, float z) { position = position + rotation * new Vector3(x, y, z); }
     }
 
     public static class RectTransformUtility

@@ -111,11 +111,6 @@ namespace UnityEngine.UI
         }
     }
 
-    public class RawImage : MaskableGraphic
-    {
-        public Texture texture;
-    }
-
     public interface ILayoutElement
     {
         float minHeight { get; }
@@ -155,7 +150,6 @@ namespace UnityEngine.UI
     {
         public Sprite highlightedSprite { get; set; }
         public Sprite pressedSprite { get; set; }
-        public Sprite disabledSprite { get; set; }
     }
 
     public class Selectable : UIBehaviour, IDeselectHandler
@@ -163,7 +157,6 @@ namespace UnityEngine.UI
         public bool interactable = true;
         public Image image;
         public SpriteState spriteState;
-        public Graphic targetGraphic;
 
         public virtual bool IsInteractable() { return interactable && isActiveAndEnabled; }
 
@@ -231,7 +224,6 @@ namespace UnityEngine.UI
         public SliderEvent onValueChanged = new SliderEvent();
         public float minValue;
         public float maxValue = 1f;
-        public bool wholeNumbers;
         private float _value;
 
         public float value
@@ -240,7 +232,6 @@ namespace UnityEngine.UI
             set
             {
                 float v = Mathf.Clamp(value, minValue, maxValue);
-                if (wholeNumbers) v = Mathf.RoundToInt(v);
                 if (_value == v) return;
                 _value = v;
                 onValueChanged.Invoke(v);
@@ -270,7 +261,6 @@ namespace UnityEngine.UI
 
         public OnChangeEvent onValueChanged = new OnChangeEvent();
         public Text textComponent;
-        public int characterLimit;
         private string _text = string.Empty;
 
         public string text
@@ -279,7 +269,6 @@ namespace UnityEngine.UI
             set
             {
                 string v = value ?? string.Empty;
-                if (characterLimit > 0 && v.Length > characterLimit) v = v.Substring(0, characterLimit);
                 if (_text == v) return;
                 _text = v;
                 if (textComponent != null) textComponent.text = v;
@@ -309,7 +298,6 @@ namespace UnityEngine.UI
         public MovementType movementType = MovementType.Elastic;
         public Vector2 velocity;
         public float verticalNormalizedPosition;
-        public float horizontalNormalizedPosition;
 
         private void LateUpdate()
         {
@@ -346,7 +334,5 @@ namespace UnityEngine.UI
         public enum Constraint { Flexible, FixedColumnCount, FixedRowCount }
         public Constraint constraint;
         public int constraintCount = 2;
-        public Vector2 cellSize = new Vector2(100, 100);
-        public Vector2 spacing;
     }
 }
