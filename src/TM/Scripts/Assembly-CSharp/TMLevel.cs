@@ -79,6 +79,7 @@ public class TMLevel : BaseSheetManager<TMLevel>
     private Dictionary<string, HashSet<string>> _possibilities = new Dictionary<string, HashSet<string>>();
     private Dictionary<string, HashSet<string>> _forcedPossibilities = new Dictionary<string, HashSet<string>>();
     private MovieSet _movieSet;
+    private LevelInfoData _levelInfo;
     private Button _skipButton;
 
     public int Score
@@ -130,9 +131,9 @@ public class TMLevel : BaseSheetManager<TMLevel>
         levelNo = Utils.ToInt(level[1]);
         isChallenge = levelNo > (sceneNo == 7 ? 12 : 10);
 
-        LevelInfoData levelInfo = Singleton<BalanceSheet>.Instance.levelInfoData[LevelName];
-        playableCharacter = levelInfo.playableCharacter;
-        currency = levelInfo.currency;
+        _levelInfo = Singleton<BalanceSheet>.Instance.levelInfoData[LevelName];
+        playableCharacter = _levelInfo.playableCharacter;
+        currency = _levelInfo.currency;
         activeLocation = TMInitManager.currentScene;
     }
 
@@ -272,8 +273,7 @@ public class TMLevel : BaseSheetManager<TMLevel>
         LevelTime = 0f;
         timeLineFinished = false;
 
-        LevelInfoData levelInfo = Singleton<BalanceSheet>.Instance.levelInfoData[LevelName];
-        string music = type == TimelineType.Intro ? levelInfo.introMusic : type == TimelineType.Outro ? levelInfo.outroMusic : string.Empty;
+        string music = type == TimelineType.Intro ? _levelInfo.introMusic : type == TimelineType.Outro ? _levelInfo.outroMusic : string.Empty;
         if (!string.IsNullOrEmpty(music))
         {
             Singleton<SoundManager>.Instance.PlayMusic(music);
@@ -379,12 +379,11 @@ public class TMLevel : BaseSheetManager<TMLevel>
 
     public float GetScoreRange(int star)
     {
-        LevelInfoData levelInfo = Singleton<BalanceSheet>.Instance.levelInfoData[LevelName];
         string[][] scores =
         {
-            new[] { levelInfo.score0e, levelInfo.score1e, levelInfo.score2e },
-            new[] { levelInfo.score0, levelInfo.score1, levelInfo.score2 },
-            new[] { levelInfo.score0h, levelInfo.score1h, levelInfo.score2h }
+            new[] { _levelInfo.score0e, _levelInfo.score1e, _levelInfo.score2e },
+            new[] { _levelInfo.score0, _levelInfo.score1, _levelInfo.score2 },
+            new[] { _levelInfo.score0h, _levelInfo.score1h, _levelInfo.score2h }
         };
         return Utils.ToInt(scores[PlayerProfile.Data.difficulty][star]);
     }
@@ -540,7 +539,7 @@ public class TMLevel : BaseSheetManager<TMLevel>
 
     public int GetScenesAmount()
     {
-        return Utils.ToInt(Singleton<BalanceSheet>.Instance.levelInfoData[LevelName].scenesToPlay);
+        return Utils.ToInt(_levelInfo.scenesToPlay);
     }
 
     public float GetActorsDelay()
