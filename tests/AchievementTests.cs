@@ -25,7 +25,6 @@ public class AchievementTests : WorldTest, System.IDisposable
         TrophyBuyFrame.OnBuy -= _bought.Add;
         AchievementInfoFrame.OnAchievementCheck -= _checked.Add;
         Object.FindObjectOfType<BaseMenu>()?.ClearInputBlockList();
-        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
         base.Dispose();
     }
 
@@ -34,8 +33,6 @@ public class AchievementTests : WorldTest, System.IDisposable
     private static AchievementManager Am { get { return AchievementManager.Instance; } }
 
     private static PlayerProfileData Saved() { return PlayerProfileData.FromString(PlayerPrefs.GetString("PlayerProfile_Ann")); }
-
-    private static string Log() { return string.Join("\n", Loop.Log); }
 
     private class MainMenu : BaseMenu { public override void OnExitButton() { } }
 

@@ -7,15 +7,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class ActorTests : WorldTest, System.IDisposable
+public class ActorTests : WorldTest
 {
-    public new void Dispose()
-    {
-        TMInitManager.ActivatePlayMode();
-        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
-        base.Dispose();
-    }
-
     private static void Until(System.Func<bool> condition, float seconds = 60) { Assert.True(Loop.RunUntil(condition, seconds), string.Join("\n", Loop.Log)); }
 
     private static Character Gameplay(string profile, int difficulty = 1) { Boot(); return ActorScene.Gameplay(profile, difficulty); }

@@ -17,13 +17,10 @@ public class LevelPlayTests : WorldTest, System.IDisposable
     public new void Dispose()
     {
         TMLevel.OnTimelineStart -= OnTimelineStart;
-        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
         base.Dispose();
     }
 
     private void OnTimelineStart(object sender, System.Collections.Hashtable args) { _timelines.Add((string)args["timelineType"]); }
-
-    private static string Log() { return string.Join("\n", Loop.Log); }
 
     private static TMUIManager Play(string level, bool menus = false)
     {

@@ -19,14 +19,10 @@ public class LevelTests : WorldTest, System.IDisposable
     {
         TMLevel.OnTimelineStart -= OnTimelineStart;
         TMLevel.OnStarAcquired -= _stars.Add;
-        TMInitManager.ActivatePlayMode();
-        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
         base.Dispose();
     }
 
     private void OnTimelineStart(object sender, System.Collections.Hashtable args) { _timelines.Add((string)args["timelineType"]); }
-
-    private static string Log() { return string.Join("\n", Loop.Log); }
 
     private static void NewProfileAtLevel1_1(string profile, int difficulty = 0)
     {

@@ -25,13 +25,8 @@ public class MainMenuTests : WorldTest, IDisposable
         TMStatics.scene = string.Empty;
         TMInitManager.GUI_SCENE_NAME = "GUI";
         TMInitManager.codeRev = 0;
-        TMInitManager.ActivatePlayMode();
-        TMInitManager.isShopInMenuMode = true;
-        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
         base.Dispose();
     }
-
-    private static string Log() { return string.Join("\n", Loop.Log); }
 
     private static void NoErrors() { Assert.True(!Loop.Errors.Any(), string.Join("\n", Loop.Errors)); }
 

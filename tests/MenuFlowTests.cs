@@ -24,12 +24,9 @@ public class MenuFlowTests : WorldTest, IDisposable
     {
         TMLevel.OnTimelineStart -= OnTimelineStart;
         ClearSplashListeners();
-        TMInitManager.ActivatePlayMode();
-        TMInitManager.isShopInMenuMode = true;
         PlayerProfileNew.fromIntro = false;
         IntroType.GetField("WasIntroWatched").SetValue(null, false);
         IntroType.GetField("overlayAtStart").SetValue(null, true);
-        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
         base.Dispose();
     }
 
@@ -37,8 +34,6 @@ public class MenuFlowTests : WorldTest, IDisposable
     private static void ClearSplashListeners() { typeof(Splash).GetField("OnSplashEnd", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null); }
 
     private void OnTimelineStart(object sender, System.Collections.Hashtable args) { _timelines.Add((string)args["timelineType"]); }
-
-    private static string Log() { return string.Join("\n", Loop.Log); }
 
     // What every menu's input handler reads before it acts
     private static bool InputBlocked() { return (bool)typeof(BaseMenu).GetField("_changingState", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }

@@ -5,15 +5,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-public abstract class ServiceLoopWorld : WorldTest, System.IDisposable
+public abstract class ServiceLoopWorld : WorldTest
 {
-    public new void Dispose()
-    {
-        TMInitManager.ActivatePlayMode();
-        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
-        base.Dispose();
-    }
-
     protected static void Until(System.Func<bool> condition, float seconds = 60) { Assert.True(Loop.RunUntil(condition, seconds), string.Join("\n", Loop.Log)); }
 
     protected static bool Fired<T>(Component c) where T : Action { return c != null && c.GetComponent<T>() != null && c.GetComponent<T>().IsActionFired(); }

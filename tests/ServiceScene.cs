@@ -4,17 +4,8 @@ using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
 
-public abstract class ServiceWorld : WorldTest, System.IDisposable
+public abstract class ServiceWorld : WorldTest
 {
-    public new void Dispose()
-    {
-        TMInitManager.ActivatePlayMode();
-        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
-        base.Dispose();
-    }
-
-    protected static string Log() { return string.Join("\n", Loop.Log); }
-
     /// <summary>Boots from the Init scene holding <paramref name="scene"/>'s objects too, with a new profile at level 1_1.</summary>
     protected static void BootWithProfile(System.Action scene)
     {

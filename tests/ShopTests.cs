@@ -9,16 +9,8 @@ using UnityEngine.UI;
 using Xunit;
 using static StationScene;
 
-public class ShopTests : WorldTest, System.IDisposable
+public class ShopTests : WorldTest
 {
-    public new void Dispose()
-    {
-        TMInitManager.ActivatePlayMode();
-        TMInitManager.isShopInMenuMode = true;
-        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
-        base.Dispose();
-    }
-
     // Sprites/Normal and Sprites/Upgraded under a station or its upgradable
     private static void States(Transform t) { foreach (string s in new[] { "Normal", "Upgraded" }) Ui<SpriteRenderer>("Sprites/" + s + "/main", t); }
 

@@ -27,11 +27,8 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
     {
         SideObjective.OnSideObjectiveInit -= OnInit;
         SideObjective.OnSideObjectiveEnd -= OnEnd;
-        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
         base.Dispose();
     }
-
-    private static string Log() { return string.Join("\n", Loop.Log); }
 
     private static void Until(System.Func<bool> condition, float seconds = 60) { Assert.True(Loop.RunUntil(condition, seconds), Log()); }
 

@@ -6,16 +6,8 @@ using StandIn;
 using UnityEngine;
 using Xunit;
 
-public class SoundTests : WorldTest, System.IDisposable
+public class SoundTests : WorldTest
 {
-    public new void Dispose()
-    {
-        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
-        base.Dispose();
-    }
-
-    private static string Log() { return string.Join("\n", Loop.Log); }
-
     private static AudioSource[] Playing(string clip)
     {
         return Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.clip.name == clip).ToArray();

@@ -19,11 +19,8 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         Action.OnActionHiddenPicked -= OnPicked;
         Satisfaction.globalSatisfactionSpeedModifier = 1f;
         TMInitManager.choosenTimeline = TMLevel.TimelineType.Intro;
-        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
         base.Dispose();
     }
-
-    private static string Log() { return string.Join("\n", Loop.Log); }
 
     private static void Until(System.Func<bool> condition, float seconds = 60) { Assert.True(Loop.RunUntil(condition, seconds), Log()); }
 

@@ -21,8 +21,6 @@ public class StationTests : WorldTest, System.IDisposable
         UsableState.OnStateTimeoutEv -= OnState;
         global::Stocker.OnStockerEv -= OnStock;
         StateTableRequireCleaning.OnDirtStateChange -= OnDirt;
-        TMInitManager.ActivatePlayMode();
-        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
         base.Dispose();
     }
 

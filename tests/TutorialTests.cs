@@ -4,15 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class TutorialTests : WorldTest, System.IDisposable
+public class TutorialTests : WorldTest
 {
-    public new void Dispose()
-    {
-        TMInitManager.ActivatePlayMode();
-        if (PlayerProfile.Data != null) PlayerProfile.Instance.DeleteProfile(PlayerProfile.Data.ProfileName);
-        base.Dispose();
-    }
-
     private static void Until(System.Func<bool> condition, float seconds = 60) { Assert.True(Loop.RunUntil(condition, seconds), string.Join("\n", Loop.Log)); }
 
     private static void NoErrors() { Until(() => !Loop.Errors.Any(), 0); }

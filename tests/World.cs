@@ -53,6 +53,9 @@ public abstract class WorldTest : IDisposable
         new GameObject("TMInitManager").AddComponent<TMInitManager>();
     }
 
+    /// <summary>The game's log, for an assertion's message.</summary>
+    protected static string Log() { return string.Join("\n", Loop.Log); }
+
     protected static void AssertNoErrors()
     {
         Assert.Empty(Loop.Errors);
