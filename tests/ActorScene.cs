@@ -15,10 +15,7 @@ public static class ActorScene
         LevelScene.Add();
         SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == LevelScene.Name) Level(); if (scene.name == "Hud") Hud(); };
         Prefabs();
-        PlayerProfile.Instance.CreateProfile(profile);
-        PlayerProfile.Instance.SelectProfile(profile);
-        AchievementManager.Instance.UpdateProfileAchievementData(PlayerProfile.Data);
-        PlayerProfile.Data.introWatched = true;
+        WorldTest.NewProfile(profile);
         PlayerProfile.Data.difficulty = difficulty;
         TMInitManager.currentLevel = level;
         TMInitManager.choosenTimeline = TMLevel.TimelineType.Gameplay;

@@ -31,10 +31,7 @@ public static class LevelPlayScene
             b.AddComponent<RectTransform>().gameObject.AddComponent<BubbleSpeechPrefab>().text = Ui<Text>("Text", b.transform);
             Ui<RectTransform>("Tip", b.transform);
         });
-        PlayerProfile.Instance.CreateProfile("Ann");
-        PlayerProfile.Instance.SelectProfile("Ann");
-        AchievementManager.Instance.UpdateProfileAchievementData(PlayerProfile.Data);
-        PlayerProfile.Data.introWatched = true;
+        WorldTest.NewProfile("Ann");
         TMInitManager.currentLevel = level;
         TMInitManager.choosenTimeline = TMLevel.TimelineType.Intro;
         if (!menus) return LevelScene.UIManager();

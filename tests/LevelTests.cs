@@ -28,10 +28,7 @@ public class LevelTests : WorldTest, System.IDisposable
     {
         Boot();
         LevelScene.Add();
-        PlayerProfile.Instance.CreateProfile(profile);
-        PlayerProfile.Instance.SelectProfile(profile);
-        AchievementManager.Instance.UpdateProfileAchievementData(PlayerProfile.Data);
-        PlayerProfile.Data.introWatched = true;
+        NewProfile(profile);
         PlayerProfile.Data.difficulty = difficulty;
         TMInitManager.currentLevel = "1_1";
         TMInitManager.choosenTimeline = TMLevel.TimelineType.Intro;

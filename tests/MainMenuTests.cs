@@ -52,10 +52,7 @@ public class MainMenuTests : WorldTest, IDisposable
         TMInitManager.choosenTimeline = TMLevel.TimelineType.Intro;
         if (profile != null)
         {
-            PlayerProfile.Instance.CreateProfile("Ann");
-            PlayerProfile.Instance.SelectProfile("Ann");
-            AchievementManager.Instance.UpdateProfileAchievementData(PlayerProfile.Data);
-            PlayerProfile.Data.introWatched = true;
+            NewProfile("Ann");
             profile((TMPlayerData)PlayerProfile.Data);
         }
         if (fsm != null) _ui = MainMenuScene.UI(fsm);

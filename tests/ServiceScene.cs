@@ -10,10 +10,7 @@ public abstract class ServiceWorld : WorldTest
     protected static void BootWithProfile(System.Action scene)
     {
         LoadScene("Init", () => { InitScene(); scene(); }, UnityEngine.SceneManagement.LoadSceneMode.Single);
-        PlayerProfile.Instance.CreateProfile("Ann");
-        PlayerProfile.Instance.SelectProfile("Ann");
-        AchievementManager.Instance.UpdateProfileAchievementData(PlayerProfile.Data);
-        PlayerProfile.Data.introWatched = true;
+        NewProfile("Ann");
         TMInitManager.currentLevel = "1_1";
         TMInitManager.choosenTimeline = TMLevel.TimelineType.Intro;
     }

@@ -31,10 +31,7 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
     {
         Boot();
         LevelScene.Add(scene, build);
-        PlayerProfile.Instance.CreateProfile("Sam");
-        PlayerProfile.Instance.SelectProfile("Sam");
-        AchievementManager.Instance.UpdateProfileAchievementData(PlayerProfile.Data);
-        PlayerProfile.Data.introWatched = true;
+        NewProfile("Sam");
         TMInitManager.currentLevel = level;
         TMInitManager.choosenTimeline = TMLevel.TimelineType.Gameplay;
         _ui = LevelScene.UIManager();

@@ -15,10 +15,7 @@ public static class StationScene
         foreach (string clip in new[] { "no_no", "work_s", "work_n" }) Loop.Register("Prefabs/Actors/Animator/Meggie/" + clip, new AnimationClip { name = clip });
         Loop.Prefab("Prefabs/ActionFSM/actionSitFSM", f => f.AddComponent<PlayMakerFSM>().Load("start actionSit\nactionSit onTimeout actionLeave"));
         SceneManager.sceneLoaded += (scene, mode) => { if (scene.name == LevelScene.Name) build(); };
-        PlayerProfile.Instance.CreateProfile(profile);
-        PlayerProfile.Instance.SelectProfile(profile);
-        AchievementManager.Instance.UpdateProfileAchievementData(PlayerProfile.Data);
-        PlayerProfile.Data.introWatched = true;
+        WorldTest.NewProfile(profile);
         TMInitManager.currentLevel = "1_1";
         TMInitManager.choosenTimeline = TMLevel.TimelineType.Gameplay;
         if (shop) { TMInitManager.ActivateShopMode(); Singleton<TMInitManager>.Instance.InitLevel(); }

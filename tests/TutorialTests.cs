@@ -16,10 +16,7 @@ public class TutorialTests : WorldTest
         Boot();
         LevelScene.Add();
         TutorialScene.Add();
-        PlayerProfile.Instance.CreateProfile("Tia");
-        PlayerProfile.Instance.SelectProfile("Tia");
-        AchievementManager.Instance.UpdateProfileAchievementData(PlayerProfile.Data);
-        PlayerProfile.Data.introWatched = true;
+        NewProfile("Tia");
         TMInitManager.currentLevel = "1_9";
         TMInitManager.choosenTimeline = timeline;
         LevelScene.UIManager();

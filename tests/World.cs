@@ -53,6 +53,15 @@ public abstract class WorldTest : IDisposable
         new GameObject("TMInitManager").AddComponent<TMInitManager>();
     }
 
+    /// <summary>A new profile selected as the profile menu selects one (its achievements set up), the intro watched.</summary>
+    public static void NewProfile(string name)
+    {
+        PlayerProfile.Instance.CreateProfile(name);
+        PlayerProfile.Instance.SelectProfile(name);
+        AchievementManager.Instance.UpdateProfileAchievementData(PlayerProfile.Data);
+        PlayerProfile.Data.introWatched = true;
+    }
+
     /// <summary>The game's log, for an assertion's message.</summary>
     protected static string Log() { return string.Join("\n", Loop.Log); }
 
