@@ -42,9 +42,6 @@ namespace PaperPlaneTools
             return !IsRated && !IsDeclined && SessionCount >= Conditions.MinSessionCount && CustomEventCount >= Conditions.MinCustomEventsCount;
         }
 
-        /// <summary>Shows the rate alert if the conditions are met.</summary>
-        public void Show() { if (CheckConditionsAreMet()) ForceShow(); }
-
         public void ForceShow()
         {
             new Alert("Rate this app", "If you enjoy playing, would you mind taking a moment to rate it?")
