@@ -197,7 +197,8 @@ public static class SpecialLevelScene
     }
 
     // Hidden things in level 1_1's scene: a ring and a key spawned by their manager (after 2 s, then every 1-2 s), a cat
-    // peeking out every 2-3 s for 1 s, a mouse to catch within 5 s (its collider off in the shop), one running off after 1 s.
+    // peeking out every 2-3 s for 1 s, a mouse to catch within 5 s (its collider off in the shop), one running off after 1 s;
+    // the MouseHide clip's event kills the mouse at its end.
     public static void BuildHidden(Transform location)
     {
         Common(location);
@@ -212,7 +213,8 @@ public static class SpecialLevelScene
         {
             var mouse = Thing<Collectible>(name, location);
             mouse.animator = mouse.GetComponent<Animator>();
-            mouse.animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { new AnimationClip { name = "MouseHide", length = 0.5f } } };
+            var hide = new AnimationClip { name = "MouseHide", length = 0.5f, events = new[] { new AnimationEvent { time = 0.5f, functionName = "Kill" } } };
+            mouse.animator.runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { hide } };
             mouse.livingTime = name == "Mouse" ? 5 : 1;
         }
         GameObject.Find("Mouse").AddComponent(typeof(Collectible).Assembly.GetType("DisableColliderInShop"));

@@ -236,7 +236,8 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         Action.OnActionHiddenPicked += OnPicked;
         Play("1_1", LevelScene.Name, BuildHidden);
         var runaway = new Entered();
-        OnSceneLoaded(LevelScene.Name, () => GameObject.Find("Mouse2").GetComponent<Animator>().behaviours.Add(runaway));
+        GameObject ranOff = null;
+        OnSceneLoaded(LevelScene.Name, () => (ranOff = GameObject.Find("Mouse2")).GetComponent<Animator>().behaviours.Add(runaway));
         Until(Gameplay);
         GameObject mouse = GameObject.Find("Mouse");
         Assert.True(mouse.GetComponent<Collider2D>().enabled);
@@ -259,6 +260,8 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         Loop.Click(Object.FindObjectOfType<HidingObject>().gameObject);
         Assert.Equal(2, _picked);
         Assert.Equal(1, runaway.count);
+        Assert.True(ranOff == null);
+        Assert.Throws<System.InvalidOperationException>(() => Loop.Click(ranOff));
 
         Until(() => _ui.fsm.ActiveStateName == "LevelComplete", 90);
         Assert.Contains("<mouse>True</mouse>", PlayerPrefs.GetString("PlayerProfile_Sam"));

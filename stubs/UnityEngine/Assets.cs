@@ -111,6 +111,15 @@ namespace UnityEngine
     public class AnimationClip : Object
     {
         public float length { get; set; }
+        /// <summary>The clip's events, in time order, as the animation asset holds them.</summary>
+        public AnimationEvent[] events = new AnimationEvent[0];
+    }
+
+    /// <summary>A clip's event: the message sent to the animator's object when the clip passes its time.</summary>
+    public class AnimationEvent
+    {
+        public float time;
+        public string functionName;
     }
 
     public class RuntimeAnimatorController : Object

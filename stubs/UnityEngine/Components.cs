@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine: the built-in components. There is no renderer: renderers, canvases and
 // text hold their values (a renderer counts as visible while a camera's view holds its bounds); the camera
 // converts points for an orthographic view of the screen; the animator keeps the state last played and its
-// parameters; an audio source plays for its clip's length.
+// parameters, and sends the events of the clip it plays as time passes; an audio source plays for its clip's length.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -217,6 +217,8 @@ namespace UnityEngine
         private readonly Dictionary<string, object> _values = new Dictionary<string, object>();
         /// <summary>Triggers set and not yet consumed.</summary>
         public readonly HashSet<string> triggers = new HashSet<string>();
+        /// <summary>Per layer: the clip played, when it began and the index of its next event.</summary>
+        [NonSerialized] private readonly Dictionary<int, (AnimationClip clip, float start, int next)> _clips = new Dictionary<int, (AnimationClip, float, int)>();
 
         public void Play(string stateName) { Play(stateName, -1); }
 
@@ -225,6 +227,13 @@ namespace UnityEngine
             int l = Math.Max(layer, 0);
             _states[l] = stateName;
             var info = new AnimatorStateInfo { Name = stateName, normalizedTime = normalizedTime };
+            _clips.Remove(l);
+            AnimationClip clip = runtimeAnimatorController?.animationClips.FirstOrDefault(c => c != null && c.name == stateName);
+            if (clip != null && clip.events.Length > 0)
+            {
+                _clips[l] = (clip, Time.time, 0);
+                Loop.Animators.Add(this);
+            }
             foreach (StateMachineBehaviour b in behaviours.ToArray()) b.OnStateEnter(this, info, l);
         }
 
@@ -241,6 +250,18 @@ namespace UnityEngine
         public void SetFloat(string name, float value) { _values[name] = value; }
         public void SetLayerWeight(int layerIndex, float weight) { _weights[layerIndex] = weight; }
         public float GetLayerWeight(int layerIndex) { return _weights.TryGetValue(layerIndex, out float w) ? w : layerIndex == 0 ? 1f : 0f; }
+
+        /// <summary>Sends each event that the clips played have passed; false once none is left to send.</summary>
+        internal bool SendEvents()
+        {
+            foreach (int l in _clips.Keys.ToArray())
+                while (_clips.TryGetValue(l, out var p) && p.next < p.clip.events.Length && p.clip.events[p.next].time <= (Time.time - p.start) * speed)
+                {
+                    _clips[l] = (p.clip, p.start, p.next + 1);
+                    gameObject.SendMessage(p.clip.events[p.next].functionName);
+                }
+            return _clips.Values.Any(p => p.next < p.clip.events.Length);
+        }
     }
 
     public class Animation : Behaviour

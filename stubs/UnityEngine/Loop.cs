@@ -24,6 +24,8 @@ namespace StandIn
         private static readonly List<Invocation> _invokes = new List<Invocation>();
         private static List<MonoBehaviour> _deferred;
         internal static readonly Dictionary<string, Object> Assets = new Dictionary<string, Object>();
+        /// <summary>Animators playing a clip with events still to send.</summary>
+        internal static readonly HashSet<Animator> Animators = new HashSet<Animator>();
 
         internal static bool BuildingAsset;
         internal static bool LoadingScene;
@@ -52,7 +54,7 @@ namespace StandIn
         {
             foreach (GameObject go in World.ToArray())
                 if (go.transform.parent == null) { try { go.DestroyNow(); } catch (Exception e) { Write("Exception", e.ToString()); } }
-            World.Clear(); _behaviours.Clear(); _toDestroy.Clear(); _invokes.Clear(); Assets.Clear();
+            World.Clear(); _behaviours.Clear(); Animators.Clear(); _toDestroy.Clear(); _invokes.Clear(); Assets.Clear();
             _deferred = null; BuildingAsset = false; CurrentScene = "Untitled"; FrameCount = 0;
             Time.Reset(); Input.Reset(); SceneManager.Reset(); Screen.Reset();
             UnityEngine.Random.InitState(0);
@@ -99,6 +101,8 @@ namespace StandIn
             RunStarts();
             foreach (MonoBehaviour mb in Active()) Messages.Invoke(mb, "FixedUpdate");
             foreach (MonoBehaviour mb in Active()) Messages.Invoke(mb, "Update");
+            foreach (Animator a in Animators.ToArray())
+                if (Object.IsNull(a) || a.isActiveAndEnabled && !a.SendEvents()) Animators.Remove(a);
             RunInvokes();
             foreach (MonoBehaviour mb in _behaviours.ToArray())
                 if (!Object.IsNull(mb))
