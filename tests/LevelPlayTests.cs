@@ -43,16 +43,18 @@ public class LevelPlayTests : WorldTest, System.IDisposable
     private static Action Create(string id) { return ActionManager.Instance.CreateAction(ActionManager.Instance[id], GameObject.Find("Main Camera")); }
 
     [Fact]
-    public void AChallengeLevelVisitsItsSecondLocationJumpsAheadAndEndsWithoutAnOutro()
+    public void AChallengeLevelVisitsItsSecondLocationIsSkippedBackToItsFirstJumpsAheadAndEndsWithoutAnOutro()
     {
         TMUIManager ui = Play("1_11");
         Assert.True(Loop.RunUntil(() => Object.FindObjectOfType<TMLevel>()?.activeLocation == LevelPlayScene.Street), Log());
         TMLevel level = TMLevel.Instance;
         Image black = GameObject.Find("Canvas").transform.Cast<Transform>().Last().GetComponent<Image>();
         Assert.True(black.color.a == 1f && GameObject.Find(LevelPlayScene.Street) && !GameObject.Find(LevelScene.Name));
-        Assert.True(Loop.RunUntil(() => _timelines.Contains("Gameplay"), 20), Log());
-        Assert.True(GameObject.Find(LevelScene.Name) && !GameObject.Find(LevelPlayScene.Street) && black == null);
-        Assert.Contains("Warning: Action TL_00 starting at 0:00 was not created (no #action)", Loop.Log);
+        Assert.True(Loop.RunUntil(() => black == null), Log());
+        Loop.Click(HUD.Instance.skipBtn.gameObject); // in the street: gameplay starts where the intro started
+        Assert.True(_timelines.Contains("Gameplay") && level.activeLocation == LevelScene.Name);
+        Assert.True(GameObject.Find(LevelScene.Name) && !GameObject.Find(LevelPlayScene.Street));
+        Assert.Contains("Warning: Action TL_03 starting at 0:03 was not created (no #action)", Loop.Log);
         HUD.HudElements h = HUD.Instance.CurrentHUD;
         Assert.True(h.levelText.text == "Challenge" && h.challengeBar.gameObject.activeSelf && !h.scoreBar.gameObject.activeSelf && !h.diamond.activeSelf);
 

@@ -273,6 +273,13 @@ public class TMLevel : BaseSheetManager<TMLevel>
         LevelTime = 0f;
         timeLineFinished = false;
 
+        // Gameplay starts where the intro started, even when the intro was skipped in another location
+        TMTimeline intro;
+        if (type == TimelineType.Gameplay && _timelines.TryGetValue(TimelineType.Intro, out intro) && intro.StartingLocation != string.Empty && intro.StartingLocation != activeLocation)
+        {
+            ChangeLocation(intro.StartingLocation);
+        }
+
         string music = type == TimelineType.Intro ? _levelInfo.introMusic : type == TimelineType.Outro ? _levelInfo.outroMusic : string.Empty;
         if (!string.IsNullOrEmpty(music))
         {
