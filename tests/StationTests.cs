@@ -261,7 +261,7 @@ public class StationTests : WorldTest, System.IDisposable
     }
 
     [Fact]
-    public void WaitingStationsTimeOutAfterTheirDurationAndABlockedPhoneAtOnce()
+    public void WaitingStationsTimeOutAfterTheirDurationAndAnAnsweredPhoneMovesOnAndIsBlocked()
     {
         Boot();
         UsableState.OnStateTimeoutEv += OnState;
@@ -270,7 +270,7 @@ public class StationTests : WorldTest, System.IDisposable
         {
             bowl = Station("Bowl", 3, 2, null, "start bowlEmpty;bowlEmpty OnService bowlFeeding;bowlFeeding OnTimeout bowlEmpty", "Table");
             bowl.gameObject.AddComponent<BoxCollider2D>().enabled = false;
-            phone = Station("Phone", -3, -3, null, "start phoneIdle;phoneIdle OnRing phoneRinging;phoneRinging OnTimeout phoneIdle");
+            phone = Station("Phone", -3, -3, null, "start phoneIdle;phoneIdle OnRing phoneRinging;phoneRinging OnTimeout phoneIdle;phoneRinging OnComplete phoneIdle");
             Object.DestroyImmediate(phone.nodeNPC.gameObject);
             phone.gameObject.AddComponent<Animator>();
         });
@@ -290,7 +290,13 @@ public class StationTests : WorldTest, System.IDisposable
         Enter<StateSimple>(phone);
         Assert.True(plays("phone_shown"));
         Assert.Equal(new[] { "Phone phoneRinging" }, _events);
-        phone.isBlocked = true;
+        phone.SendFSMEvent("OnRing"); // answered: the player's answer completes it, and blocks the phone
+        Loop.Step();
+        Loop.Click(phone.gameObject);
+        start = Time.time;
+        Enter<StateSimple>(phone);
+        Assert.True(State(phone) == "StateSimple phoneIdle" && Time.time - start < 2 && phone.isBlocked && plays("phone_shown"));
+        Assert.Single(_events);
         phone.SendFSMEvent("OnRing");
         Loop.Step();
         Assert.Equal("StateSimple phoneIdle", State(phone));
