@@ -200,26 +200,31 @@ public class ActorTests : WorldTest
     [Fact]
     public void PatienceHoldsThroughTheGraceThenFallsAsksForHelpAndTimesOutAtZero()
     {
-        Gameplay("Ed", 0).ForceLeave();
+        Gameplay("Ed", 2).ForceLeave();
         var help = new List<float>();
         ActionEvHandler onHelp = (s, h) => help.Add(Time.time);
         Action.OnActionNeedHelpEv += onHelp;
         try
         {
-            // easy: grace 1.5 x 2 s, hearts fall at half speed; the customer thinks first, then orders for 30 s
+            // hard: 4 hearts, grace 0.5 x 2 s, hearts fall at 1.5 times the speed; the customer thinks first, then orders for 30 s
             Character customer = Spawn("actionThink");
             Until(() => Fired<ActionRequireItem>(customer));
             float start = Time.time;
             Satisfaction patience = customer.GetComponent<Satisfaction>();
             SatisfactionMetter meter = customer._satisfactionMetter;
-            Loop.Run(2.5f);
-            Assert.Equal(100, patience.SatisfactionLevel);
-            Assert.Equal(5, meter.images.Count(i => i.gameObject.activeSelf));
+            Loop.Run(0.8f);
+            Assert.Equal(80, patience.SatisfactionLevel);
+            Assert.Equal(4, meter.images.Count(i => i.gameObject.activeSelf));
             Until(() => help.Count > 0, 5);
-            Assert.InRange(help[0] - start, 2.9f, 3.2f);
-            Loop.Run(30f);
-            Assert.InRange(patience.SatisfactionLevel, 48, 52);
-            Assert.Equal(3, meter.images.Count(i => i.gameObject.activeSelf));
+            Assert.InRange(help[0] - start, 0.9f, 1.2f);
+            Loop.Step();
+            Assert.InRange(patience.SatisfactionLevel, 79, 80);
+            Loop.Run(10f);
+            Assert.InRange(patience.SatisfactionLevel, 38, 42);
+            Assert.Equal(2, meter.images.Count(i => i.gameObject.activeSelf));
+            patience.SatisfactionLevel = 60;
+            Loop.Step();
+            Assert.Equal(60, patience.SatisfactionLevel);
             Until(() => customer.GetComponent<ActionDestroy>() != null, 40);
             Assert.Equal(0, patience.SatisfactionLevel);
             Until(() => customer == null);

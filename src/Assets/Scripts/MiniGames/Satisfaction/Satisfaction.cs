@@ -145,7 +145,7 @@ public class Satisfaction : MonoBehaviour
                 }
             }
             
-            _counter = (value / 100f) * _maxTime;
+            _counter = (value / (float)_startingLevel) * _maxTime;
             if (OnValueChanged != null) {
                 OnValueChanged (_satisfactionLevel);
             }
