@@ -72,6 +72,7 @@ public class ShopTests : WorldTest
         Loop.Click(upgradable.gameObject);
         Assert.True(menu.isVisible && menu.gameObject.activeSelf);
         Assert.Equal(new[] { "Big stove", "Cooks twice as fast", "40" }, menu.GetComponentsInChildren<Text>().Select(t => t.text));
+        Assert.Equal("Upgrades/stove_up", menu.transform.Find("Mask/UpgradeImage").GetComponent<Image>().sprite?.name);
         Loop.Click(menu.transform.Find("UpgradeBtn").gameObject);
         Assert.Equal(10, PlayerProfile.Data.money);
         Assert.True(upgradable.isUpgraded && upgradable.transform.Find("Sprites/Upgraded").gameObject.activeSelf && !upgradable.transform.Find("Sprites/Normal").gameObject.activeSelf);

@@ -58,7 +58,7 @@ public class UpgradeMenu : MonoBehaviour
         _header.text = _currentUpgradable.GetName();
         _description.text = _currentUpgradable.GetDescription();
         _cost.text = _currentUpgradable.GetCost().ToString();
-        _image.sprite = _currentUpgradable.GetSprite();
+        Singleton<IconManager>.Instance.LoadSprite(_image, "Upgrades/" + _currentUpgradable.GetSpriteName());
 
         Outline outline = _upgradeBtn.transform.Find("Text").GetComponent<Outline>();
 
