@@ -137,21 +137,21 @@ public class ServiceLoopTests : ServiceLoopWorld
             Until(() => Fired<ActionRequireItem>(second));
             Loop.Click(second.gameObject);
             Until(() => Fired<ActionSimple>(first) && Fired<ActionSimple>(second));
+            Find("CashRegister").AddComponent<UpgradeBonusTips>();
             Satisfaction.globalSatisfactionSpeedModifier = 0;
             int score = TMLevel.Instance.Score, points = first.GetComponent<Satisfaction>().GetPoints() + second.GetComponent<Satisfaction>().GetPoints();
             Loop.Click(Find("CashRegister"));
             Until(() => cashed.Count == 1);
-            Assert.Equal(points + 10 + 10 + 20, TMLevel.Instance.Score - score); // a tip for each coffee, the combo of two
+            Assert.Equal(10 + points + 10 + 10 + 20, TMLevel.Instance.Score - score); // the upgrade's bonus tip, a tip for each coffee, the combo of two
             Assert.Equal(2, cashed[0]["customersserved"]);
-            Assert.Equal(20, cashed[0]["tip"]);
+            Assert.Equal(10 + points - 30, cashed[0]["tip"]); // the cash gained beyond 30
             Until(() => first == null && second == null);
 
-            // nobody pays: no cash, not even the register's tips upgrade
-            Find("CashRegister").AddComponent<UpgradeBonusTips>();
+            // nobody pays: the upgrade's bonus tip still comes at each use, less than 30
             score = TMLevel.Instance.Score;
             Loop.Click(Find("CashRegister"));
             Until(() => cashed.Count == 2);
-            Assert.Equal(score, TMLevel.Instance.Score);
+            Assert.Equal(score + 10, TMLevel.Instance.Score);
             Assert.Equal(0, cashed[1]["tip"]);
             AssertNoErrors();
         }

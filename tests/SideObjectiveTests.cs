@@ -180,7 +180,6 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
                 break;
             case "brew": Serve(1, false); Until(() => Fill.fillAmount > 0.3f && Fill.fillAmount < 0.7f); Loop.Run(2); break;
             case "mouse": GameObject m = Find("Mouse"); Loop.Click(m); Loop.Run(1); Assert.False(m.activeSelf); break;
-            case "tip": Find("CoffeeSlot").GetComponent<SlotItem>().bonuses = "Tip"; Serve(); break;
             default: Serve(); break;
         }
     }
@@ -232,10 +231,10 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
     [InlineData("9_8", null), InlineData("8_5", null), InlineData("8_9", null), InlineData("9_9", "all"), InlineData("8_1", "mouse"), InlineData("8_6", "brew")]
     public void CountingKindsCompleteOnTheEventsTheyCount(string level, string how) { Completes(level, how); }
 
-    // Amounts carried by the events add up: items served at once (9_6), tips (9_7: the coffee tips), distance walked (9_10).
+    // Amounts carried by the events add up: items served at once (9_6), tips (9_7), distance walked (9_10).
     [Theory]
-    [InlineData("9_6", null), InlineData("9_7", "tip"), InlineData("9_10", null)]
-    public void AmountKindsCompleteWhenTheirSumIsReached(string level, string how) { Completes(level, how); }
+    [InlineData("9_6"), InlineData("9_7"), InlineData("9_10")]
+    public void AmountKindsCompleteWhenTheirSumIsReached(string level) { Completes(level); }
 
     // Consecutive services: the same actor twice (8_4), two deliveries within the combo's time (8_2, 8_3).
     [Theory]

@@ -29,6 +29,10 @@ public class ActionCashRegister : Action
             _bonusTip += (int)b.GetBonus();
         }
 
+        _cahsGained += _bonusTip;
+
+        Singleton<TMLevel>.Instance.Score += _bonusTip;
+
         List<Character> tipClients = new List<Character>();
 
         List<Action> payActions = FindObjectsOfType<Action>()
@@ -48,6 +52,7 @@ public class ActionCashRegister : Action
             // Calculating points
             int points = sat.GetPoints();
             Singleton<TMLevel>.Instance.Score += points;
+            _cahsGained += points;
             
             // Calculaing tips
             int tips = 0;
@@ -60,7 +65,6 @@ public class ActionCashRegister : Action
             }
             int resultTip = tips;
             Singleton<TMLevel>.Instance.Score += resultTip;
-            _cahsGained += resultTip;
 
             // Visual bonus - only if points bigger than 0
             VisualizeTip(chara, resultTip);
@@ -86,8 +90,6 @@ public class ActionCashRegister : Action
              
         if (tipClients.Count != 0)
         {
-            _cahsGained += _bonusTip;
-            Singleton<TMLevel>.Instance.Score += _bonusTip;
             Singleton<BonusManagerV2>.Instance.ResetCascade();
             Usable usable = GetActionUsable();
 
@@ -151,7 +153,12 @@ public class ActionCashRegister : Action
     {
         base.OnCompleteEvent();
         _hash.Add("customersserved", _customersServed);
-        _hash.Add("tip", _cahsGained);
+        int t = 0;
+        if(_cahsGained > 30)
+        {
+            t = _cahsGained - 30;
+        }
+        _hash.Add("tip", t);
         _cahsGained = 0;
     }
 
