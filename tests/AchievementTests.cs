@@ -274,7 +274,7 @@ public class AchievementTests : WorldTest, System.IDisposable
         Assert.DoesNotContain(room.trophies, t => t.unlockedIcon.enabled);
         Assert.False(room.trophies[3].gameObject.activeSelf);
         Loop.Click(room.trophies[2].gameObject);
-        Assert.True(frame.gameObject.activeSelf && !frame.buyButton.interactable);
+        Assert.True(frame.gameObject.activeSelf && !frame.buyButton.interactable && frame.trophyTitle.text == "Bronze statue");
         Loop.Click(frame.backBtn.gameObject);
         Loop.Run(0.5f);
 
