@@ -1,6 +1,6 @@
 // Test helper: a level started from the in-game state with a new profile, and what levels show beyond level 1_1's scenes
-// (LevelScene): a second location, the camera container and a lamp; the HUD's challenge bar, icons, clock and pop-ups; the
-// level complete screen's content; the text bubble prefab.
+// (LevelScene): a second location, the camera container and a lamp; the HUD's challenge bar, icons, clock and pop-ups and
+// the bubble layer; the level complete screen's content; the text bubble, kid and steam particle prefabs.
 using System.Linq;
 using System.Reflection;
 using Engine.Base.UI;
@@ -31,6 +31,9 @@ public static class LevelPlayScene
             b.AddComponent<RectTransform>().gameObject.AddComponent<BubbleSpeechPrefab>().text = Ui<Text>("Text", b.transform);
             Ui<RectTransform>("Tip", b.transform);
         });
+        Loop.Register("Prefabs/Actors/Kid", Resources.Load("Prefabs/Actors/Customer"));
+        foreach (string clip in new[] { "idle", "walk_n", "walk_e", "walk_s", "walk_w" }) Loop.Register("Prefabs/Actors/Animator/Kid/" + clip, new AnimationClip { name = clip });
+        Loop.Prefab("Prefabs/Particles/Steam", p => p.AddComponent<ParticleSystem>());
         WorldTest.NewProfile("Ann");
         TMInitManager.currentLevel = level;
         TMInitManager.choosenTimeline = TMLevel.TimelineType.Intro;
@@ -69,6 +72,7 @@ public static class LevelPlayScene
         camera.transform.SetParent(Go("CameraContainer").transform);
         Set(camera.AddComponent<CameraScaller>(), "_targetSize", 3f);
         Go("Lamp", GameObject.Find(LevelScene.Name).transform).AddComponent<Togglable>().objectToToggle = Go("Light", GameObject.Find("Lamp").transform);
+        GameObject.Find("Lamp").AddComponent<SpriteRenderer>();
     }
 
     private static ProgressBar Bar(string name, Transform parent)
@@ -91,6 +95,9 @@ public static class LevelPlayScene
     {
         HUD.HudElements h = hud.horizontal;
         h.root.AddComponent<CanvasGroup>();
+        GameObject layer = GameObject.Find("BubbleCanvas");
+        layer.AddComponent<CanvasScaler>();
+        layer.transform.Find("Panel").gameObject.AddComponent<BubbleCanvas>().rectTransform = layer.transform.Find("Panel").gameObject.AddComponent<RectTransform>();
         h.challengeBar = Bar("ChallengeBar", h.root.transform);
         h.mouse = Anim(Go("Mouse", h.root.transform)).gameObject;
         h.diamond = Anim(Ui<Image>("Diamond", h.root.transform).gameObject).gameObject;

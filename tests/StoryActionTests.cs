@@ -102,7 +102,9 @@ public class StoryActionTests : WorldTest, System.IDisposable
     public void ScriptedActionsActAndEndAfterTheirTime()
     {
         GameObject camera = GameObject.Find("Main Camera"), meggie = GameObject.Find("Meggie");
-        foreach (string id in new[] { "actionPlaySound", "actionPlayMusic", "actionToggleOn", "actionCameraZoom", "actionDisableUsable", "actionFadeHud" }) Create(id, camera);
+        Create("actionPlayAnimation", meggie);
+        Create("actionRetrospect");
+        foreach (string id in new[] { "actionPlaySound", "actionPlayMusic", "actionToggleOn", "actionCameraZoom", "actionDisableUsable", "actionFadeHud", "actionPlaySoundLooping", "actionPlayParticles" }) Create(id, camera);
         Create("actionAddAnimationPrefix", meggie);
         Action spawn = Create("actionSpawn");
         Assert.Equal(GameObject.Find("Exit").transform.position, spawn.transform.position);
@@ -114,11 +116,32 @@ public class StoryActionTests : WorldTest, System.IDisposable
         Assert.Equal(3f, camera.GetComponent<Camera>().orthographicSize, 2);
         Assert.Equal(0f, HUD.Instance.CurrentHUD.root.GetComponent<CanvasGroup>().alpha);
         Assert.Equal(2, Loop.Log.Count(l => l == "Log: Now playing menu_theme"));
-        Create("actionCameraUnzoom", camera);
+        AudioSource loop = GameObject.Find("Fryer").GetComponent<AudioSource>();
+        Assert.True(loop.isPlaying && loop.loop && GameObject.Find("CoffeeSteam").GetComponent<ParticleSystem>().isPlaying);
+        Assert.Equal("yawn", ((AnimatorOverrideController)meggie.GetComponent<Animator>().runtimeAnimatorController)["idle"].name);
+        Assert.True(meggie.transform.Find("Sprite").gameObject.layer == LayerMask.NameToLayer("TransparentFX") && MaterialManager.Instance[MaterialManager.Mat.SEPIA].GetFloat("_Fill") == 1f);
+        foreach (string id in new[] { "actionCameraUnzoom", "actionStopLoopingSound", "actionStopParticles" }) Create(id, camera);
+        Create("actionMergedAnimation", meggie);
         Create("actionMecanim", meggie);
+        Assert.False(GameObject.Find("Lamp").GetComponent<SpriteRenderer>().enabled);
         Loop.Run(0.6f);
         Assert.True(camera.GetComponent<Camera>().orthographicSize > 6 && meggie.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("wave"));
+        Assert.True(!loop.isPlaying && !GameObject.Find("CoffeeSteam") && !GameObject.Find("Lamp"));
         Assert.True(Loop.RunUntil(() => spawn.IsActionFired()));
+
+        // the customer at the counter orders; a ghost at the coffee machine drops every customer's patience, then fades away
+        Action order = Create("actionOrder");
+        ImageBubble bubble = GameObject.Find("CoffeeMachine").GetComponent<Usable>().imageBubble = ActorScene.ImageBubble();
+        bubble.gameObject.AddComponent<CanvasGroup>();
+        Action drop = Create("actionDropSatisfactionGlobal");
+        Assert.True(Loop.RunUntil(() => drop.IsActionFired()));
+        Assert.True(order.GetComponent<Satisfaction>().SatisfactionLevel == 40 && bubble.gameObject.activeSelf);
+        Assert.True(Loop.RunUntil(() => drop == null));
+        Create("actionGhostStationary");
+        SpriteRenderer ghost = GameObject.Find("Kid/Sprite").GetComponent<SpriteRenderer>();
+        Loop.Run(0.3f);
+        Assert.InRange(ghost.color.a, 0.1f, 0.9f);
+        Assert.True(Loop.RunUntil(() => !GameObject.Find("Kid")));
         AssertNoErrors();
     }
 }
