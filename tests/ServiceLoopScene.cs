@@ -98,7 +98,8 @@ public abstract class ServiceLoopWorld : WorldTest
         Fsm("ActionFSM/actionThinkAboutFSM", "start actionThinkAbout\nactionThinkAbout onTimeout actionOrder\nactionOrder onService actionPay" + pay);
         Fsm("ActionFSM/actionOrderSetFSM", "start actionOrderSet\nactionOrderSet onService actionPay" + pay);
         Fsm("ActionFSM/actionRequirePhotoFSM", "start actionRequirePhoto\nactionRequirePhoto onService actionPay" + pay);
-        Fsm("ActionFSM/actionOrderChairFSM", "start actionOrderChair\nactionOrderChair onService actionChangeClothes\nactionChangeClothes onService actionPay" + pay);
+        Fsm("ActionFSM/actionOrderChairFSM", "start actionOrderChair\nactionOrderChair onService actionChangeClothes\nactionChangeClothes onService actionRequireSetUp\n"
+            + "actionRequireSetUp onTimeout actionRequireAction\nactionRequireAction onTimeout actionPay" + pay);
         Fsm("ActionFSM/actionInitiateInfiniteEatingFSM", "start actionInitiateInfiniteEating\nactionInitiateInfiniteEating onTimeout actionOrderInfinite\n"
             + "actionOrderInfinite onService actionEatInfinite\nactionEatInfinite onService actionOrderInfinite" + pay);
         Fsm("UsableFSM/usableInfiniteTableFSM", "start tableInfinite");

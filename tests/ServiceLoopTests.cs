@@ -99,6 +99,10 @@ public class ServiceLoopTests : ServiceLoopWorld
         Until(() => Fired<ActionChangeClothes>(customer));
         Assert.Equal("actionHold", meggie.GetComponent<Action>().aData.id);
         Assert.True(Find("Chair").GetComponent<Usable>().isBusy);
+        // dressed, he asks for his set-up, then for an act, each in his bubble for its time
+        System.Func<string> asks = () => customer.GetComponent<Bubble>().GetCurrentBubble()?.GetComponentInChildren<UnityEngine.UI.Image>()?.sprite?.name;
+        Until(() => Fired<ActionRequireSetUp>(customer) && asks() == "exclamation");
+        Until(() => Fired<ActionRequireAction>(customer) && asks() == "Mic");
         Until(() => Fired<ActionSimple>(customer) && customer.GetComponent<ActionSimple>().aData.id == "actionPay");
         Assert.Equal("Customercoffee", customer.name);
         AssertNoErrors();

@@ -31,13 +31,16 @@ public class StationTests : WorldTest, System.IDisposable
     {
         Boot();
         UsableState.OnStateStartEv += OnState;
-        Usable sign = null;
+        Usable sign = null, booth = null;
         Gameplay("Jo", () =>
         {
             sign = Station("Sign", 3, -3, "tea", "start signOn;signOn OnTimeout signOff");
             Go("shadow", sign.transform).AddComponent<SpriteRenderer>().material = new Material(Shader.Find("Sprites/Default")) { name = "Shadow" };
             Station("Broken", -3, -3, "tea", "start noSuchState");
             Go("Handle", sign.transform, 3, -3).AddComponent<MouseEventToTarget>().target = sign.gameObject;
+            booth = Station("Booth", 3, 2, null, "start boothWorking;boothWorking OnTimeout boothFree", "Table");
+            booth.gameObject.AddComponent<UpgradableLinker>();
+            foreach (string door in new[] { "closed", "open" }) Ui<SpriteRenderer>("Sprites/Normal/" + door, booth.transform);
         });
         Until(() => _events.Contains("Sign signOff"));
         Assert.Equal(new[] { "Sign signOn", "Sign signOff" }, _events.Where(e => e.StartsWith("Sign")));
@@ -55,6 +58,14 @@ public class StationTests : WorldTest, System.IDisposable
         Assert.True(queued.targetUsable == sign && queued.actionData.id == "controllableEmpty");
         Until(() => Tray.GetComponent<ActionEmpty>()?.IsActionFired() == true, 5);
         Assert.Equal("Default", Mat(sign));
+
+        // the booth's door is closed while it works a customer, and opens when his sitting times out
+        System.Func<string> doors = () => string.Join(" ", booth.transform.Find("Sprites/Normal").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));
+        Character customer = Singleton<ActionManager>.Instance.CreateAction(Singleton<ActionManager>.Instance["actionSit"]).GetComponent<Character>();
+        Until(() => customer.GetComponent<ActionSimple>()?.IsActionFired() == true, 10);
+        Assert.Equal("StateWorkAndRelease boothWorking closed", State(booth) + " " + doors());
+        Enter<StateSimple>(booth);
+        Assert.Equal("StateSimple boothFree open", State(booth) + " " + doors());
         AssertNoErrors();
     }
 
@@ -168,10 +179,10 @@ public class StationTests : WorldTest, System.IDisposable
         Gameplay("Ed", () =>
         {
             shelf = Station("Shelf", -2, -3, "soda", "start shelfStock");
-            Stocker(shelf, 1, 3).incrementVal = 2;
+            Stocker(shelf, 1, 5).incrementVal = 2;
             var meter = Go("StockerMeter", shelf.transform).AddComponent<SpriteCounter>();
             meter.spriteToChange = meter.gameObject.AddComponent<SpriteRenderer>();
-            meter.spriteNumbers = Enumerable.Range(0, 4).Select(n => Sprite(n.ToString())).ToArray();
+            meter.spriteNumbers = Enumerable.Range(0, 6).Select(n => Sprite(n.ToString())).ToArray();
             crate = Station("Crate", -5, -3, "soda", "start crateIdle;crateIdle OnService crateCounting;crateCounting OnTimeout crateRestock;crateRestock OnTimeout crateIdle");
             crate.GetUsableSlotItem().gameObject.AddComponent<BoxCollider2D>();
             Stocker(crate, 0, 0, shelf);
@@ -179,6 +190,7 @@ public class StationTests : WorldTest, System.IDisposable
             Usable iron = Station("Iron", 1, -3, null, "start ironStock");
             (iron.gameObject.AddComponent<SlotItem>().spriteRenderer = iron.gameObject.AddComponent<SpriteRenderer>()).GetComponent<SlotItem>().itemId = "soda";
             Stocker(iron, 1, 1).stockerItems = new SlotItem[0];
+            Stocker(Station("Pallet", 4, -3, "soda", "start palletStock"), 0, 0, shelf);
         });
         Assert.False(crate.GetUsableSlotItem().GetComponent<BoxCollider2D>().enabled);
         Loop.Click(shelf.gameObject);
@@ -198,6 +210,15 @@ public class StationTests : WorldTest, System.IDisposable
         Assert.Equal(new[] { "Shelf 0", "Shelf 0", "Iron 0", "Iron 0", "Shelf 1", "Shelf 2" }, _events);
         Assert.Equal("2", shelf.GetComponentInChildren<SpriteCounter>().spriteToChange.sprite.name);
         Assert.True(crate.GetUsableSlotItem().spriteRenderer.enabled);
+
+        Loop.Click(GameObject.Find("Pallet")); // restocks the shelf full, one item at a time
+        Until(() => _events.Count == 9, 5);
+        Assert.Equal(new[] { "Shelf 3", "Shelf 4", "Shelf 5" }, _events.Skip(6));
+        Assert.Equal("5", shelf.GetComponentInChildren<SpriteCounter>().spriteToChange.sprite.name);
+        Loop.Click(GameObject.Find("Pallet")); // the shelf is full: no
+        Until(() => ((AnimatorOverrideController)Tray.GetComponent<Animator>().runtimeAnimatorController)["idle"].name == "no_no", 3);
+        Until(() => Tray.GetComponent<ActionRestockMany>() == null, 3);
+        Assert.Equal(9, _events.Count);
         AssertNoErrors();
     }
 
