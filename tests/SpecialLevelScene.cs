@@ -37,7 +37,7 @@ public static class SpecialLevelScene
     {
         foreach (string name in names)
         {
-            foreach (string emot in new[] { "idle", "walk", "order", "talk", "sit", "showbelly", "sniffair", "bark_idle" })
+            foreach (string emot in new[] { "idle", "walk", "order", "talk", "sit", "showbelly", "sniffair", "bark_idle", "make_up_sit" })
                 foreach (string clip in new[] { emot, emot + "_n", emot + "_e", emot + "_s", emot + "_w" })
                     Loop.Register("Prefabs/Actors/Animator/" + name + "/" + clip, new AnimationClip { name = clip });
             Loop.Prefab("Prefabs/Actors/" + name, c =>
@@ -110,13 +110,15 @@ public static class SpecialLevelScene
         for (int i = 0; i < 2; i++) manager.objectsToAnimate.Add(Go("Smash", location).AddComponent<Animator>().gameObject);
         manager.objectsToAnimate.ForEach(fx => fx.SetActive(false));
         Actors("Brawler");
+        Loop.Register("Prefabs/Actors/Animator/Meggie/no_no", new AnimationClip { name = "no_no" });
         Fsm("actionThinkAboutSitFSM", "start actionThinkAboutSit\nactionThinkAboutSit onTimeout actionOrderBrawl\n" +
-            "actionOrderBrawl onBrawl actionBrawl\nactionOrderBrawl onService actionDrink\n* onService actionLeave\n* onTimeout actionLeave");
+            "actionOrderBrawl onBrawl actionBrawl\nactionOrderBrawl onService actionDrink\nactionBrawl onService actionOrderAfterBrawl\n* onService actionLeave\n* onTimeout actionLeave");
         return table;
     }
 
     // The movie set: the set (the director's chair its node, a bubble, its FSM from a break to calling actors, setting up
-    // and playing a scene), two actors' spots, the lights the director may ask for, the backstage the director leaves to.
+    // and playing a scene), two actors' spots, the lights the director may ask for, the backstage the director leaves to;
+    // a megaphone (a helper the director never asks for) that says its line, the make-up table and its artist's chair.
     public static Usable BuildMovieSet(Transform location)
     {
         Common(location);
@@ -135,7 +137,18 @@ public static class SpecialLevelScene
         helper.nodeContainer = Go("Nodes", lights.transform, -6, 0);
         Go("NodePlayer", helper.nodeContainer.transform, -6, -1, "NodePlayable").AddComponent<Node>();
         Set(controller, "helpers", new List<MovieSetHelperUsable> { helper });
-        Actors("Oskar", "ActorA", "ActorB");
+        GameObject megaphone = Go("Megaphone", location, -3, 0);
+        megaphone.AddComponent<SpriteRenderer>();
+        megaphone.AddComponent<BoxCollider2D>();
+        var talk = megaphone.AddComponent<MovieSetHelperUsable>();
+        talk.initState = "megaphoneHelper";
+        talk.directorsChairUsable = set;
+        talk.textToSay = "Quiet on the set!";
+        talk.nodeContainer = Go("Nodes", megaphone.transform, -3, 0);
+        Go("NodePlayer", talk.nodeContainer.transform, -3, -1, "NodePlayable").AddComponent<Node>();
+        Go("MakeUpChair", Station("TableMakeUp", "tableRequireClient", 6, 0, location).nodeContainer.transform, 7, 0).AddComponent<Node>();
+        Actors("Oskar", "ActorA", "ActorB", "MakeUpArtist");
+        Resources.Load<GameObject>("Prefabs/Actors/MakeUpArtist").GetComponent<Character>().characterType = Character.CharacterType.npc;
         Fsm("actionDirectorWaitFSM", "start actionDirectorWait\nactionDirectorWait onTimeout actionDirectorCall\nactionDirectorCall onTimeout actionDirector\n" +
             "actionDirectorCall onService actionDirectorWait\nactionDirector onService actionDirectorWatch\nactionDirector onTimeout actionDirectorWait\n" +
             "actionDirectorWatch onTimeout actionDirectorCash\nactionDirectorCash onTimeout actionDirectorQuote\nactionDirectorQuote onTimeout actionDirectorWait\n* onService actionLeave");

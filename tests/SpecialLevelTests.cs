@@ -86,6 +86,12 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
             Loop.Run(0.5f);
         }
         Assert.Equal("tavernTable", _table.usableStateFSM.ActiveStateName);
+        // calmed, the group orders again what its inventory holds (nothing: a brawl order keeps its items in its TMOrder),
+        // so a click on the whole table serves it at once, for the quick bonus
+        Until(() => Find<ActionRequireItemAfterBrawl>("Brawler")?.IsActionFired() == true);
+        Loop.Click(_table.gameObject);
+        Until(() => Find<ActionDestroy>("Brawler") != null, 2);
+        Assert.Equal(20, TMLevel.Instance.Score);
         NoErrors();
     }
 
@@ -125,7 +131,8 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
     }
 
     // ---- J53 movie set (level 3_4, one scene to play): after a break the director calls the scene's actors (one wants a
-    // coffee first), asks for the lights, the scene plays its lines, the director pays the actors and cuts
+    // coffee first), asks for the lights, the scene plays its lines, the director pays the actors and cuts; the make-up
+    // artist sits by her table from 0:01 until the timeline's end (1:00) sends her off
 
     [Fact]
     public void TheDirectorCallsActorsAsksForPropsThenTheScenePlaysItsLinesAndActorsArePaidWithTips()
@@ -142,7 +149,9 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         Assert.Equal(new[] { "lights" }, director.recentRequireItemList);
 
         Loop.Click(GameObject.Find("lights"));
+        Loop.Click(GameObject.Find("Megaphone"));
         Until(() => set.GetComponent<StatePlayingScene>() != null);
+        Until(() => Said("Meggie") == "Quiet on the set!");
         Until(() => Said("ActorA") == "Frankly, my dear...");
         Until(() => Said("ActorB") == "...I don't give a damn.");
         int score = TMLevel.Instance.Score;
@@ -150,15 +159,18 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         Assert.Equal(score + 10 + 2 * 250 + 10, TMLevel.Instance.Score);
         Until(() => set.GetComponent<StateBreak>() != null && GameObject.Find("ActorA") == null);
         Assert.True(TMLevel.Instance.scenesPlayed == 1 && Progress("achi_movie_scenes") == 1);
+        Assert.True(Find<ActionMakeUpArtist>("MakeUpArtist").IsActionFired());
 
         Until(() => GameObject.Find("Oskar") == null, 10);
+        Until(() => GameObject.Find("MakeUpArtist") == null, 40);
         Until(() => _ui.fsm.ActiveStateName == "LevelComplete", 40);
         Assert.False(set.GetComponent<Collider2D>().enabled);
         NoErrors();
     }
 
     // ---- J54 theater (level 3_5): viewers queue at the door; checked tickets let them in for points (20, then 25), the
-    // movie runs, they leave; checking tickets with nobody waiting does nothing
+    // movie runs, they leave; checking tickets with nobody waiting does nothing; late in the day the timeline opens the
+    // door (0:41) and fills the timer over 4 s (0:42)
 
     [Fact]
     public void CheckedTicketsLetTheAudienceInForPointsThenTheMovieRunsAndTheAudienceLeaves()
@@ -183,6 +195,10 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         Assert.InRange(timer.Value, -0.012f, 0.012f);
         Until(() => GameObject.Find("Viewer") == null, 20);
         Assert.Equal(1, Progress("achi_movie_screenings"));
+
+        Until(() => theater.animator.GetCurrentAnimatorStateInfo(0).IsName("door_open"), 30);
+        Loop.Run(3);
+        Assert.InRange(timer.Value, 0.4f, 0.6f);
         NoErrors();
     }
 
