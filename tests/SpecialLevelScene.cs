@@ -128,24 +128,20 @@ public static class SpecialLevelScene
         var controller = set.gameObject.AddComponent<MovieSetController>();
         Go("Backstage", location, 8, 4).AddComponent<Node>();
         for (int i = 1; i <= 2; i++) Station("ActorSpot" + i, "actorSpot", 8 * i - 12, 2, location).tag = "ActorSpot";
-        GameObject lights = Go("lights", location, -6, 0);
-        lights.AddComponent<SpriteRenderer>();
-        lights.AddComponent<BoxCollider2D>();
-        var helper = lights.AddComponent<MovieSetHelperUsable>();
-        helper.initState = "lightsHelper";
-        helper.directorsChairUsable = set;
-        helper.nodeContainer = Go("Nodes", lights.transform, -6, 0);
-        Go("NodePlayer", helper.nodeContainer.transform, -6, -1, "NodePlayable").AddComponent<Node>();
-        Set(controller, "helpers", new List<MovieSetHelperUsable> { helper });
-        GameObject megaphone = Go("Megaphone", location, -3, 0);
-        megaphone.AddComponent<SpriteRenderer>();
-        megaphone.AddComponent<BoxCollider2D>();
-        var talk = megaphone.AddComponent<MovieSetHelperUsable>();
-        talk.initState = "megaphoneHelper";
-        talk.directorsChairUsable = set;
-        talk.textToSay = "Quiet on the set!";
-        talk.nodeContainer = Go("Nodes", megaphone.transform, -3, 0);
-        Go("NodePlayer", talk.nodeContainer.transform, -3, -1, "NodePlayable").AddComponent<Node>();
+        MovieSetHelperUsable Helper(string name, string state, float x)
+        {
+            GameObject go = Go(name, location, x, 0);
+            go.AddComponent<SpriteRenderer>();
+            go.AddComponent<BoxCollider2D>();
+            var helper = go.AddComponent<MovieSetHelperUsable>();
+            helper.initState = state;
+            helper.directorsChairUsable = set;
+            helper.nodeContainer = Go("Nodes", go.transform, x, 0);
+            Go("NodePlayer", helper.nodeContainer.transform, x, -1, "NodePlayable").AddComponent<Node>();
+            return helper;
+        }
+        Set(controller, "helpers", new List<MovieSetHelperUsable> { Helper("lights", "lightsHelper", -6) });
+        Helper("Megaphone", "megaphoneHelper", -3).textToSay = "Quiet on the set!";
         Go("MakeUpChair", Station("TableMakeUp", "tableRequireClient", 6, 0, location).nodeContainer.transform, 7, 0).AddComponent<Node>();
         Actors("Oskar", "ActorA", "ActorB", "MakeUpArtist");
         Resources.Load<GameObject>("Prefabs/Actors/MakeUpArtist").GetComponent<Character>().characterType = Character.CharacterType.npc;
