@@ -17,8 +17,6 @@ public class ActorTests : WorldTest
 
     private static bool Fired<T>(Component c) where T : Action { return c.GetComponent<T>() != null && c.GetComponent<T>().IsActionFired(); }
 
-    private static string Clip(Component c) { return ((AnimatorOverrideController)c.GetComponent<Animator>().runtimeAnimatorController)["idle"].name; }
-
     private static GameObject Find(string name) { return GameObject.Find(name); }
 
     [Fact]

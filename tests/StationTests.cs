@@ -216,7 +216,7 @@ public class StationTests : WorldTest, System.IDisposable
         Assert.Equal(new[] { "Shelf 3", "Shelf 4", "Shelf 5" }, _events.Skip(6));
         Assert.Equal("5", shelf.GetComponentInChildren<SpriteCounter>().spriteToChange.sprite.name);
         Loop.Click(GameObject.Find("Pallet")); // the shelf is full: no
-        Until(() => ((AnimatorOverrideController)Tray.GetComponent<Animator>().runtimeAnimatorController)["idle"].name == "no_no", 3);
+        Until(() => Clip(Tray) == "no_no", 3);
         Until(() => Tray.GetComponent<ActionRestockMany>() == null, 3);
         Assert.Equal(9, _events.Count);
         AssertNoErrors();

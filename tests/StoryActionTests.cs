@@ -118,7 +118,7 @@ public class StoryActionTests : WorldTest, System.IDisposable
         Assert.Equal(2, Loop.Log.Count(l => l == "Log: Now playing menu_theme"));
         AudioSource loop = GameObject.Find("Fryer").GetComponent<AudioSource>();
         Assert.True(loop.isPlaying && loop.loop && GameObject.Find("CoffeeSteam").GetComponent<ParticleSystem>().isPlaying);
-        Assert.Equal("yawn", ((AnimatorOverrideController)meggie.GetComponent<Animator>().runtimeAnimatorController)["idle"].name);
+        Assert.Equal("yawn", Clip(meggie.transform));
         Assert.True(meggie.transform.Find("Sprite").gameObject.layer == LayerMask.NameToLayer("TransparentFX") && MaterialManager.Instance[MaterialManager.Mat.SEPIA].GetFloat("_Fill") == 1f);
         foreach (string id in new[] { "actionCameraUnzoom", "actionStopLoopingSound", "actionStopParticles" }) Create(id, camera);
         Create("actionMergedAnimation", meggie);

@@ -65,6 +65,9 @@ public abstract class WorldTest : IDisposable
     /// <summary>The game's log, for an assertion's message.</summary>
     protected static string Log() { return string.Join("\n", Loop.Log); }
 
+    /// <summary>The clip an actor's animator plays for "idle" (its emote or mood overrides it).</summary>
+    protected static string Clip(Component c) { return ((AnimatorOverrideController)c.GetComponent<Animator>().runtimeAnimatorController)["idle"].name; }
+
     protected static void AssertNoErrors()
     {
         Assert.Empty(Loop.Errors);
