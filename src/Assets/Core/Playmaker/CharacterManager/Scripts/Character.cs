@@ -145,7 +145,7 @@ public class Character : MonoBehaviour
 		if (gameObject.GetComponent<Animator>() != null)
 			_animator = gameObject.GetComponent<Animator>();
 
-		_runtimeAnimatorController = _animator.runtimeAnimatorController;
+		_runtimeAnimatorController = _animator != null ? _animator.runtimeAnimatorController : null;
 
 		SetUpMaterials();
 
