@@ -85,5 +85,6 @@ public class PopUp : MonoBehaviour
     {
         TMLevel.OnStarAcquired -= OnStarAchieved;
         TMLevel.OnDayEnd -= OnDayEnd;
+        TMLevel.OnIntroSkip -= IntroPopUpClose;
     }
 }
