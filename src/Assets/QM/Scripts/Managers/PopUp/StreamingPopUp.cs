@@ -20,6 +20,7 @@ public class StreamingPopUp : BasePopUp
         _name = text;
         _param = param;
         _duration = duration;
+        gameObject.SetActive(true);
         StartCoroutine(LoadImage(text));
     }
 
