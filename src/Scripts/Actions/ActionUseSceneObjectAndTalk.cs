@@ -16,9 +16,9 @@ public class ActionUseSceneObjectAndTalk : ActionUseSceneObject
             {
                 desc = Singleton<LangManager>.Instance[desc];
             }
-            bubble.AddTextBubble(desc);
+            var shown = bubble.AddTextBubble(desc);
             float t = Utils.ToFloat(Singleton<BalanceSheet>.Instance.actionSheet[this.aData.id]["#duration"]);
-            Utils.DelayedCall(Singleton<TMLevel>.Instance, t, delegate { bubble.TryDestroyCurrentBubble(false); });
+            Utils.DelayedCall(Singleton<TMLevel>.Instance, t, delegate { if (bubble.GetCurrentBubble() == shown) bubble.TryDestroyCurrentBubble(false); });
         }
     }
 }

@@ -140,24 +140,27 @@ public class Bubble : MonoBehaviour
 	{
 		if (_currentBubble == null) return false;
 
+		var bubbleToDestroy = _currentBubble;
 		Utils.DelayedCall(this, delay, () =>
 					{
 						try
 						{
+							if (bubbleToDestroy != null)
 							if (animate)
 							{
-								AnimateClose(_currentBubble.gameObject);
+								AnimateClose(bubbleToDestroy.gameObject);
 							}
 							else
 							{
-								DestroyImmediate(_currentBubble.gameObject);
+								DestroyImmediate(bubbleToDestroy.gameObject);
 							}
 						}
 						catch (System.Exception e)
 						{
 							Debug.LogError(e.Message + e.StackTrace);
 						}
-						_currentBubble = null;
+						if (_currentBubble == bubbleToDestroy)
+							_currentBubble = null;
 					});
 
 		return true;
