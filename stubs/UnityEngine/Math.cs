@@ -192,6 +192,16 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
+        public const float Rad2Deg = 180f / PI;
+        public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
+        /// <summary>The shortest signed difference from current to target, in degrees (-180 to 180).</summary>
+        public static float DeltaAngle(float current, float target)
+        {
+            float d = (target - current) % 360f;
+            if (d > 180f) d -= 360f;
+            if (d <= -180f) d += 360f;
+            return d;
+        }
         public static float Abs(float f) { return Math.Abs(f); }
         public static int Abs(int f) { return Math.Abs(f); }
         public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }

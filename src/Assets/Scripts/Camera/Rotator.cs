@@ -26,12 +26,12 @@ public class Rotator : MonoBehaviour
 			Vector2 touchOnePrevPos  = touchOne.position  - touchOne.deltaPosition;
 			
 			// Find the angle of the vector (the angle) between the touches in each frame.
-			float prevTouchAngle = Vector2.Angle( touchZeroPrevPos, touchOnePrevPos );
+			float prevTouchAngle = Mathf.Atan2( touchOnePrevPos.y - touchZeroPrevPos.y, touchOnePrevPos.x - touchZeroPrevPos.x ) * Mathf.Rad2Deg;
 
-			float touchAngle = Vector2.Angle(touchZero.position, touchOne.position);
+			float touchAngle = Mathf.Atan2(touchOne.position.y - touchZero.position.y, touchOne.position.x - touchZero.position.x) * Mathf.Rad2Deg;
 			
 			// Find the difference in the angles between each frame.
-			float angleDelta = prevTouchAngle - touchAngle;
+			float angleDelta = Mathf.DeltaAngle( touchAngle, prevTouchAngle );
 			
 			camera.gameObject.transform.localRotation = camera.gameObject.transform.localRotation * Quaternion.Euler(0f, 0f, angleDelta * rotationSpeed);
 		}
