@@ -43,7 +43,10 @@ public class SheetTests : WorldTest
         PlayerProfile.Instance.SelectProfile("Di");
 
         PlayerProfile.Data.difficulty = 0;
-        Assert.Equal(1.5f, DifficultyManager.Instance.GracePeriodMod);
+        var culture = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR"); // a comma-decimal system
+        try { Assert.Equal(1.5f, DifficultyManager.Instance.GracePeriodMod); }
+        finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
         PlayerProfile.Data.difficulty = 2;
         Assert.Equal(4, DifficultyManager.Instance.StartingHearts);
         PlayerProfile.Instance.DeleteProfile("Di");

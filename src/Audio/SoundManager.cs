@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -160,15 +161,15 @@ public class SoundManager : BaseSheetManager<SoundManager>
                 _sound.Add(row["#id"].ToString(), new AudioData
                 {
                     path = Convert.ToString(row["#filepath"]),
-                    volume = Convert.ToSingle(row["#volume"]),
-                    pan = Convert.ToSingle(row["#pan"]),
-                    delay = Convert.ToSingle(row["#delay"]),
+                    volume = Convert.ToSingle(row["#volume"], CultureInfo.InvariantCulture),
+                    pan = Convert.ToSingle(row["#pan"], CultureInfo.InvariantCulture),
+                    delay = Convert.ToSingle(row["#delay"], CultureInfo.InvariantCulture),
 
-                    pitch = Convert.ToSingle(row["#pitch"]),
+                    pitch = Convert.ToSingle(row["#pitch"], CultureInfo.InvariantCulture),
                     pitcheffect = Convert.ToString(row["#pitcheffect"]),
-                    pitchmin = Convert.IsDBNull(row["#pitchmin"]) ? 1f : Convert.ToSingle(row["#pitchmin"]),
-                    pitchmax = Convert.IsDBNull(row["#pitchmax"]) ? 1f : Convert.ToSingle(row["#pitchmax"]),
-                    pitchtime = Convert.IsDBNull(row["#pitchtime"]) ? 0f : Convert.ToSingle(row["#pitchtime"]),
+                    pitchmin = Convert.IsDBNull(row["#pitchmin"]) ? 1f : Convert.ToSingle(row["#pitchmin"], CultureInfo.InvariantCulture),
+                    pitchmax = Convert.IsDBNull(row["#pitchmax"]) ? 1f : Convert.ToSingle(row["#pitchmax"], CultureInfo.InvariantCulture),
+                    pitchtime = Convert.IsDBNull(row["#pitchtime"]) ? 0f : Convert.ToSingle(row["#pitchtime"], CultureInfo.InvariantCulture),
 
                     count = Convert.IsDBNull(row["#count"]) ? 1 : Convert.ToInt32(row["#count"]),
                 });
@@ -192,7 +193,7 @@ public class SoundManager : BaseSheetManager<SoundManager>
                 _ambient.Add(row["#id"].ToString(), new AudioData
                 {
                     path = Convert.ToString(row["#filepath"]),
-                    volume = Convert.ToSingle(row["#volume"]),
+                    volume = Convert.ToSingle(row["#volume"], CultureInfo.InvariantCulture),
                 });
             }
             catch (Exception e)
@@ -223,10 +224,10 @@ public class SoundManager : BaseSheetManager<SoundManager>
                 var data = new AudioData
                 {
                     path = Convert.ToString(row["#filepath"]),
-                    volume = Convert.ToSingle(row["#volume"]),
-                    pan = Convert.ToSingle(row["#pan"]),
-                    delay = Convert.ToSingle(row["#delay"]),
-                    duration = Convert.ToSingle(row["#duration"]),
+                    volume = Convert.ToSingle(row["#volume"], CultureInfo.InvariantCulture),
+                    pan = Convert.ToSingle(row["#pan"], CultureInfo.InvariantCulture),
+                    delay = Convert.ToSingle(row["#delay"], CultureInfo.InvariantCulture),
+                    duration = Convert.ToSingle(row["#duration"], CultureInfo.InvariantCulture),
                 };
 
                 l.Add(data);
@@ -828,8 +829,8 @@ public class SoundManager : BaseSheetManager<SoundManager>
 
             var d = new AudioData
             {
-                volume = Convert.ToSingle(row["#volume"]),
-                pitch = Convert.ToSingle(row["#pitch"])
+                volume = Convert.ToSingle(row["#volume"], CultureInfo.InvariantCulture),
+                pitch = Convert.ToSingle(row["#pitch"], CultureInfo.InvariantCulture)
             };
 
             _cascade.Add(Utils.ToInt(row["#id"].ToString()), d);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -163,7 +164,7 @@ public static class Utils
 		{
 			return;
 		}
-		foreach (Transform child in go.transform)
+		foreach (Transform child in go.transform.Cast<Transform>().ToList())
 		{
 			UnityEngine.Object.DestroyImmediate(child.gameObject);
 		}
@@ -309,7 +310,7 @@ public static class Utils
 	public static float ToFloat(this string instance)
 	{
 		float result = 0f;
-		float.TryParse(instance, out result);
+		float.TryParse(instance, NumberStyles.Float, CultureInfo.InvariantCulture, out result);
 		return result;
 	}
 
@@ -807,7 +808,7 @@ internal class AnimateParticlesWithoutTimeScale : MonoBehaviour
 			float _dt = Time.realtimeSinceStartup - (float)_lastTime;
 			_particleSystem.Simulate(_dt, /*withChildren = */true, /*restart = */ _restart);
 
-			_durationTime += Time.deltaTime;
+			_durationTime += _dt;
 			_lastTime = Time.realtimeSinceStartup;
 			_restart = false;
 

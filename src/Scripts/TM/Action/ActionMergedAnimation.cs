@@ -20,7 +20,7 @@ public class ActionMergedAnimation : ActionStory
 
         if (showHiddenAtEnd)
         {
-            Utils.DelayedCall(actor.GetComponent<MonoBehaviour>(), float.Parse(aData.duration), () => OnComplete(), true);
+            Utils.DelayedCall(actor.GetComponent<MonoBehaviour>(), float.Parse(aData.duration, System.Globalization.CultureInfo.InvariantCulture), () => OnComplete(), true);
         }
 
         base.Fire();
