@@ -185,11 +185,11 @@ public class ActorTests : WorldTest
         Loop.Step();
         Assert.Equal("bread_", compound.mainItem.sprite.name);
         Assert.Equal((Vector2)Camera.main.WorldToViewportPoint(meggie.transform.position + new Vector3(0, 3, 0)), compound.GetComponent<RectTransform>().anchorMin);
-        compound.AddFinalItem("ham", "bread__ham", true);
+        compound.AddFinalItem("ham", "bread_ham", true);
         Loop.Step();
         Assert.Equal("ham", compound.addedItem.sprite.name);
         Loop.Run(0.6f);
-        Assert.Equal("bread__ham", Object.FindObjectOfType<ImageMover>().GetComponent<Image>().sprite.name);
+        Assert.Equal("bread_ham", Object.FindObjectOfType<ImageMover>().GetComponent<Image>().sprite.name);
         Loop.Run(0.6f);
         Assert.True(compound == null && BubbleCompound.Instance == null && Object.FindObjectOfType<ImageMover>() == null);
         AssertNoErrors();
@@ -312,8 +312,8 @@ public class ActorTests : WorldTest
         foreach (string[] pick in new[] { new[] { "CoffeeMachine", "Item" }, new[] { "bread", "Compound" }, new[] { "CoffeeMachine", "Item" }, new[] { "ham", "ItemOrCompound" } })
             player.AddtoChain(Find(pick[0]).GetComponent<Usable>(), actions["controllablePick" + pick[1]]);
         Loop.Step();
-        Assert.Equal(new[] { "coffee", "bread__ham", "coffee", "bread__ham" }, player._actionChain.Select(e => e.actionId.Split(':')[0]));
-        Assert.Equal(new[] { "coffee", "bread__ham", "coffee", "" }, HUD.Instance.horizontal.inventory.slots.Take(4).Select(s => s.itemId.Split(':')[0]));
+        Assert.Equal(new[] { "coffee", "bread_ham", "coffee", "bread_ham" }, player._actionChain.Select(e => e.actionId.Split(':')[0]));
+        Assert.Equal(new[] { "coffee", "bread_ham", "coffee", "" }, HUD.Instance.horizontal.inventory.slots.Take(4).Select(s => s.itemId.Split(':')[0]));
         AssertNoErrors();
     }
 }

@@ -50,7 +50,7 @@ public static class ActionVisualiserHelper
 
                 if (!pickCommand)
                 {
-                    var key = lastOrDefault.actionId.Split(':')[0] + '_' + targetUsable.GetUsableSlotItem().itemId;
+                    var key = lastOrDefault.actionId.Split(':')[0].TrimEnd('_') + '_' + targetUsable.GetUsableSlotItem().itemId;
 
                     if (Singleton<BalanceSheet>.Instance.compoundSheet.Keys.Any(k => k == key))
                     {
