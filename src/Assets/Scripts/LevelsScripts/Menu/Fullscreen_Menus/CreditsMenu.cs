@@ -38,7 +38,7 @@ public class CreditsMenu : ScrollingMenu
         var placeholdersList = new Dictionary<string, string>();
         foreach (var placeholder in content.Split(new[] { '\n', ' ' }))
         {
-            if (placeholder.StartsWith("#"))
+            if (placeholder.StartsWith("#") && !placeholdersList.ContainsKey(placeholder))
             {
                 placeholdersList.Add(placeholder, Singleton<LangManager>.Instance[placeholder.Substring(1).Trim()]);
             }
