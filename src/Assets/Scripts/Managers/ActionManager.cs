@@ -122,7 +122,7 @@ public class ActionManager : BaseManager<ActionManager>
                 DestroyImmediate(pm.gameObject);
             }
             MonoBehaviour[] monos = _actor.GetComponents<MonoBehaviour>();
-            for (int i = monos.Length - 1; i > 0; --i)
+            for (int i = monos.Length - 1; i >= 0; --i)
             {
                 if (monos[i] as Action != null)
                 {
