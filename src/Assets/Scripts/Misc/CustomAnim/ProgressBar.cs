@@ -256,7 +256,7 @@ namespace Engine.Base.UI
 	    {
 		    try
 		    {
-			    iTween.Stop();
+			    iTween.Stop(this.gameObject);
 		    }
 		    catch
 		    {
