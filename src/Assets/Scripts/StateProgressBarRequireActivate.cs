@@ -56,7 +56,10 @@ public class StateProgressBarRequireActivate : UsableState
 			}
 			break;
 		case "Outro":
-			_bubble.TryDestroyCurrentBubble();
+			if(_bubble)
+			{
+				_bubble.TryDestroyCurrentBubble();
+			}
 			if (_usable.imageBubble) 
 			{
 				_usable.imageBubble.CloseBubble (false);
