@@ -45,7 +45,9 @@ public class StoryActionTests : WorldTest, System.IDisposable
         Loop.Run(3.1f);
         Assert.True(HUD.Instance.tapToContinueGroup.activeSelf && _level.LevelTime == time);
         Loop.PressKey(KeyCode.Space);
-        Loop.Run(0.7f);
+        Loop.Run(0.35f);
+        Loop.PressKey(KeyCode.Space); // a second tap while the page is on its way turns no page
+        Loop.Run(0.8f);
         Assert.Equal("Coffee is ready.", Bubble());
         Loop.PressKey(KeyCode.Space);
         Loop.Run(0.5f);

@@ -14,6 +14,7 @@ public class ActionStory : Action
 	private bool _tapCDelapsed = false;
 	private float _tapCD = 3.0f;
 	private bool _firstBubble = true;
+	private bool _bubblePending = false;
 
 	private Queue<string> _queue;
 
@@ -107,6 +108,9 @@ public class ActionStory : Action
 		if (_queue == null)
 			return false;
 
+		if (_bubblePending)
+			return true;
+
 		if (_queue.Count == 0)
 			return false;
 
@@ -114,8 +118,10 @@ public class ActionStory : Action
 		if (!_firstBubble)
 		{
 			DestroyBubble();
+			_bubblePending = true;
 			Utils.DelayedCall(this, 0.5f, delegate()
 			{
+				_bubblePending = false;
 				Singleton<SoundManager>.Instance.TryPlaySound("SpeechBubbleStory");
 				bubble = GetComponent<Bubble>().AddTextBubble(_queue.Dequeue());
 			});
