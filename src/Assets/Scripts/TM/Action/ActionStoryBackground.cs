@@ -34,7 +34,7 @@ public class ActionStoryBackground : Action
         }
         else
         {
-            if (gameObject.GetComponent<Character>()._satisfactionMetter != null)
+            if (gameObject.GetComponent<Character>() && gameObject.GetComponent<Character>()._satisfactionMetter != null)
                 gameObject.GetComponent<Character>()._satisfactionMetter.IsEnabled = false;
             if (!string.IsNullOrEmpty(aData.text) && GetComponent<Bubble>() != null)
             {
