@@ -59,6 +59,10 @@ public class StateTimerRequireActivate : UsableState {
 		var requiredItem = string.Empty;
 	    var inventory = action.GetComponent<Inventory>();
 	    if (RequireSlotItem.CheckOR(this, inventory.items, out requiredItem)) {
+		    _stocker = GetComponent<Stocker>();
+		    if (_stocker != null && _stocker.stockerCount <= 0) {
+			    return;
+		    }
 		    if (!string.IsNullOrEmpty(requiredItem)) {
                 inventory.RemoveItem(requiredItem);
 		    }
