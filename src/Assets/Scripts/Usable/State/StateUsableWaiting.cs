@@ -11,7 +11,7 @@ internal class StateUsableWaiting : UsableState {
 
 	public override void Start() {
 
-		if (GetComponent<Usable>().isBlocked) {
+		if (GetComponent<Usable>() != null && GetComponent<Usable>().isBlocked) {
 			GetComponent<Usable>().SendFSMEvent("OnTimeout");
 			Destroy(this);
 			return;
