@@ -150,13 +150,15 @@ public class PlayerProfileData : IXmlSerializable
 			while( reader.IsStartElement("Hint") )
 			{
 				reader.ReadStartElement("Hint");
-				Hints.Add( reader.ReadElementContentAsString() );
+				Hints.Add( reader.ReadContentAsString() );
 				reader.ReadEndElement();
 			}
 			if (Hints.Count != 0) {
 				reader.ReadEndElement();
 			}
 		}
+		else
+			reader.Read();
 
 		if (!reader.IsEmptyElement) 
 		{
@@ -164,13 +166,15 @@ public class PlayerProfileData : IXmlSerializable
 			while( reader.IsStartElement("Trophy") )
 			{
 				reader.ReadStartElement("Trophy");
-				Trophies.Add( reader.ReadElementContentAsString() );
+				Trophies.Add( reader.ReadContentAsString() );
 				reader.ReadEndElement();
 			}
 			if (Trophies.Count != 0) {
 				reader.ReadEndElement();
 			}
 		}
+		else
+			reader.Read();
 
 		if (!reader.IsEmptyElement) 
 		{
