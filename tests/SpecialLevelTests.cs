@@ -273,7 +273,9 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         Assert.Equal(1, _picked);
         Until(() => Object.FindObjectOfType<HidingObject>()?.isHiding == false, 4);
         Loop.Step();
-        Loop.Click(Object.FindObjectOfType<HidingObject>().gameObject);
+        cat = Object.FindObjectOfType<HidingObject>();
+        cat.destroy = true; // caught for good: no more shows
+        Loop.Click(cat.gameObject);
         Assert.Equal(2, _picked);
         Assert.Equal(1, runaway.count);
         Assert.True(ranOff == null);

@@ -49,6 +49,7 @@ public class HideNSeekManager : MonoBehaviour {
 
 	public void ShowRandom()
 	{
+		_objects.RemoveAll(o => o == null);
 		if(_objects.Count == 0) return;
 		int randomIndex = UnityEngine.Random.Range(0, _objects.Count);
 		if(randomIndex == rand && _objects.Count > 1)
