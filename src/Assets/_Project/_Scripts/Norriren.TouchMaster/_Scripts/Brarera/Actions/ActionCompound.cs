@@ -207,6 +207,14 @@ public class ActionCompound : Action
 						.Where(c => c.StartsWith(newItem_)).FirstOrDefault())){
 						return false;
 					}
+
+				//a new starter replaces the current compound
+				if(!string.IsNullOrEmpty(Singleton<BalanceSheet>.Instance.compoundSheet.Keys
+					.Where(c => c.StartsWith(_itemId)).FirstOrDefault())){
+					return false;
+				}
+
+				return true;
 			}
 		}
 
