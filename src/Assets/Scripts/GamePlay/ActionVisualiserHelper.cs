@@ -31,7 +31,7 @@ public static class ActionVisualiserHelper
             case "controllablePickStocker":
                 var stocker = targetUsable.GetComponent<Stocker>();
 
-                if (!stocker.targetStocker)
+                if (stocker && !stocker.targetStocker)
                 {
                     UID++;
                     itemId = targetUsable.GetUsableSlotItem().itemId;

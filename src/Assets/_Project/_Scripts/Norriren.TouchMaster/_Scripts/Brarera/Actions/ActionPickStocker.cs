@@ -23,7 +23,7 @@ public class ActionPickStocker : Action
 
         Inventory inv = GetComponent<Inventory>();
 
-        if(st.targetStocker == null && inv.items.Count >= Singleton<TMLevel>.Instance.traySize){
+        if(st != null && st.targetStocker == null && inv.items.Count >= Singleton<TMLevel>.Instance.traySize){
             aData.emot = "no_no";                  
         }
 
