@@ -44,10 +44,10 @@ public class SoundTests : WorldTest
 
         sm.PlayAmbient("Customers_high");
         Loop.Run(2f);
-        Assert.Equal(1f, Playing("crowd_high").Single().volume, 3);
+        Assert.Equal(0.5f, Playing("crowd_high").Single().volume, 3);
         sm.PlayCascade(1);
         sm.PlayCascade(9);
-        Assert.Equal(new[] { (1.2f, 0.8f), (1.4f, 0.6f) }, Playing("cascade").Select(s => (s.pitch, s.volume)).OrderBy(p => p.Item1));
+        Assert.Equal(new[] { (1.2f, 0.4f), (1.4f, 0.3f) }, Playing("cascade").Select(s => (s.pitch, s.volume)).OrderBy(p => p.Item1));
         AssertNoErrors();
     }
 

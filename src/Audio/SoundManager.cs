@@ -154,7 +154,7 @@ public class SoundManager : BaseSheetManager<SoundManager>
         foreach (DataRow row in soundSheet.dt.Rows)
         {
             if (_sound.ContainsKey(row["#id"].ToString()))
-                return;
+                continue;
 
             try
             {
@@ -433,7 +433,7 @@ public class SoundManager : BaseSheetManager<SoundManager>
         if (clip == null)
         {
             Debug.LogWarning("Clip: " + path + " null");
-            return false;
+            return true;
         }
 
         go.GetComponent<AudioSource>().clip = clip;
@@ -572,7 +572,7 @@ public class SoundManager : BaseSheetManager<SoundManager>
             var musicSource = go2.GetComponent<MusicSource>();
             musicSource.isPlaying = true;
 
-            iTween.AudioTo(go2, iTween.Hash("volume", (data.volume) * 1f, "time", FADE_TIME));
+            iTween.AudioTo(go2, iTween.Hash("volume", (ambientMute ? 0 : Mathf.Pow(ambientVolume, VOLUME_POWER)) * (masterMute ? 0 : masterVolume) * data.volume, "time", FADE_TIME));
         }
         catch
         {
@@ -715,7 +715,10 @@ public class SoundManager : BaseSheetManager<SoundManager>
 
         if (currentAudioPlayer != null)
         {
-            iTween.AudioTo(currentAudioPlayer, iTween.Hash("volume", 0f, "time", FADE_TIME, "oncomplete", "DisposeMusicSource", "oncompletetarget", gameObject, "oncompleteparams", currentAudioPlayer, "ignoretimescale", true));
+            if (_currentMusicSources.Contains(currentAudioPlayer))
+                iTween.AudioTo(currentAudioPlayer, iTween.Hash("volume", 0f, "time", FADE_TIME, "ignoretimescale", true));
+            else
+                iTween.AudioTo(currentAudioPlayer, iTween.Hash("volume", 0f, "time", FADE_TIME, "oncomplete", "DisposeMusicSource", "oncompletetarget", gameObject, "oncompleteparams", currentAudioPlayer, "ignoretimescale", true));
         }
 
         #endregion
@@ -857,7 +860,7 @@ public class SoundManager : BaseSheetManager<SoundManager>
         AudioSource source = go.GetComponent<AudioSource>();
         source.pitch = _cascade[step].pitch;
         source.loop = false;
-        source.volume = _cascade[step].volume * Mathf.Pow(soundVolume, VOLUME_POWER);
+        source.volume = _cascade[step].volume * (soundMute ? 0 : Mathf.Pow(soundVolume, VOLUME_POWER)) * (masterMute ? 0 : masterVolume);
         source.clip = _cascadeClip;
 
         source.Play();
@@ -915,6 +918,16 @@ public class SoundManager : BaseSheetManager<SoundManager>
         if (clip != null && !_loadedMusic.ContainsKey(path))
         {
             _loadedMusic.Add(path, clip);
+        }
+
+        foreach (var go in _musicSources)
+        {
+            var musicAudio = go.GetComponent<AudioSource>();
+            if (go.name == path && musicAudio.clip == null)
+            {
+                musicAudio.clip = clip;
+                musicAudio.Play();
+            }
         }
     }
 
