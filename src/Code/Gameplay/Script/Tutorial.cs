@@ -251,6 +251,7 @@ public class Tutorial : MonoBehaviour
             var arrow = FindObjectOfType<HintArrow>();
             if (arrow)
             {
+                arrow.gameObject.SetActive(false);
                 Destroy(arrow.gameObject);
             }
             TMHintManager.Instance.SpawnHintArrow(itemId, 0, false);
