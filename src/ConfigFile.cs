@@ -57,11 +57,11 @@ public class ConfigFile : Singleton<ConfigFile>
            string[] sub_split = s.Split('#')[0].Split(':');
            if (sub_split.Length == 1)
            {
-               _config.Add(sub_split[0].Trim().ToLower(), DEFUALT_VALUE);
+               _config[sub_split[0].Trim().ToLower()] = DEFUALT_VALUE;
            }
            else
            {
-               _config.Add(sub_split[0].Trim().ToLower(), sub_split[1].Trim());
+               _config[sub_split[0].Trim().ToLower()] = sub_split[1].Trim();
            }
         }
         base.Init();
