@@ -567,7 +567,8 @@ public class LevelComplete : TMBaseMenu
             AchievementManager.Instance.UpdateAchievementProgress("achi_unlock_CE", 1, true);
         }
 
-        if (!_wasChallengeCompleted && TMLevel.Instance.sideObjective.sideObjectiveInfo.sideObjectiveCompleted) // achi 39 diamonds
+        if (!_wasChallengeCompleted && TMLevel.Instance.sideObjective.sideObjectiveInfo.sideObjectiveCompleted &&
+            (isChallenge && isStar || !isChallenge)) // achi 39 diamonds
         {
             AchievementManager.Instance.UpdateAchievementProgress("achi_all_diamonds", 1);
         }
@@ -577,7 +578,7 @@ public class LevelComplete : TMBaseMenu
             AchievementManager.Instance.UpdateAchievementProgress("achi_all_stars", 1);
         }
 
-        if (TMLevel.Instance.isChallenge && _starsAlreadyEarned < 3 && _starsEarned > 0) // achi 37 challenges
+        if (TMLevel.Instance.isChallenge && _starsAlreadyEarned == 0 && _starsEarned > 0) // achi 37 challenges
         {
             AchievementManager.Instance.UpdateAchievementProgress("achi_challenges_complete", 1);
         }
