@@ -119,7 +119,7 @@ public class ActionRequireItem : Action
 		{
 			_imageBubble.CallBubble(this, recentRequireItemList, string.IsNullOrEmpty(aData.usessatisfaction));
 		}
-		else if (recentRequireItemList.Count > 0)
+		else if (recentRequireItemList.Count > 0 && GetComponent<Bubble>() != null)
 		{
 			bubble = GetComponent<Bubble>().AddGroupBubble(recentRequireItemList);
 		}
