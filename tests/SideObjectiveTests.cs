@@ -325,6 +325,9 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
         Assert.Equal("question", quest.aData.emot);
         Pick(1, "Hat");
         Assert.Null(Find("Hat"));
+        ActionManager.Instance.CreateAction(ActionManager.Instance["actionOrder_quest"]); // asked again once the hat is on the tray
+        quest = Orders(1)[0];
+        Assert.Equal(new[] { "hat" }, quest.RecentRequireItemList);
         Loop.Click(quest.gameObject);
         Until(() => so.sideObjectiveInfo.sideObjectiveCompleted);
         Assert.Equal(100 + 20 + 50, TMLevel.Instance.Score); // quest points, quick service, objective

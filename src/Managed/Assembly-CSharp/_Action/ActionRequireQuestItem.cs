@@ -70,7 +70,7 @@ internal class ActionRequireQuestItem : ActionRequireItem
 			select i).ToList();
 		Character player = Object.FindObjectsOfType<Character>().FirstOrDefault((Character ch) => ch.name == Singleton<TMLevel>.Instance.playableCharacter);
 		list = (from item in list
-			where item.gameObject.activeSelf || player.GetComponent<Inventory>().items.Contains(item.GetComponentInChildren<SlotItem>().itemId)
+			where item.gameObject.activeSelf || player.GetComponent<Inventory>().items.Contains(item.GetComponentInChildren<SlotItem>(true).itemId)
 			select item).ToList();
 		if (list.Count == 0)
 		{
