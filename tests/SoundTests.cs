@@ -185,6 +185,15 @@ public class SoundTests : WorldTest
         Loop.Step();
         Assert.Single(Playing("theme"));
         Assert.Empty(Playing("jingle"));
+        am.SetMusic("jingle", 0);
+        am.SetMusic("theme", 0); // back in the same frame
+        Loop.Step();
+        Assert.Single(Playing("theme"));
+        am.SetMusic("jingle", 2f);
+        Loop.Run(1f);
+        LoadScene("Other", () => { }, UnityEngine.SceneManagement.LoadSceneMode.Single); // the fade goes on across the load
+        Loop.Run(1.5f);
+        Assert.Equal(0.6f, Playing("jingle").Single().volume, 3);
 
         Assert.False(am.PlayFX("thunder"));
         am.SetAmbient("wind");

@@ -143,7 +143,7 @@ public class AudioManager : Singleton<AudioManager>
         {
             get
             {
-                return _fadeTimeStart <= Time.timeSinceLevelLoad && Time.timeSinceLevelLoad <= _fadeTimeEnd;
+                return _fadeTimeStart <= Time.time && Time.time <= _fadeTimeEnd;
             }
         }
 
@@ -174,7 +174,7 @@ public class AudioManager : Singleton<AudioManager>
             if (time > 0f) {
                 _fadeVolStart = Volume;
                 _fadeVolEnd = volume;
-                _fadeTimeStart = Time.timeSinceLevelLoad;
+                _fadeTimeStart = Time.time;
                 _fadeTimeEnd = _fadeTimeStart + time;
             } else {
                 Volume = volume;
@@ -206,7 +206,7 @@ public class AudioManager : Singleton<AudioManager>
                 return;
             }
 
-            float a = (Time.timeSinceLevelLoad - _fadeTimeStart) / (_fadeTimeEnd - _fadeTimeStart);
+            float a = (Time.time - _fadeTimeStart) / (_fadeTimeEnd - _fadeTimeStart);
             if (a <= 0f) {
 
                 Volume = _fadeVolStart;
@@ -811,7 +811,7 @@ public class AudioManager : Singleton<AudioManager>
         foreach (string name in toPlay)
         {
             /* Is the clip already playing? */
-            if (_sourcesAmbient.ContainsKey(name))
+            if (_sourcesAmbient.ContainsKey(name) && !_sourcesAmbient[name].ReadyToRemove)
             {
                 _sourcesAmbient[name].StartFade(1.0f, fadeTime);
             }
@@ -881,7 +881,7 @@ public class AudioManager : Singleton<AudioManager>
         if (name.Length > 0)
         {
             /* Is the track already playing? */
-            if (_sourcesMusic.ContainsKey(name))
+            if (_sourcesMusic.ContainsKey(name) && !_sourcesMusic[name].ReadyToRemove)
             {
                 _sourcesMusic[name].StartFade(1.0f, fadeTime);
             }
