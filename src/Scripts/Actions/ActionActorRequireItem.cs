@@ -60,11 +60,11 @@ public class ActionActorRequireItem : ActionRequireItem
             this._controller.UnregisterActor(this);
             this._controller.DismissActors(this, true);
             ImageBubble imageBubble = this._imageBubble;
-            imageBubble.ShowBrokenHeart();
+            if (imageBubble != null) imageBubble.ShowBrokenHeart();
         }
         Utils.DelayedCall(this, t, delegate
         {
-            if (this._controller != null)
+            if (this._controller != null && this._imageBubble != null)
             {
                 this._imageBubble.HideBrokenHeart();
             }
