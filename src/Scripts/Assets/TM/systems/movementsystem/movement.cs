@@ -72,6 +72,8 @@ public class Movement : MonoBehaviour
 
     void Update()
     {
+        if (_thread != null)
+            ThreadSync();
     }
 
     public void MoveAlongThePath()
@@ -150,6 +152,8 @@ public class Movement : MonoBehaviour
     {
         _tPosition = transform.position;
         _stepIndex = 0;
+        _currentStep = 0;
+        _nextTimeStep = 0;
         _tPath = new List<Vector2>();
         _tPath.AddRange(_pathList);
         _shutdown = true;
