@@ -10,7 +10,7 @@ class ActionEntertainerRequireItem : ActionRequireItem
     {
         _entertainer = GetComponent<Entertainer>();
         Destroy(GetComponent<Satisfaction>());
-        _table = _entertainer.myTable;
+        _table = _entertainer ? _entertainer.myTable : null;
         Inventory _inventory = GetComponent<Inventory>();
         if(_inventory)
         {
