@@ -28,7 +28,7 @@ public class UsableStateData
             id = row["#id"];
             inherits = row["#inherits"];
             type = row["#type"];
-            onClickAction = row["#actor"];
+            onClickAction = row["#onClickAction"];
             item = row["#item"];
             target = row["#target"];
             duration = row["#duration"];
