@@ -13,7 +13,10 @@ public class SideObjectiveFullTray : SideObjective {
 		if (sender.GetType().FullName == sideObjectiveInfo.action && args.ContainsKey(sideObjectiveInfo.sheetParam))
 		{
 			if (args[sideObjectiveInfo.sheetParam].ToString() == sideObjectiveInfo.param.ToString())
+			{
+				Action.OnActionCompleteEv-=CheckForDeliverItem;
 				Action.OnActionCompleteEv+=CheckForDeliverItem;
+			}
 			else
 				Action.OnActionCompleteEv-=CheckForDeliverItem;
 		}
