@@ -22,6 +22,8 @@ public class ActionFade : Action
 			overlay = GameObject.Find(aData.text);
 			if (overlay)
 			{
+				container = GameObject.Find("CameraContainer");
+				oImage = overlay.GetComponent<Image>();
 				Singleton<TMLevel>.Instance.TimelineStop();
 				FadeOutComplete();
 				return;
