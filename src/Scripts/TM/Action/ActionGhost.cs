@@ -40,7 +40,7 @@ public class ActionGhost : ActionStory
 
             if (_target)
             {
-                if (_fadeIn)
+                if (!_fadeIn)
                     foreach (var sprite in _spriteRenderer)
                         sprite.color = new Color(1f, 1f, 1f, 1f - Vector3.Distance(transform.position, _target.transform.position) / _distance);
                 else
@@ -56,7 +56,7 @@ public class ActionGhost : ActionStory
 
         if (_stationary)
             StartCoroutine(Fade(Utils.ToFloat(aData.duration)));
-        else if (_fadeIn)
+        else if (!_fadeIn)
         {
             foreach (var sprite in _spriteRenderer)
                 sprite.color = new Color(1f, 1f, 1f, 1f);
