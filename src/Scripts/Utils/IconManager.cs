@@ -207,8 +207,8 @@ public class IconManager : BaseManager<IconManager>
 		int width = tex.width;
 		int height = tex.height;
 		Rect spriteRect = new Rect(0, 0, width, height);
-		Sprite spriteSR = Sprite.Create(tex, spriteRect, new Vector2(0.5f, 0.5f));
-		Sprite spriteIMG = Sprite.Create(tex, spriteRect, Vector2.zero);
+		Sprite spriteSR = Sprite.Create(tex, spriteRect, new Vector2(0.5f, 0.5f), pixelsPerUnit, 0, SpriteMeshType.FullRect);
+		Sprite spriteIMG = Sprite.Create(tex, spriteRect, Vector2.zero, pixelsPerUnit, 0, SpriteMeshType.FullRect);
 		spriteSR.name = filename;
 		spriteIMG.name = filename;
 		spritesSR[filename] = spriteSR;
