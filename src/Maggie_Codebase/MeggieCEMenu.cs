@@ -112,7 +112,8 @@ public class MeggieCEMenu : CEMenu
                     continue;
 				}
 
-                var b = GameObject.Find(unlockedBy).GetComponent<LevelButton>();
+                var bGo = GameObject.Find(unlockedBy);
+                var b = bGo != null ? bGo.GetComponent<LevelButton>() : null;
                 if (b != null
                     && b.IsCompleted
                     && b.name == _playerData.lastLevel

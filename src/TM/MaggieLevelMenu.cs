@@ -111,7 +111,8 @@ public class MeggieLevelMenu : LevelMenu
                 continue;
             }
 
-            LevelButton unlockedBy = GameObject.Find(unlockedByName).GetComponent<LevelButton>();
+            GameObject unlockedByObject = GameObject.Find(unlockedByName);
+            LevelButton unlockedBy = unlockedByObject != null ? unlockedByObject.GetComponent<LevelButton>() : null;
 
             if (unlockedBy != null && unlockedBy.IsCompleted && unlockedBy.name == _playerData.lastLevel && !_playerData.wasLastLevelAnimated)
             {

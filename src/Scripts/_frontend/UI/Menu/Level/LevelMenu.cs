@@ -173,7 +173,8 @@ public class LevelMenu : TMBaseMenu {
         continue;
       }
 
-      var unlocked_by = GameObject.Find(unlocked_by_name).GetComponent<LevelButton>();
+      var unlocked_by_go = GameObject.Find(unlocked_by_name);
+      var unlocked_by = unlocked_by_go != null ? unlocked_by_go.GetComponent<LevelButton>() : null;
 
       if (unlocked_by != null && unlocked_by.IsCompleted && unlocked_by.name == _playerData.lastLevel && !_playerData.wasLastLevelAnimated) {
         _levelsToAnimate.Add(level);
