@@ -18,7 +18,7 @@ public class StateTableBrawl : UsableState
     public void ChangeState(bool state)
     {
         _isSilencing = state;
-        _brawl.IsTimerStopped = state;
+        if (_brawl) _brawl.IsTimerStopped = state;
 
         if (state && OnBrawlCalming != null)
         {
@@ -88,7 +88,7 @@ public class StateTableBrawl : UsableState
 
     private void Update()
     {
-        if (!_progressBar) { return; }
+        if (!_progressBar || _brawl == null) { return; }
 
         if (_isSilencing)
         {
@@ -105,6 +105,7 @@ public class StateTableBrawl : UsableState
 
     public void Burst()
     {
+        if (!_brawl) { return; }
 
         var inc = Mathf.Clamp01((Time.time - _lastIncrement) * BrawlManager.Instance.brawlCalmIncrementSpeed) * BrawlManager.Instance.brawlCalmMaxIncrement;
         _lastIncrement = Time.time;
