@@ -125,6 +125,7 @@ public class BaseUIManager : BaseManager<BaseUIManager> {
     public T GetMenu<T>(string scene) where T : BaseMenu {
         var scenesLinkers = FindObjectsOfType<MenuSceneLinker>();
         var level = scenesLinkers.Where(l => l.name == scene).FirstOrDefault();
+        if (level != null)
         foreach (var menus in level.menus) {
             if (menus is T) {
                 return (menus) as T;
