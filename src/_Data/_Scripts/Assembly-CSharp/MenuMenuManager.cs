@@ -289,6 +289,8 @@ public class MenuMenuManager
             foreach (var disablabe in _disablables[changable.category])
             {
                 disablabe.SetActive(true);
+                var disablabeSlot = disablabe.GetComponent<SlotItem>();
+                if (disablabeSlot) disablabeSlot.spriteRenderer.enabled = true;
             }
             foreach (var x in disables)
             {
@@ -469,6 +471,7 @@ public class MenuMenuManager
                     invert.RemoveAt(rtIdx);
                 }
             }
+            if (invert.Count == 0) continue;
 
 
 
