@@ -181,7 +181,10 @@ public class Action : MonoBehaviour
         _hash.Clear();
 
         _hash.Add("actor", gameObject.name);
-        _hash.Add("group", gameObject.GetComponent<Character>().characterGroup);
+        if (GetComponent<Character>())
+        {
+            _hash.Add("group", gameObject.GetComponent<Character>().characterGroup);
+        }
         Character chara = GetComponent<Character>();
         if (chara != null)
         {
