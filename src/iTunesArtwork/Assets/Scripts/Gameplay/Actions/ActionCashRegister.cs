@@ -23,6 +23,7 @@ public class ActionCashRegister : Action
     {
         int order = 0;
 
+        _bonusTip = 0;
         var tipsBonus = FindObjectsOfType<UpgradeBonusTips>();
         foreach(var b in tipsBonus)
         {
