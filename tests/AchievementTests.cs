@@ -1,4 +1,4 @@
-// Achievements (J57), the achievement room (J58) and the trophy room (J59). The UI manager's FSM goes from the main
+// Achievements, the achievement room and the trophy room. The UI manager's FSM goes from the main
 // menu ("LevelMenu" in scene "GUI", which also holds the pop-up frame and menu particles) to each room and back.
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// J27-J31: actors walk, queue and act; customer groups; bubbles; patience; the player's queue and tray. All in level 1_1's Gameplay.
+// Actors walk, queue and act; customer groups; bubbles; patience; the player's queue and tray. All in level 1_1's Gameplay.
 using System.Collections.Generic;
 using System.Linq;
 using Engine.TM.UI;

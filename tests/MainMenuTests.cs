@@ -1,4 +1,4 @@
-// Jobs J13-J20: main menu, level map, level info, pause, carousels, Collector's Edition, chapter purchase, developer tools.
+// Main menu, level map, level info, pause, carousels, Collector's Edition, chapter purchase, developer tools.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -61,7 +61,7 @@ public class MainMenuTests : WorldTest, IDisposable
 
     private static void Any(TMPlayerData p) { }
 
-    // ---- J13 main menu and promo screen
+    // ---- main menu and promo screen
 
     [Fact]
     public void MainMenuWelcomesTheProfileItsButtonsSendTheirEventsAndExitAsksThenQuits()
@@ -87,7 +87,7 @@ public class MainMenuTests : WorldTest, IDisposable
     [Fact]
     public void WithoutAProfileTheMainMenuAsksForOneAndThePromoScreenQuitsOnAKey()
     {
-        // (the new-profile menu is J09's: here the promo screen follows)
+        // (the new-profile menu has its own test: here the promo screen follows)
         Start("start Splash;Splash OnComplete MainMenu;MainMenu OnNoProfile PromoScreen");
         PlayerProfileNew form = Menu<MainMenu>().playerMenu.enterNameMenu;
         Assert.Equal("No profile", Menu<MainMenu>().welcomeText.text);
@@ -98,7 +98,7 @@ public class MainMenuTests : WorldTest, IDisposable
         NoErrors();
     }
 
-    // ---- J14 level map
+    // ---- level map
 
     [Fact]
     public void LevelMapShowsLevelsByProfileAndSceneSheetAndAChosenLevelOpensItsInfo()
@@ -129,7 +129,7 @@ public class MainMenuTests : WorldTest, IDisposable
         NoErrors();
     }
 
-    // ---- J15 level info
+    // ---- level info
 
     [Fact]
     public void LevelInfoShowsScoreStarsAndObjectiveOfTheLevelAndPlayStartsIt()
@@ -176,7 +176,7 @@ public class MainMenuTests : WorldTest, IDisposable
         NoErrors();
     }
 
-    // ---- J16 pause and in-level states
+    // ---- pause and in-level states
 
     private static TMLevel Level(TMLevel.TimelineType timeline = TMLevel.TimelineType.Gameplay)
     {
@@ -244,7 +244,7 @@ public class MainMenuTests : WorldTest, IDisposable
         NoErrors();
     }
 
-    // ---- J17 carousels and scrolling screens
+    // ---- carousels and scrolling screens
 
     [Fact]
     public void HowToPlayPagesWrapAndFollowSwipesWithTheirDotsAndBackLeaves()
@@ -321,7 +321,7 @@ public class MainMenuTests : WorldTest, IDisposable
         NoErrors();
     }
 
-    // ---- J18 Collector's Edition
+    // ---- Collector's Edition
 
     [Fact]
     public void CollectorsEditionShowsBadgesItsLockedLevelOffersTheStoreAndSpecialEditionLeadsToTheMap()
@@ -390,7 +390,7 @@ public class MainMenuTests : WorldTest, IDisposable
         NoErrors();
     }
 
-    // ---- J19 chapter purchase
+    // ---- chapter purchase
 
     [Fact]
     public void ALockedChapterOffersTheStoreWhosePurchaseIsAnsweredUnpaidAndTheChapterStaysLocked()
@@ -426,7 +426,7 @@ public class MainMenuTests : WorldTest, IDisposable
         NoErrors();
     }
 
-    // ---- J20 developer tools
+    // ---- developer tools
 
     [Fact]
     public void CheatKeysInALevelChangeScoreMoneyDiamondsAndLevelsAndSave()

@@ -55,7 +55,7 @@ public class ProfileTests : WorldTest, IDisposable
         Boot();
     }
 
-    [Fact] // J08
+    [Fact]
     public void ProfileIsSavedAsXmlAndReadBackEqualAfterARestartWithVolumesAndResolution()
     {
         Boot();
@@ -109,7 +109,7 @@ public class ProfileTests : WorldTest, IDisposable
         AssertNoErrors();
     }
 
-    [Fact] // J09
+    [Fact]
     public void FirstProfileAfterTheIntroGetsItsDifficultyAndTheDefaultLevel()
     {
         PlayerProfileNew.fromIntro = true;
@@ -157,7 +157,7 @@ public class ProfileTests : WorldTest, IDisposable
         Assert.Equal(("Bo", 2, "MainMenu"), (PlayerProfile.Data.ProfileName, PlayerProfile.Data.difficulty, ui.fsm.ActiveStateName));
     }
 
-    [Fact] // J10
+    [Fact]
     public void ProfileMenuMarksTheCurrentSelectsTheClickedAndDeletesAfterAsking()
     {
         TMUIManager ui = Menus("Ann", "Bo");
@@ -191,7 +191,7 @@ public class ProfileTests : WorldTest, IDisposable
         AssertNoErrors();
     }
 
-    [Fact] // J11
+    [Fact]
     public void SettingsApplyAndSaveVolumesHintsAndConfirmedExpertAndSetTheResolution()
     {
         TMUIManager ui = Menus("Ann");
@@ -252,7 +252,7 @@ public class ProfileTests : WorldTest, IDisposable
         AssertNoErrors();
     }
 
-    [Fact] // J12
+    [Fact]
     public void LanguageMenuChangesTextsImagesAndFontsKeepsTheChoiceAndCloses()
     {
         Font en = new Font(), fr = new Font();

@@ -1,4 +1,4 @@
-// Test helper for the service loop tests (J41-J47): level 1_1 (or 2_7) in Gameplay (tests/ActorScene.cs), its first customer
+// Test helper for the service loop tests: level 1_1 (or 2_7) in Gameplay (tests/ActorScene.cs), its first customer
 // sent away and the level's end not watched; the loop's stations, the NPC Diego and the action FSM prefabs.
 using StandIn;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// J41-J47: the service loop: the action lifecycle, orders served, compounds, the register, set orders and photos,
+// The service loop: the action lifecycle, orders served, compounds, the register, set orders and photos,
 // the endless customer and the helper.
 using System.Collections;
 using System.Collections.Generic;

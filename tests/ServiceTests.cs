@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>J62-J66: the outside services on their stand-ins (Facebook, platform achievements, analytics, rate box, links and video).</summary>
+/// <summary>The outside services on their stand-ins (Facebook, platform achievements, analytics, rate box, links and video).</summary>
 public class ServiceTests : ServiceWorld
 {
     [Fact]

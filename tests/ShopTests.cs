@@ -1,4 +1,4 @@
-// J38, J39: the shop of level 1_1: the menu edition of its slots and the upgrades of its stations (tests/StationScene.cs).
+// The shop of level 1_1: the menu edition of its slots and the upgrades of its stations (tests/StationScene.cs).
 using System.Linq;
 using Engine.TM.UI;
 using StandIn;

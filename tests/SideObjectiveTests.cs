@@ -1,4 +1,4 @@
-// Side objectives (J48) and objective NPCs (J49): each kind is added by a level of its own (9_x to 4_x, in level 1_1's
+// Side objectives and objective NPCs: each kind is added by a level of its own (9_x to 4_x, in level 1_1's
 // scene) whose SideObjective row names it, and driven by the player's clicks.
 using System.Linq;
 using Engine.TM.UI;
@@ -314,7 +314,7 @@ public class SideObjectiveTests : WorldTest, System.IDisposable
         Assert.True(TMGameConsts.useGracePeriod);
     }
 
-    // J49: a quest customer asks for an item found once in the level; served it, it pays the quest points and the objective counts it.
+    // A quest customer asks for an item found once in the level; served it, it pays the quest points and the objective counts it.
     [Fact]
     public void AQuestCustomerAsksForTheLevelsItemAndRewardsIt()
     {

@@ -1,5 +1,5 @@
-// Sound and music (J60: SoundManager from its sheets, CustomerAmbientManager in level 1_1) and the audio manager with
-// fades (J61: AudioManager from StreamingAssets/Sheets/audioManager, clips from Resources, RepeatedSFX).
+// Sound and music (SoundManager from its sheets, CustomerAmbientManager in level 1_1) and the audio manager with
+// fades (AudioManager from StreamingAssets/Sheets/audioManager, clips from Resources, RepeatedSFX).
 using System.Collections.Generic;
 using System.Linq;
 using StandIn;

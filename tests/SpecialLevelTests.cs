@@ -45,7 +45,7 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
 
     private static int Progress(string achievement) { return PlayerProfile.Data.Achievements.First(a => a.id == achievement).progress; }
 
-    // ---- J52 tavern brawls (level 3_2): a group thinks at its table, orders, and brawls at its threshold (2 hearts)
+    // ---- tavern brawls (level 3_2): a group thinks at its table, orders, and brawls at its threshold (2 hearts)
 
     private Character TavernBrawl(string brawlState, bool upgraded = false)
     {
@@ -130,7 +130,7 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         NoErrors();
     }
 
-    // ---- J53 movie set (level 3_4, one scene to play): after a break the director calls the scene's actors (one wants a
+    // ---- movie set (level 3_4, one scene to play): after a break the director calls the scene's actors (one wants a
     // coffee first), asks for the lights, the scene plays its lines, the director pays the actors and cuts; the make-up
     // artist sits by her table from 0:01 until the timeline's end (1:00) sends her off
 
@@ -168,7 +168,7 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         NoErrors();
     }
 
-    // ---- J54 theater (level 3_5): viewers queue at the door; checked tickets let them in for points (20, then 25), the
+    // ---- theater (level 3_5): viewers queue at the door; checked tickets let them in for points (20, then 25), the
     // movie runs, they leave; checking tickets with nobody waiting does nothing; late in the day the timeline opens the
     // door (0:41) and fills the timer over 4 s (0:42)
 
@@ -202,7 +202,7 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         NoErrors();
     }
 
-    // ---- J55 decor NPCs (level 3_3): the dog by its place, a kid who comes to feed it, the bard who joins the seated
+    // ---- decor NPCs (level 3_3): the dog by its place, a kid who comes to feed it, the bard who joins the seated
     // group for a coffee, the fireplace
 
     [Fact]
@@ -236,7 +236,7 @@ public class SpecialLevelTests : WorldTest, System.IDisposable
         NoErrors();
     }
 
-    // ---- J56 hidden objects and collectibles, in level 1_1
+    // ---- hidden objects and collectibles, in level 1_1
 
     private void OnPicked(object sender, Hashtable hash) { _picked += (string)hash["hidden_object"] == "yes" ? 1 : 0; }
 

@@ -1,4 +1,4 @@
-// J32-J37, J40: stations, their states and the player's actions on them, in level 1_1's Gameplay (tests/StationScene.cs).
+// Stations, their states and the player's actions on them, in level 1_1's Gameplay (tests/StationScene.cs).
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Unity.IO.Compression;
 using Xunit;
 
-/// <summary>J67-J70: icons and sprites, camera and screen, animated objects, utilities.</summary>
+/// <summary>Icons and sprites, camera and screen, animated objects, utilities.</summary>
 public class UtilityTests : ServiceWorld
 {
     private static string TestFile(string name) { return Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../..", name)); }
