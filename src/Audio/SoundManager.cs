@@ -17,7 +17,7 @@ public class SoundManager : BaseSheetManager<SoundManager>
     public static string PATH_SOUND = string.Empty;
     public static string PATH_AMBIENT = string.Empty;
     public static string PATH_MUSIC = string.Empty;
-    public static string PATH_EXTENSION = ".mga";
+    public static string PATH_EXTENSION = ".mp3";
 
     public class AudioData
     {
