@@ -374,25 +374,25 @@ public class ImageBubble : MonoBehaviour
 	{
 		if (this.background.gameObject.activeSelf && this.neighbour && this.neighbour.gameObject.activeSelf && base.gameObject.activeSelf && this.neighbour.background.gameObject.activeSelf)
 		{
-			float x = base.transform.parent.parent.GetComponent<RectTransform>().localScale.x;
-			float single = this.neighbour.background.position.x;
-			float width = this._center;
-			float width1 = single - this.neighbour.background.rect.width * x / 2f - (width + this.background.rect.width * x / 2f);
-			float width2 = single + this.neighbour.background.rect.width * x / 2f - (width - this.background.rect.width * x / 2f);
-			if (single <= width)
+			float scale = base.transform.parent.parent.GetComponent<RectTransform>().localScale.x;
+			float neighbourX = this.neighbour.background.position.x;
+			float centerX = this._center;
+			float rightGap = neighbourX - this.neighbour.background.rect.width * scale / 2f - (centerX + this.background.rect.width * scale / 2f);
+			float leftOverlap = neighbourX + this.neighbour.background.rect.width * scale / 2f - (centerX - this.background.rect.width * scale / 2f);
+			if (neighbourX <= centerX)
 			{
-				if (width2 <= 0f)
+				if (leftOverlap <= 0f)
 				{
 					this.background.anchoredPosition = new Vector2(this._anchor, this.background.anchoredPosition.y);
 				}
 				else
 				{
-					this.background.anchoredPosition = new Vector2(this._anchor + width2 / x, this.background.anchoredPosition.y);
+					this.background.anchoredPosition = new Vector2(this._anchor + leftOverlap / scale, this.background.anchoredPosition.y);
 					if (!this.leftTip)
 					{
 						return;
 					}
-					if (Mathf.Abs(width2) <= this._tipThreshold * (float)this._tipCount)
+					if (Mathf.Abs(leftOverlap) <= this._tipThreshold * this._tipCount)
 					{
 						this.tip.gameObject.SetActive(true);
 						this.leftTip.gameObject.SetActive(false);
@@ -406,14 +406,14 @@ public class ImageBubble : MonoBehaviour
 					}
 				}
 			}
-			else if (width1 < 0f)
+			else if (rightGap < 0f)
 			{
-				this.background.anchoredPosition = new Vector2(this._anchor + width1 / x, this.background.anchoredPosition.y);
+				this.background.anchoredPosition = new Vector2(this._anchor + rightGap / scale, this.background.anchoredPosition.y);
 				if (!this.rightTip)
 				{
 					return;
 				}
-				if (Mathf.Abs(width1) <= this._tipThreshold * (float)this._tipCount)
+				if (Mathf.Abs(rightGap) <= this._tipThreshold * this._tipCount)
 				{
 					this.tip.gameObject.SetActive(true);
 					this.leftTip.gameObject.SetActive(false);
