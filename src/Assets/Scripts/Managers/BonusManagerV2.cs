@@ -168,15 +168,15 @@ public class BonusManagerV2 : Singleton<BonusManagerV2>
         sGo.transform.SetAsLastSibling();
         Utils.SetLayer(sGo, "HUD");
 
-        Vector2 malaka = Camera.main.WorldToViewportPoint(current.position);
+        Vector2 viewportPos = Camera.main.WorldToViewportPoint(current.position);
 
         RectTransform rt = sGo.GetComponent<RectTransform>();
         rt.localScale = Vector3.one;
 
-        rt.anchorMin = malaka;
-        rt.anchorMax = malaka;
+        rt.anchorMin = viewportPos;
+        rt.anchorMax = viewportPos;
 
-        rt.anchoredPosition = malaka;
+        rt.anchoredPosition = viewportPos;
 
         sGo.transform.SetParent(GameObject.Find("BubbleCanvas/Panel").transform);
 
