@@ -67,14 +67,14 @@ public class PlayerProfileData : IXmlSerializable
 
 	public bool HasAchievement( string id )
 	{
-		Achievement bla = Achievements.FirstOrDefault ( a => a.id == id );
+		Achievement achievement = Achievements.FirstOrDefault ( a => a.id == id );
 
-		if (bla == null) 
+		if (achievement == null) 
 		{
 			return false;
 		}
 
-		return bla.completed;
+		return achievement.completed;
 	}
 
 	public void SetHintSeen( string id )
