@@ -8,11 +8,11 @@ public class ActionParticleSystem : Action
 
         if (aData.id.ToLower().Contains("play")) // PLAY PARTICLE EFFECT
         {
-            GameObject zzz = Instantiate(Resources.Load("Prefabs/Particles/" + aData.item)as GameObject, 
+            GameObject particles = Instantiate(Resources.Load("Prefabs/Particles/" + aData.item)as GameObject, 
                 GameObject.Find(aData.target).transform.position, 
                 Quaternion.identity);
-            zzz.name = aData.text;
-            zzz.GetComponent<ParticleSystem>().Play();
+            particles.name = aData.text;
+            particles.GetComponent<ParticleSystem>().Play();
         }
         else //STOP PARTICLE EFFECT
         {
