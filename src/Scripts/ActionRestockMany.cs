@@ -32,13 +32,13 @@ public class ActionRestockMany : Action
                 Stocker _usableStocker = targetUsable.GetComponent<Stocker>();
                 float _distance = 0;
                 float _offset = 0.5f;
-                int _tsc = 0;
+                int _stockCount = 0;
                 if(_usableStocker.targetStocker)
                 {
-                    _tsc = _usableStocker.targetStocker.stockerCount;
+                    _stockCount = _usableStocker.targetStocker.stockerCount;
                 }
-                int _tmia = _usableStocker.targetStocker.maxItemsAmount - _tsc;
-                _distance = (_tmia - _offset)*0.5f;
+                int _freeSlots = _usableStocker.targetStocker.maxItemsAmount - _stockCount;
+                _distance = (_freeSlots - _offset)*0.5f;
                 string _itemId = string.Empty;
                 SlotItem _slot = null;
                 if (_usableStocker.targetStocker.targetSprite != null) {
