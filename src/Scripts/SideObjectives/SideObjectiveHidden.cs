@@ -28,9 +28,9 @@ public class SideObjectiveHidden : SideObjective {
 		GameObject parRoot = GameObject.Find(TMInitManager.currentScene);
 		foreach (string go in splitObjList)
 		{
-			Transform gos = Utils.FindChildIncludingDeactivated(parRoot.transform, go);
-			if (gos != null)
-				gos.gameObject.SetActive(false);
+			Transform child = Utils.FindChildIncludingDeactivated(parRoot.transform, go);
+			if (child != null)
+				child.gameObject.SetActive(false);
 		}
 	}
 	
