@@ -36,8 +36,8 @@ public class ActionMakeProgress : Action {
     {
         if (_meggie._actionChain.Count > 1 && _working)
         {
-            var swm = this.targetUsable.GetComponent<StateProgressBarWorking>();
-            swm.StopWorking();
+            var workingState = this.targetUsable.GetComponent<StateProgressBarWorking>();
+            workingState.StopWorking();
             _meggie.RemoveFromChain();
             Destroy(this);
         }
@@ -56,8 +56,8 @@ public class ActionMakeProgress : Action {
     {
         try
         {
-            var smw = targetUsable.GetComponent<StateProgressBarWorking>();
-            smw.StopWorking();
+            var workingState = targetUsable.GetComponent<StateProgressBarWorking>();
+            workingState.StopWorking();
         }
         catch (System.Exception e)
         {
@@ -88,8 +88,8 @@ public class ActionMakeProgress : Action {
 
     private void StopWorking()
     {
-        var smw = targetUsable.GetComponent<StateProgressBarWorking>();
-        smw.StopWorking();
+        var workingState = targetUsable.GetComponent<StateProgressBarWorking>();
+        workingState.StopWorking();
         _meggie.RemoveFromChain();
         Destroy(this);
     }
