@@ -42,7 +42,7 @@ class AnimateAndSoundOnClick : MonoBehaviour
     {
         if (Time.timeScale == 0) return;
         if (_busy || args.Any(arg => arg.soundClip.Length + arg.animationClip.Length == 0)
-            || args.Select(arg => arg.chance).Aggregate((bas, next) => bas += next) != 100) return;
+            || args.Select(arg => arg.chance).Aggregate((sum, next) => sum + next) != 100) return;
 
         _busy = true;
 
