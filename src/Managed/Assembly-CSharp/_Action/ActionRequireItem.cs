@@ -29,10 +29,10 @@ public class ActionRequireItem : Action
 
 	public override void Fire()
 	{
-		Character component = GetComponent<Character>();
-		if ((bool)component._satisfactionMetter)
+		Character character = GetComponent<Character>();
+		if ((bool)character._satisfactionMetter)
 		{
-			component._satisfactionMetter.IsEnabled = true;
+			character._satisfactionMetter.IsEnabled = true;
 		}
 		Singleton<SoundManager>.Instance.TryPlaySound("actionRequireItem");
 		if (originalRequireItemList == null)
@@ -67,10 +67,10 @@ public class ActionRequireItem : Action
 		{
 			Debug.LogWarning(ex.Message + " Something wrong happened with Achievement mind reader" + ex.StackTrace);
 		}
-		Inventory component2 = GetComponent<Inventory>();
-		if (component2 != null)
+		Inventory inventory = GetComponent<Inventory>();
+		if (inventory != null)
 		{
-			component2.AddItem(originalRequireItemList);
+			inventory.AddItem(originalRequireItemList);
 		}
 		base.Fire();
 		OnActionFire();
@@ -78,25 +78,24 @@ public class ActionRequireItem : Action
 
 	public override float CalculateBonusDuration()
 	{
-		float num = 0f;
-		UpgradeBonusPatience[] array = UnityEngine.Object.FindObjectsOfType<UpgradeBonusPatience>();
-		foreach (UpgradeBonusPatience upgradeBonusPatience in array)
+		float globalPatienceBonus = 0f;
+		foreach (UpgradeBonusPatience upgradeBonusPatience in UnityEngine.Object.FindObjectsOfType<UpgradeBonusPatience>())
 		{
 			if (upgradeBonusPatience.isGlobal)
 			{
-				num += upgradeBonusPatience.GetBonus();
+				globalPatienceBonus += upgradeBonusPatience.GetBonus();
 			}
 		}
-		float num2 = GetActionUsable().GetUpgradeBonusValue() - num;
-		if (num2 == 0f)
+		float patienceFactor = GetActionUsable().GetUpgradeBonusValue() - globalPatienceBonus;
+		if (patienceFactor == 0f)
 		{
 			return 0f;
 		}
-		if (num2 < 0.4f)
+		if (patienceFactor < 0.4f)
 		{
-			num2 = 0.4f;
+			patienceFactor = 0.4f;
 		}
-		return 1f / num2;
+		return 1f / patienceFactor;
 	}
 
 	public virtual int DeliverRequireItem(string itemId)
@@ -177,30 +176,29 @@ public class ActionRequireItem : Action
 	{
 		try
 		{
-			Inventory component = UnityEngine.Object.FindObjectsOfType<Character>().Where((c) => c.characterType == Character.CharacterType.playable).FirstOrDefault()
+			Inventory playerInventory = UnityEngine.Object.FindObjectsOfType<Character>().Where((c) => c.characterType == Character.CharacterType.playable).FirstOrDefault()
 				.GetComponent<Inventory>();
-			Dictionary<string, int> dictionary = new Dictionary<string, int>();
+			Dictionary<string, int> requiredCounts = new Dictionary<string, int>();
 			foreach (string originalRequireItem in OriginalRequireItemList)
 			{
-				if (dictionary.ContainsKey(originalRequireItem))
+				if (requiredCounts.ContainsKey(originalRequireItem))
 				{
-					dictionary[originalRequireItem]++;
+					requiredCounts[originalRequireItem]++;
 				}
 				else
 				{
-					dictionary.Add(originalRequireItem, 1);
+					requiredCounts.Add(originalRequireItem, 1);
 				}
 			}
-			bool flag = true;
-			foreach (KeyValuePair<string, int> item in dictionary)
+			bool hasAll = true;
+			foreach (KeyValuePair<string, int> item in requiredCounts)
 			{
-				string[] array = component.items.Where((i) => i == item.Key).ToArray();
-				if (array.Length < item.Value)
+				if (playerInventory.items.Where((i) => i == item.Key).ToArray().Length < item.Value)
 				{
-					flag = false;
+					hasAll = false;
 				}
 			}
-			if (flag)
+			if (hasAll)
 			{
 				Singleton<AchievementManager>.Instance.UpdateAchievementProgress("achi_mind_reader", 1);
 			}
