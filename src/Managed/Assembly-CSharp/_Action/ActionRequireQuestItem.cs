@@ -13,28 +13,28 @@ internal class ActionRequireQuestItem : ActionRequireItem
 
 	public override void Init(ActionData aData)
 	{
-		SideObjectiveInfoHolder component = GetComponent<SideObjectiveInfoHolder>();
-		if (!component)
+		SideObjectiveInfoHolder infoHolder = GetComponent<SideObjectiveInfoHolder>();
+		if (!infoHolder)
 		{
-			component = base.gameObject.AddComponent<SideObjectiveInfoHolder>();
+			infoHolder = base.gameObject.AddComponent<SideObjectiveInfoHolder>();
 		}
 		string[] pars = Singleton<TMLevel>.Instance.sideObjective.sideObjectiveInfo.param.Split(',');
-		string text = pars.FirstOrDefault((string par) => par.Contains("emot"));
-		string text2 = pars.FirstOrDefault((string par) => par.Contains("nodes"));
-		if (text != null)
+		string emotParam = pars.FirstOrDefault((string par) => par.Contains("emot"));
+		string nodesParam = pars.FirstOrDefault((string par) => par.Contains("nodes"));
+		if (emotParam != null)
 		{
-			string[] array = text.Trim().Split(' ');
-			if (array.Length > 1)
+			string[] emotParts = emotParam.Trim().Split(' ');
+			if (emotParts.Length > 1)
 			{
-				aData.emot = array[1];
+				aData.emot = emotParts[1];
 			}
 		}
-		if (text2 != null)
+		if (nodesParam != null)
 		{
-			string[] array2 = text2.Remove(text2.IndexOf("nodes"), 5).Trim().Split(' ');
-			if (array2.Length > component.timesServed && array2[component.timesServed] != "none")
+			string[] nodeTargets = nodesParam.Remove(nodesParam.IndexOf("nodes"), 5).Trim().Split(' ');
+			if (nodeTargets.Length > infoHolder.timesServed && nodeTargets[infoHolder.timesServed] != "none")
 			{
-				aData.target = array2[component.timesServed];
+				aData.target = nodeTargets[infoHolder.timesServed];
 			}
 		}
 		base.Init(aData);
@@ -57,9 +57,9 @@ internal class ActionRequireQuestItem : ActionRequireItem
 		base.OnService();
 		if (!forceLeave)
 		{
-			int num = Utils.ToInt(Singleton<BalanceSheet>.Instance.scoreBonusSheet["QuestItems"]["#value"]);
-			Singleton<BonusManagerV2>.Instance.VisualizeBonus(GetComponent<Character>(), BonusManagerV2.BonusType.Points, num);
-			Singleton<TMLevel>.Instance.Score += num;
+			int points = Utils.ToInt(Singleton<BalanceSheet>.Instance.scoreBonusSheet["QuestItems"]["#value"]);
+			Singleton<BonusManagerV2>.Instance.VisualizeBonus(GetComponent<Character>(), BonusManagerV2.BonusType.Points, points);
+			Singleton<TMLevel>.Instance.Score += points;
 		}
 	}
 
