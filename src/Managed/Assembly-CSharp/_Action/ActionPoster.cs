@@ -18,18 +18,18 @@ internal class ActionPoster : Action
 			Utils.DelayedCall(Singleton<TMLevel>.Instance, 1f, delegate
 			{
 				Sheet sideObjectiveSheet = Singleton<TMLevel>.Instance["SideObjective"];
-				string text = sideObjectiveSheet[sideObjectiveSheet.Keys.First()]["#id"];
-				int num = Singleton<TMLevel>.Instance.sideObjective.sideObjectiveInfo.counter + 1;
-				for (int num2 = num; num2 > 0; num2--)
+				string line = sideObjectiveSheet[sideObjectiveSheet.Keys.First()]["#id"];
+				int start = Singleton<TMLevel>.Instance.sideObjective.sideObjectiveInfo.counter + 1;
+				for (int lineNumber = start; lineNumber > 0; lineNumber--)
 				{
-					string text2 = Singleton<LangManager>.Instance[text + num2];
-					if (text2[0] != '!')
+					string translated = Singleton<LangManager>.Instance[line + lineNumber];
+					if (translated[0] != '!')
 					{
-						text = text2;
+						line = translated;
 						break;
 					}
 				}
-				bubble.AddTextBubble(text);
+				bubble.AddTextBubble(line);
 				Utils.DelayedCall(Singleton<TMLevel>.Instance,3f, delegate
 				{
 					bubble.TryDestroyCurrentBubble();
@@ -64,9 +64,9 @@ internal class ActionPoster : Action
 					list.Add(i);
 				}
 			}
-			for (int num = list.Count - 1; num >= 0; num--)
+			for (int i = list.Count - 1; i >= 0; i--)
 			{
-				actionChain.RemoveAt(list[num]);
+				actionChain.RemoveAt(list[i]);
 			}
 			base.GetComponent<Controllable>()._actionChain = actionChain;
 		}
