@@ -23,9 +23,9 @@ internal class ActionForceUsableComplete : Action
 					list.Add(i);
 				}
 			}
-			for (int num = list.Count - 1; num >= 0; num--)
+			for (int i = list.Count - 1; i >= 0; i--)
 			{
-				actionChain.RemoveAt(list[num]);
+				actionChain.RemoveAt(list[i]);
 			}
 			GetComponent<Controllable>()._actionChain = actionChain;
 		}
