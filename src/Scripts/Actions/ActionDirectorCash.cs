@@ -21,20 +21,19 @@ public class ActionDirectorCash : Action {
         foreach (var c in chars)
         {
             var s = c.GetComponent<Satisfaction>();
-            int num = s.GetPoints();
-            int num2 = 0;
-            foreach (string text3 in c.GetComponent<Inventory>().items)
+            int points = s.GetPoints();
+            int tips = 0;
+            foreach (string item in c.GetComponent<Inventory>().items)
             {
-                if (Singleton<TMLevel>.Instance.GetTip(text3))
+                if (Singleton<TMLevel>.Instance.GetTip(item))
                 {
-                    num2 += Utils.ToInt(Singleton<BalanceSheet>.Instance.characterSheet[c.gameObject.name]["#tip"]);
+                    tips += Utils.ToInt(Singleton<BalanceSheet>.Instance.characterSheet[c.gameObject.name]["#tip"]);
                 }
             }
-            int v = num2;
-            Singleton<TMLevel>.Instance.Score += v;
-            VisualizeTip(c, v);
-            Singleton<TMLevel>.Instance.Score += num;
-            VisualizePoints(c, num);
+            Singleton<TMLevel>.Instance.Score += tips;
+            VisualizeTip(c, tips);
+            Singleton<TMLevel>.Instance.Score += points;
+            VisualizePoints(c, points);
         }
         base.OnComplete();
     }
