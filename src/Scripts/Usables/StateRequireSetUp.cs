@@ -75,8 +75,8 @@ public class StateRequireSetUp : UsableState
     private void CashPoints()
     {
         List<Character> list = new List<Character>();
-        var list2 = FindObjectsOfType<ActionAct>().OrderBy((ActionAct a) => a.aData.id).ToList();
-        foreach (ActionAct item in list2)
+        var acts = FindObjectsOfType<ActionAct>().OrderBy((ActionAct a) => a.aData.id).ToList();
+        foreach (ActionAct item in acts)
         {
             Character c = item.GetComponent<Character>();
             if (!list.Contains(c))
@@ -84,23 +84,22 @@ public class StateRequireSetUp : UsableState
                 list.Add(c);
             }
         }
-        foreach (Character item2 in list)
+        foreach (Character character in list)
         {
-            Satisfaction satisfaction = item2.GetComponent<Satisfaction>();
-            int num = satisfaction.GetPoints();
-            int num2 = 0;
-            foreach (string item3 in item2.GetComponent<Inventory>().items)
+            Satisfaction satisfaction = character.GetComponent<Satisfaction>();
+            int points = satisfaction.GetPoints();
+            int tips = 0;
+            foreach (string item in character.GetComponent<Inventory>().items)
             {
-                if (Singleton<TMLevel>.Instance.GetTip(item3))
+                if (Singleton<TMLevel>.Instance.GetTip(item))
                 {
-                    num2 += Utils.ToInt(Singleton<BalanceSheet>.Instance.characterSheet[item2.gameObject.name]["#tip"]);
+                    tips += Utils.ToInt(Singleton<BalanceSheet>.Instance.characterSheet[character.gameObject.name]["#tip"]);
                 }
             }
-            int num3 = num2;
-            Singleton<TMLevel>.Instance.Score += num3;
-            VisualizeTip(item2, num3);
-            Singleton<TMLevel>.Instance.Score += num;
-            VisualizePoints(item2, num);
+            Singleton<TMLevel>.Instance.Score += tips;
+            VisualizeTip(character, tips);
+            Singleton<TMLevel>.Instance.Score += points;
+            VisualizePoints(character, points);
         }
     }
 
