@@ -64,11 +64,10 @@ public class ActionCashRegister : Action
                     tips += Utils.ToInt(Singleton<BalanceSheet>.Instance.characterSheet[chara.gameObject.name]["#tip"]);
                 }
             }
-            int resultTip = tips;
-            Singleton<TMLevel>.Instance.Score += resultTip;
+            Singleton<TMLevel>.Instance.Score += tips;
 
             // Visual bonus - only if points bigger than 0
-            VisualizeTip(chara, resultTip);
+            VisualizeTip(chara, tips);
             VisualizePoints(chara, points);
 
             _customersServed++;
