@@ -24,8 +24,8 @@ internal class ActionTextBubble : Action
             num = Singleton<TMLevel>.Instance.sideObjective.sideObjectiveInfo.counter + 1;
         }
         text = Singleton<LangManager>.Instance[text + ((num <= 0) ? string.Empty : num.ToString())];
-        var shown = bubble.AddTextBubble(text);
-        Utils.DelayedCall(GetComponent<Character>(), Utils.ToFloat(this.aData.duration), delegate { if (bubble.GetCurrentBubble() == shown) bubble.TryDestroyCurrentBubble(false); });
+        bubble.AddTextBubble(text);
+        bubble.TryDestroyBubbleDelayed(Utils.ToFloat(this.aData.duration));
         base.Fire();
     }
 
