@@ -173,9 +173,11 @@ public class LevelPlayTests : WorldTest, System.IDisposable
         Assert.True(menu.completeTitle.activeSelf && !menu.failedTitle.activeSelf && menu.normalButtonSet.activeSelf);
         Assert.True(HUD.Instance.CurrentHUD.diamond.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("icon_PopIn_hud"));
 
+        float top = menu.progressBar.Ranges[3];
         Loop.Run(4f);
         Assert.NotNull(menu.completeTitle.GetComponent<Image>().sprite);
         Assert.Equal(score, menu.progressBar.Value);
+        Assert.True(score > top && menu.progressBar.Ranges[3] == top); // the top range stretched for the fill is given back
         Assert.True(menu.progressBar.Points.All(p => p.CompleteState) && menu.tokensIcon.CompleteState && menu.challengeIcon.CompleteState);
         Assert.Equal("300", menu.tokensAmount.text);
         var profile = (TMPlayerData)PlayerProfile.Data;

@@ -165,6 +165,8 @@ namespace Engine.Base.UI
 
         public void OnFillComplete()
         {
+             if (this._values != null && this._values.temporary)
+                this.Ranges[this.Ranges.Length - 1] = this._values.lastRange;
              if (barFilledCallback!= null)
 		        barFilledCallback.Invoke(_pointsComplete);
         }
@@ -236,15 +238,15 @@ namespace Engine.Base.UI
 
 		    float endValuePosition = CalculatePointLocation(this._values.endValue);
 
-		    bool temporary = false;
 		    this._values.currentPoint++;
 		
 		    float updateDelay = this._values.addedLength == 0 ? UpdateDelay : UpdateDelay * (endValuePosition - this._values.relativeOffset) / this._values.addedLength;
 
 		    if (this._values.endValue > this.Ranges.Last() && this._values.currentPoint > this._values.endPoint)
 		    {
+			    this._values.lastRange = this.Ranges[this.Ranges.Length - 1];
 			    this.Ranges[this.Ranges.Length - 1] = this._values.endValue;
-			    temporary = true;
+			    this._values.temporary = true;
 		    }
 
 		    this._values.relativeOffset = endValuePosition;
@@ -304,6 +306,10 @@ namespace Engine.Base.UI
             public float addedLength;
 
             public float relativeOffset;
+
+            public bool temporary;
+
+            public float lastRange;
         }
 
     }
