@@ -308,6 +308,9 @@ public class StationTests : WorldTest, System.IDisposable
         phone.SendFSMEvent("OnRing");
         Loop.Step();
         Assert.True(plays("phone_ring"));
+        TMLevel.Instance.isPaused = true; // a click while paused is not taken, and the phone still times out
+        Loop.Click(phone.gameObject);
+        TMLevel.Instance.isPaused = false;
         Enter<StateSimple>(phone);
         Assert.True(plays("phone_shown"));
         Assert.Equal(new[] { "Phone phoneRinging" }, _events);

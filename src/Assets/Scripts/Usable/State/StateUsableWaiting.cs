@@ -37,6 +37,8 @@ internal class StateUsableWaiting : UsableState {
     public override void OnMouseUp()
     {
         base.OnMouseUp();
+        if (reActionData == null) // the click was not taken: paused, blocked or out of gameplay
+            return;
         _bubble.StopFill();
         
         _stopTimer = true;
