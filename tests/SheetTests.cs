@@ -36,7 +36,7 @@ public class SheetTests : WorldTest
     }
 
     [Fact]
-    public void DifficultyValuesFollowTheProfileDifficulty()
+    public void DifficultyValuesFollowTheProfileDifficultyAndSheetNumbersAndTimesReadAlikeInAnyCulture()
     {
         Boot();
         PlayerProfile.Instance.CreateProfile("Di");
@@ -45,7 +45,16 @@ public class SheetTests : WorldTest
         PlayerProfile.Data.difficulty = 0;
         var culture = System.Globalization.CultureInfo.CurrentCulture;
         System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR"); // a comma-decimal system
-        try { Assert.Equal(1.5f, DifficultyManager.Instance.GracePeriodMod); }
+        var table = new System.Data.DataTable();
+        foreach (string column in new[] { "#id", "#start", "#action" }) table.Columns.Add(column);
+        table.Rows.Add("TL_00", "1:01.5", "actionOrder");
+        var timeline = new TMTimeline();
+        try
+        {
+            timeline.Init(new Sheet(table), TMLevel.TimelineType.Gameplay); // its reader thread takes the same culture
+            Assert.True(Loop.RunUntil(() => timeline.FinishedLoading));
+            Assert.Equal((1.5f, 61.5f, 60.5f), (DifficultyManager.Instance.GracePeriodMod, Utils.StringToTime("1:01.5"), timeline.JumpTo("TL_00")));
+        }
         finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
         PlayerProfile.Data.difficulty = 2;
         Assert.Equal(4, DifficultyManager.Instance.StartingHearts);

@@ -684,7 +684,7 @@ public static class Utils
 			{
 				multiplier = (float)Math.Pow(10d, -1f * (2f * i - 2f));
 			}
-			total += float.Parse(parts[i]) * multiplier;
+			total += float.Parse(parts[i], CultureInfo.InvariantCulture) * multiplier;
 		}
 		return total;
 	}

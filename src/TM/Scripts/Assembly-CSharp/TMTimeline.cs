@@ -81,7 +81,7 @@ public class TMTimeline
                     {
                         if (strSplitted[i] != null)
                         {
-                            val[i] = float.Parse(strSplitted[i]);
+                            val[i] = float.Parse(strSplitted[i], System.Globalization.CultureInfo.InvariantCulture);
                         }
                         else
                         {
